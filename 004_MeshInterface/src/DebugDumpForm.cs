@@ -148,7 +148,7 @@ namespace MeshInterface
                 sb.AppendFormat("NODE 0x{0}\r\n", nodeTrak.NodeIdHex);
                 string stateStr = "";
                 // Low confidence is reported only for states other than responsive.
-                if (nodeTrak.state != NodeStates.NodeS0_Responsive && !nodeTrak.stateConfidence) { stateStr = " (Low Confidence)"; }
+                if (!(nodeTrak.state == LinkTrak.ConnectionState.AgentRunning && nodeTrak.power == LinkTrak.PowerState.S0) && !nodeTrak.stateConfidence) { stateStr = " (Low Confidence)"; }
                 sb.AppendFormat("    State     : {0}/{1}{2}\r\n", nodeTrak.state.ToString(), nodeTrak.power.ToString(), stateStr);
                 sb.AppendFormat("    LastSeen  : {0}\r\n", nodeTrak.LastSeen.ToString());
                 if (nodeTrak.NodeInfo == null) { sb.AppendFormat("    Empty Push Block\r\n", nodeTrak.NodeInfo); }

@@ -322,12 +322,12 @@ namespace MeshInterface
             int update = 0;
             lock (Nodes)
             {
-                if (Nodes.ContainsKey(node.NodeIdHex) == false) return;
+                if (Nodes.ContainsKey(node.NodeIdHex) == false) { Nodes.Add(node.NodeIdHex, new NodeTrak(node.NodeIdHex)); update = 1; }
                 nt = (NodeTrak)Nodes[node.NodeIdHex];
                 if ((nt.NodeInfo == null) || (nt.NodeInfo.Serial < node.Serial))
                 {
                     nt.NodeInfo = node;
-                    update = 2;
+                    if (update == 0) update = 2;
                 }
             }
             if (update == 1)
