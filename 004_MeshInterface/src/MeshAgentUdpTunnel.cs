@@ -407,7 +407,7 @@ namespace MeshInterface
             for (int i = 256; i > 0; i /= 2) SendMtuTestTraffic((int)(NatTraversalClient.MTU) + i);
         }
 
-        private static byte[] DecryptMessage(byte[] key, byte[] msg)
+        internal static byte[] DecryptMessage(byte[] key, byte[] msg)
         {
             try
             {
@@ -473,7 +473,7 @@ namespace MeshInterface
             catch (Exception) { return null; }
         }
 
-        private static byte[] EncryptMessage(byte[] key, byte[] msg)
+        internal static byte[] EncryptMessage(byte[] key, byte[] msg)
         {
             // Check that the key is good
             if ((key == null) || (key.Length != 50) || (msg == null)) return null;

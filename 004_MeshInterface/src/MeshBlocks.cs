@@ -191,10 +191,13 @@ namespace MeshInterface
     internal class BlockReader
     {
         private byte[] data;
-        private int ptr, end;
+        private int start, ptr, end;
         public int Type;
 
-        public BlockReader(byte[] data, int offset, int length) { this.data = data; ptr = offset; end = offset + length; }
+        public BlockReader(byte[] data, int offset, int length) { this.data = data; start = ptr = offset; end = offset + length; }
+
+        // A record with its 4-byte header.
+        public byte[] Whole() { byte[] r = new byte[end - start + 4]; Array.Copy(data, start - 4, r, 0, r.Length); return r; }
 
         public int Left { get { return end - ptr; } }
 

@@ -19,6 +19,7 @@ namespace MeshInterface
         INTELCLUSTERCMD = 9,
         CUSTOM = 10,
         SEARCH = 11,
+        LOCALTARGET = 12,
         POLICY = 17,
         GETSTATE = 21,
         TCPRELAY = 34,
