@@ -39,16 +39,16 @@ namespace MeshInterface
         private UdpClient socket;
         private IPEndPoint agent;
         private DateTime lastAnswer = DateTime.MinValue;
-        private System.Timers.Timer timer = new System.Timers.Timer(5000);
+        // The first subscription waits a moment, so that the owner's handlers are in place.
+        private System.Timers.Timer timer = new System.Timers.Timer(100);
 
         public MeshLocalEvents(int port)
         {
             agent = new IPEndPoint(IPAddress.Loopback, port);
             socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             socket.BeginReceive(OnReceive, null);
-            timer.Elapsed += delegate { Subscribe(); };
+            timer.Elapsed += delegate { timer.Interval = 5000; Subscribe(); };
             timer.Enabled = true;
-            Subscribe();
         }
 
         private void Subscribe()

@@ -20,6 +20,8 @@ namespace MeshServerStandIn
         private X509Certificate2 certificate;
         private TcpListener listener;
         internal List<Session> Sessions = new List<Session>();
+        private UdpClient udp;                  // receives the UDP packets that clients are told to send
+        internal Dictionary<int, Session> PingPackets = new Dictionary<int, Session>();
 
         public MeshServer(MeshServerData data, X509Certificate2 certificate) { Data = data; this.certificate = certificate; }
 
@@ -32,6 +34,8 @@ namespace MeshServerStandIn
         {
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
+            udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            udp.BeginReceive(OnUdp, null);
             new Thread(delegate ()
             {
                 while (true)
@@ -43,8 +47,34 @@ namespace MeshServerStandIn
             }) { IsBackground = true }.Start();
         }
 
+        internal int UdpPort { get { return ((IPEndPoint)udp.Client.LocalEndPoint).Port; } }
+
+        // A ping packet [i32 request id] from a client: tell it the endpoint it came from.
+        private void OnUdp(IAsyncResult ar)
+        {
+            IPEndPoint ep = null;
+            try
+            {
+                byte[] data = udp.EndReceive(ar, ref ep);
+                int requestid = (data[0] << 24) | (data[1] << 16) | (data[2] << 8) | data[3];
+                Session s;
+                lock (PingPackets) PingPackets.TryGetValue(requestid, out s);
+                if (s != null) s.PingResult(new byte[32], ep, requestid);
+            }
+            catch (ObjectDisposedException) { return; }
+            catch (Exception) { }
+            try { udp.BeginReceive(OnUdp, null); } catch (ObjectDisposedException) { }
+        }
+
+        // Hands a block to a node's agent.
+        internal void SendToAgent(NodeData node, byte[] block)
+        {
+            if (node.AgentPort != 0) udp.Send(block, block.Length, new IPEndPoint(IPAddress.Loopback, node.AgentPort));
+        }
+
         public void Stop()
         {
+            udp.Close();
             listener.Stop();
             lock (Sessions) { foreach (Session s in Sessions.ToArray()) s.Close(); }
         }
@@ -62,7 +92,7 @@ namespace MeshServerStandIn
             lock (Sessions) { foreach (Session s in Sessions) if (s.Rights(mesh) != 0) s.Write(block); }
         }
 
-        internal static byte[] Block(ProtocolBlocks type, byte[] body) { return new BlockWriter().UInt16((int)type).UInt16(4 + body.Length).Bytes(body).ToArray(); }
+        public static byte[] Block(ProtocolBlocks type, byte[] body) { return new BlockWriter().UInt16((int)type).UInt16(4 + body.Length).Bytes(body).ToArray(); }
     }
 
     internal class Session
@@ -216,8 +246,36 @@ namespace MeshServerStandIn
                 case (int)ProtocolBlocks.TCPRELAY:
                     Relay(body);
                     break;
+                case 41: // Hop message [node id 32|u16 port|blocks]: to the node's agent
+                    {
+                        NodeData n = server.Data.GetNode(Slice(body, 0, 32));
+                        if (n != null && Rights(server.Data.GetMesh(n.Mesh)) != 0) server.SendToAgent(n, MeshServer.Block((ProtocolBlocks)41, body));
+                        break;
+                    }
+                case (int)ProtocolBlocks.GETSTATE: // 19/1: give a ping packet to send over UDP; 19/2: the node's agent sends data to an endpoint
+                    {
+                        if (body.Length < 8 || body[3] != 19) break;
+                        if (body[7] == 1)
+                        {
+                            int requestid = (body[8] << 24) | (body[9] << 16) | (body[10] << 8) | body[11];
+                            lock (server.PingPackets) server.PingPackets[requestid] = this;
+                            Write(MeshServer.Block(ProtocolBlocks.GETSTATE, new BlockWriter().UInt32(19).UInt32(1).Bytes(Slice(body, 8, 4)).Bytes(new byte[] { 4, 127, 0, 0, 1 }).UInt16(server.UdpPort).Bytes(Slice(body, 8, 4)).ToArray()));
+                        }
+                        else if (body[7] == 2 && body.Length > 40)
+                        {
+                            NodeData n = server.Data.GetNode(Slice(body, 8, 32));
+                            if (n != null && Rights(server.Data.GetMesh(n.Mesh)) != 0) server.SendToAgent(n, MeshServer.Block(ProtocolBlocks.GETSTATE, body));
+                        }
+                        break;
+                    }
             }
             return true;
+        }
+
+        // GETSTATE 19/0: the public endpoint that a node (zeros: this client) was seen at.
+        internal void PingResult(byte[] nodeid, IPEndPoint ep, int requestid)
+        {
+            Write(MeshServer.Block(ProtocolBlocks.GETSTATE, new BlockWriter().UInt32(19).UInt32(0).Bytes(nodeid).Bytes(new byte[] { 4 }).Bytes(ep.Address.GetAddressBytes()).UInt16(ep.Port).UInt32((uint)requestid).ToArray()));
         }
 
         private static byte[] Slice(byte[] b, int off, int len) { byte[] r = new byte[len]; Array.Copy(b, off, r, 0, len); return r; }

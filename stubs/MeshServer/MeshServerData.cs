@@ -85,6 +85,7 @@ namespace MeshServerStandIn
         [XmlAttribute] public uint Power;
         [XmlAttribute] public uint AgentVersion = 1;
         [XmlAttribute] public uint Serial = 1;
+        [XmlAttribute] public int AgentPort;     // the node's agent (stubs/MeshAgent) on 127.0.0.1; 0: none
         public AmtData Amt;
 
         [XmlIgnore] public byte[] NodeId { get { return MeshUtils.HexToBytes(Id); } }

@@ -18,7 +18,9 @@ namespace MeshServerStandIn
             X509Certificate2 cert = new X509Certificate2(System.IO.Path.Combine(dir, ConfigurationManager.AppSettings["Certificate"]), ConfigurationManager.AppSettings["CertificatePassword"]);
             MeshServer server = new MeshServer(MeshServerData.Load(System.IO.Path.Combine(dir, ConfigurationManager.AppSettings["Data"])), cert);
             server.Start(port);
-            Console.WriteLine("Mesh server stand-in on 127.0.0.1:{0}, key hash {1}", server.Port, server.KeyHash);
+            MeshAccountsService web = new MeshAccountsService(server);
+            web.Start(int.Parse(ConfigurationManager.AppSettings["WebPort"]));
+            Console.WriteLine("Mesh server stand-in on 127.0.0.1:{0}, key hash {1}; account web service on 127.0.0.1:{2}", server.Port, server.KeyHash, web.Port);
             if (Array.IndexOf(args, "--register") >= 0)
             {
                 MeshServiceInfo.AddCustomService(new MeshServiceInfo("Mesh server stand-in", "127.0.0.1", server.Port, server.KeyHash, new Uri("https://127.0.0.1:" + server.Port + "/"), false, null));
