@@ -140,6 +140,5 @@ namespace MeshServerStandIn
             }
             return "";
         }
-
     }
 }
