@@ -1,0 +1,158 @@
+using System;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Intel.Manageability.WSManagement;
+
+namespace ManageabilityStack
+{
+    /// <summary>
+    /// One managed computer's management firmware and the parts that manage it. Connect works on
+    /// a thread of its own and reports through OnStateChanged: Connecting, then Connected once the
+    /// firmware answered with its version, or Error when it refused or could not be reached.
+    /// </summary>
+    public class AmtSystem
+    {
+        public delegate void ObjectStateHandler(AmtSystem sender);
+        public delegate void FetchHandler(AmtSystem sender);
+        public event ObjectStateHandler OnStateChanged;
+        public event FetchHandler OnFetchCompleted;
+
+        private AmtSystemObjState state = AmtSystemObjState.Disconnected;
+        public AmtSystemObjState State { get { return state; } }
+
+        public string HostName { get; set; }
+        public int Port { get; set; }
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public bool RememberPassword { get; set; }
+        public bool UseTls { get; set; }
+
+        // Slots kept for the program: its options, its windows, the mesh node and server that reach this computer.
+        public object Tag { get; set; }
+        public object ControlForm { get; set; }
+        public string FrendlyName { get; set; }
+        public string MeshId { get; set; }
+        public object MeshInfo { get; set; }
+        public object MeshServer { get; set; }
+        public int RedirectionOverridePort { get; set; }
+        public int RemoteDesktopOverridePort { get; set; }
+
+        // Fetch every part's cache once connected.
+        public bool AutoFetchCache { get; set; }
+        // False: never use WS-Management, even where the firmware speaks it.
+        public bool WsManSupport { get; set; }
+        // True: use WS-Management alone, for the calls that have no SOAP form on newer firmware.
+        public bool WsManOnly { get; private set; }
+
+        // The firmware version, read on connect: "8.1.20" gives AmtRev 8, AmtRevMin 1, CoreVersion 8.1.
+        public uint AmtRev { get; private set; }
+        public uint AmtRevMin { get; private set; }
+        public float CoreVersion { get; private set; }
+
+        // The WS-Management service, for firmware of version 3.0 and later; null otherwise.
+        public AmtWsMan WsMan { get; private set; }
+
+        public AmtSystem(string host, int port, string user, string password, bool rememberPassword, bool wsManOnly)
+        {
+            HostName = host;
+            Port = port;
+            Username = user;
+            Password = password;
+            RememberPassword = rememberPassword;
+            WsManOnly = wsManOnly;
+            WsManSupport = true;
+        }
+
+        // Where the firmware's web interface and services are.
+        public string WebURL { get { return (UseTls ? "https://" : "http://") + HostName + ":" + Port + "/"; } }
+
+        public NetworkCredential Credentials { get { return new NetworkCredential(Username, Password); } }
+
+        private T Service<T>(T service) where T : System.Web.Services.Protocols.SoapHttpClientProtocol
+        {
+            service.Url = WebURL + typeof(T).Name;
+            service.Credentials = Credentials;
+            service.Timeout = Properties.Settings.Default.HttpTimeout * 1000;
+            return service;
+        }
+
+        private void SetState(AmtSystemObjState newstate)
+        {
+            if (state == newstate) return;
+            state = newstate;
+            if (OnStateChanged != null) OnStateChanged(this);
+        }
+
+        public void Connect()
+        {
+            if (state == AmtSystemObjState.Connecting || state == AmtSystemObjState.Connected) return;
+            SetState(AmtSystemObjState.Connecting);
+            new Thread(ConnectEx) { IsBackground = true }.Start();
+        }
+
+        private void ConnectEx()
+        {
+            string version;
+            try
+            {
+                if (Service(new GeneralInfoService()).GetCoreVersion(out version) != (uint)AmtCallStatus.SUCCESS) throw new WebException("The firmware gave no version");
+            }
+            catch (Exception) { SetState(AmtSystemObjState.Error); return; }
+            string[] v = version.Split('.');
+            AmtRev = uint.Parse(v[0]);
+            AmtRevMin = (v.Length > 1) ? uint.Parse(v[1]) : 0;
+            CoreVersion = AmtRev + AmtRevMin / ((AmtRevMin < 10) ? 10f : 100f);
+            WsMan = (WsManSupport && AmtRev >= 3) ? new AmtWsMan(new WsManClient(new Uri(WebURL + "wsman"), Credentials)) : null;
+            SetState(AmtSystemObjState.Connected);
+            if (AutoFetchCache && OnFetchCompleted != null) OnFetchCompleted(this);
+        }
+
+        public void Disconnect()
+        {
+            WsMan = null;
+            SetState(AmtSystemObjState.Disconnected);
+        }
+
+        public void Dispose() { Disconnect(); }
+
+        public IPHostEntry GetDnsEntry() { return Dns.GetHostEntry(HostName); }
+
+        // The certificates that the firmware's TLS port presents.
+        public X509Certificate2[] GetTlsCertificates()
+        {
+            X509Certificate2[] result = null;
+            using (TcpClient client = new TcpClient(HostName, Port))
+            using (SslStream stream = new SslStream(client.GetStream(), false, delegate (object s, X509Certificate cert, X509Chain chain, SslPolicyErrors errors)
+            {
+                result = new X509Certificate2[chain.ChainElements.Count];
+                for (int i = 0; i < result.Length; i++) result[i] = chain.ChainElements[i].Certificate;
+                return true;
+            }))
+            {
+                stream.AuthenticateAsClient(HostName);
+            }
+            return result;
+        }
+    }
+
+    /// <summary>
+    /// The firmware's WS-Management service: its client, and the report of a failed call.
+    /// </summary>
+    public class AmtWsMan
+    {
+        public WsManClient Client;
+        public AmtWsMan(WsManClient client) { Client = client; }
+        public void WsmanException(Exception e) { AmtDebugForm.LogEvent(this, AmtDebugForm.EventType.CallFailed, "WS-Management call failed", e.ToString()); }
+    }
+
+    public enum AmtSystemObjState { Disconnected, Connecting, Connected, Error }
+
+    // The firmware's status codes, which every call result is cast to.
+    public enum AmtCallStatus : uint
+    {
+        SUCCESS = 0,
+    }
+}

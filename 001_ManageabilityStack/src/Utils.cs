@@ -1,0 +1,20 @@
+using System;
+
+namespace ManageabilityStack
+{
+    /// <summary>
+    /// Helpers of the stack and its forms.
+    /// </summary>
+    public static class Utils
+    {
+        static char[] hexlookup = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F' };
+
+        // Uppercase, no separators.
+        public static string BytesToHex(byte[] data)
+        {
+            char[] block = new char[data.Length * 2];
+            for (int i = 0; i < data.Length; i++) { block[i * 2] = hexlookup[data[i] >> 4]; block[i * 2 + 1] = hexlookup[data[i] & 15]; }
+            return new string(block);
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using AmtDeviceStandIn;
+using ManageabilityStack;
+using Xunit;
+using static AMTInfoBrowser.Tests.MeshSwarmServerTests;
+
+namespace AMTInfoBrowser.Tests
+{
+    // AmtSystem against the management firmware stand-in.
+    public class AmtSystemTests : IDisposable
+    {
+        AmtDevice device;
+        int port;
+
+        public AmtSystemTests() { Start("8.1.20"); }
+
+        void Start(string version)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            device = new AmtDevice("admin", "P@ssw0rd", version);
+            device.Start(port);
+        }
+
+        public void Dispose() { device.Stop(); }
+
+        AmtSystem Connect(string password, List<AmtSystemObjState> states)
+        {
+            AmtSystem computer = new AmtSystem("127.0.0.1", port, "admin", password, false, false);
+            computer.OnStateChanged += s => { lock (states) states.Add(s.State); };
+            computer.Connect();
+            WaitFor(() => computer.State == AmtSystemObjState.Connected || computer.State == AmtSystemObjState.Error);
+            return computer;
+        }
+
+        [Fact]
+        public void ConnectingReadsTheFirmwareVersions()
+        {
+            List<AmtSystemObjState> states = new List<AmtSystemObjState>();
+            AmtSystem computer = Connect("P@ssw0rd", states);
+            Assert.Equal(new[] { AmtSystemObjState.Connecting, AmtSystemObjState.Connected }, states.ToArray());
+            Assert.Equal(new object[] { 8u, 1u, 8.1f }, new object[] { computer.AmtRev, computer.AmtRevMin, computer.CoreVersion });
+            Assert.NotNull(computer.WsMan);
+            computer.Disconnect();
+            Assert.Equal(AmtSystemObjState.Disconnected, computer.State);
+            Assert.Null(computer.WsMan);
+
+            // Firmware older than 3.0 has no WS-Management service.
+            device.Stop();
+            Start("2.6.0");
+            computer = Connect("P@ssw0rd", states);
+            Assert.Equal(new object[] { AmtSystemObjState.Connected, 2u, 6u, null }, new object[] { computer.State, computer.AmtRev, computer.AmtRevMin, computer.WsMan });
+        }
+
+        [Fact]
+        public void AWrongPasswordEndsInTheErrorState()
+        {
+            List<AmtSystemObjState> states = new List<AmtSystemObjState>();
+            AmtSystem computer = Connect("wrong", states);
+            Assert.Equal(new[] { AmtSystemObjState.Connecting, AmtSystemObjState.Error }, states.ToArray());
+            Assert.Equal(0u, computer.AmtRev);
+        }
+    }
+}
