@@ -65,5 +65,25 @@ namespace AMTInfoBrowser.Tests
             Assert.Equal(new[] { AmtSystemObjState.Connecting, AmtSystemObjState.Error }, states.ToArray());
             Assert.Equal(0u, computer.AmtRev);
         }
+    
+        [Fact]
+        public void PowerCommandsChangeThePowerStateRead()
+        {
+            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            Assert.Equal(AmtRemoteControl.AmtPowerStates.PowerOn, computer.Remote.GetSystemPowerState());
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.Remote.SendRemoteControl(AmtRemoteControl.AG_POWER_DOWN, 343, 0, 0, 0, 0));
+            Assert.Equal(AmtRemoteControl.AmtPowerStates.PowerOff, computer.Remote.GetSystemPowerState());
+            Assert.NotEqual(AmtCallStatus.SUCCESS, computer.Remote.SendRemoteControl(AmtRemoteControl.AG_RESET, 343, 0, 0, 0, 0));    // nothing to reset
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.Remote.SendRemoteControl(AmtRemoteControl.AG_POWER_UP, 343, 0xC1, 8, 0, 1));
+            Assert.Equal(AmtRemoteControl.AmtPowerStates.PowerOn, computer.Remote.GetSystemPowerState());
+            Assert.Equal(new uint[] { 0xC1, 8, 0 }, device.BootOptions);
+            Assert.True(computer.Remote.GetBootCapabilities().ForceDiagnosticBoot);
+
+            // A computer that no longer answers reads as Unknown.
+            device.Stop();
+            AmtRemoteControl.AmtPowerStates state; bool battery, lockup;
+            Assert.Equal(AmtCallStatus.FAILED_WEB_CALL, computer.Remote.GetSystemPowerStateEx(out state, out battery, out lockup));
+            Assert.Equal(AmtRemoteControl.AmtPowerStates.Unknown, state);
+        }
     }
 }

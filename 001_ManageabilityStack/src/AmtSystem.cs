@@ -55,6 +55,9 @@ namespace ManageabilityStack
         // The WS-Management service, for firmware of version 3.0 and later; null otherwise.
         public AmtWsMan WsMan { get; private set; }
 
+        // The parts, made on connect.
+        public AmtRemoteControl Remote { get; private set; }
+
         public AmtSystem(string host, int port, string user, string password, bool rememberPassword, bool wsManOnly)
         {
             HostName = host;
@@ -106,6 +109,7 @@ namespace ManageabilityStack
             AmtRevMin = (v.Length > 1) ? uint.Parse(v[1]) : 0;
             CoreVersion = AmtRev + AmtRevMin / ((AmtRevMin < 10) ? 10f : 100f);
             WsMan = (WsManSupport && AmtRev >= 3) ? new AmtWsMan(new WsManClient(new Uri(WebURL + "wsman"), Credentials)) : null;
+            Remote = new AmtRemoteControl(Service(new RemoteControlService()), this);
             SetState(AmtSystemObjState.Connected);
             if (AutoFetchCache && OnFetchCompleted != null) OnFetchCompleted(this);
         }
@@ -113,6 +117,7 @@ namespace ManageabilityStack
         public void Disconnect()
         {
             WsMan = null;
+            Remote = null;
             SetState(AmtSystemObjState.Disconnected);
         }
 
@@ -154,5 +159,7 @@ namespace ManageabilityStack
     public enum AmtCallStatus : uint
     {
         SUCCESS = 0,
+        // A call that did not reach the firmware or was refused by it.
+        FAILED_WEB_CALL = 0xFFFFFFFF,
     }
 }

@@ -114,7 +114,7 @@ namespace MeshInterface
 					TcpClient readersock = (TcpClient)s.tag;
 					// Closing the stream sends DISCONNECT and fires c_OnConnectionStateChanged,
 					// which also clears the tags and lowers TunnelCount.
-					if (readersock.Connected == false) { readersock.Close(); s.Close(); s.tag = null; s.tag2 = null; }
+					if (readersock == null) { s.Close(); } // its socket was already closed and cleared by c_OnConnectionStateChanged
 					else { readersock.Close(); s.Close(); s.tag = null; s.tag2 = null; }
 				}
 			}

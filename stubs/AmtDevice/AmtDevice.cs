@@ -1,7 +1,8 @@
 // Stand-in for a managed computer's management firmware (a device): one device's state in memory,
 // served over HTTP on 127.0.0.1 with basic authentication. "/" is a plain page like the
 // firmware's web interface; "/<Service>" answers the SOAP calls of the proxies in stubs/AmtSoap
-// from the handler registered for that service.
+// from the handler registered for that service; "/wsman" is its WS-Management service (firmware
+// 3.0 and later).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +11,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Xml;
+using System.Xml.Linq;
 using System.Xml.Serialization;
 
 namespace AmtDeviceStandIn
@@ -17,6 +19,11 @@ namespace AmtDeviceStandIn
     public class AmtDevice
     {
         public string User, Password, Version;
+        public WsManService WsMan = new WsManService();
+        // System power state: 0 on (S0), 1 to 4 sleeping (S1 to S4), 5 off (S5).
+        public byte PowerState = 0;
+        // The boot options of the last remote control command: special command, its parameter, boot options.
+        public uint[] BootOptions = new uint[3];
         private HttpListener listener = new HttpListener();
         private Dictionary<string, object[]> services = new Dictionary<string, object[]>(); // path -> { proxy type, handler }
 
@@ -24,6 +31,8 @@ namespace AmtDeviceStandIn
         {
             User = user; Password = password; Version = version;
             AddService(typeof(ManageabilityStack.GeneralInfoService), new GeneralInfoHandler(this));
+            AddService(typeof(ManageabilityStack.RemoteControlService), new RemoteControlHandler(this));
+            WsMan.Add("AMT_BootCapabilities").Set("ForceDiagnosticBoot", true);
         }
 
         private void AddService(Type proxy, object handler) { services["/" + proxy.Name] = new object[] { proxy, handler }; }
@@ -56,6 +65,7 @@ namespace AmtDeviceStandIn
                 string path = context.Request.Url.AbsolutePath;
                 object[] service;
                 if (path == "/") Reply(context, "text/html", "<html><head><title>Intel&reg; Active Management Technology</title></head><body><p>Intel&reg; Active Management Technology " + Version + "</p></body></html>");
+                else if (path == "/wsman" && int.Parse(Version.Split('.')[0]) >= 3) Reply(context, "application/xml; charset=utf-8", WsMan.Handle(XElement.Load(context.Request.InputStream)).ToString());
                 else if (context.Request.HttpMethod == "POST" && services.TryGetValue(path, out service)) Reply(context, "text/xml; charset=utf-8", Soap.Dispatch((Type)service[0], service[1], context.Request.InputStream));
                 else context.Response.StatusCode = 404;
             }
@@ -122,5 +132,32 @@ namespace AmtDeviceStandIn
         private AmtDevice device;
         public GeneralInfoHandler(AmtDevice device) { this.device = device; }
         public uint GetCoreVersion(out string Version) { Version = device.Version; return 0; }
+    }
+}
+
+namespace AmtDeviceStandIn
+{
+    public class RemoteControlHandler
+    {
+        private AmtDevice device;
+        public RemoteControlHandler(AmtDevice device) { this.device = device; }
+
+        public uint GetSystemPowerState(out uint SystemPowerState) { SystemPowerState = device.PowerState; return 0; }
+
+        // Commands: 0x10 reset, 0x11 power up, 0x12 power down, 0x13 power cycle; a reset or power up
+        // of a computer that is off is refused, as is a power down of one that is off.
+        public uint RemoteControl(byte Command, uint IanaOemNumber, uint SpecialCommand, uint SpecialCommandParameter, uint BootOptions, uint OEMParameters)
+        {
+            bool off = device.PowerState == 5;
+            switch (Command)
+            {
+                case 0x11: device.PowerState = 0; break;
+                case 0x10: case 0x13: if (off) return 1; device.PowerState = 0; break;
+                case 0x12: if (off) return 1; device.PowerState = 5; break;
+                default: return 1;
+            }
+            device.BootOptions = new uint[] { SpecialCommand, SpecialCommandParameter, BootOptions };
+            return 0;
+        }
     }
 }

@@ -1,8 +1,18 @@
-// Stand-in for the WS-Management client of the outside WS-Management / CIM library: where a
-// device's WS-Management service is and the credentials that reach it. The typed CIM classes
-// that go through it are added with their callers; stubs/AmtDevice answers them.
+// Stand-in for the WS-Management client of the outside WS-Management / CIM library: each call is
+// one XML request POSTed to the device's WS-Management address with the system's credentials,
+// answered by stubs/AmtDevice:
+//   <Get Class=C/>, <Enumerate Class=C/>        -> <Instance>s
+//   <Put Class=C><Instance/></Put>, <Create ...> -> <Reference>
+//   <Invoke Class=C Method=M><Property/>...</Invoke> -> <Result ReturnValue=n><Property/>...</Result>
+//   <Delete><Reference/></Delete>
+// An instance is <Instance Class=C><Property Name=P>value</Property>...</Instance>; an array
+// property repeats its element. A refused call is an HTTP error.
 using System;
+using System.IO;
 using System.Net;
+using System.Text;
+using System.Xml.Linq;
+using Intel.Manageability.Cim;
 
 namespace Intel.Manageability.WSManagement
 {
@@ -12,5 +22,19 @@ namespace Intel.Manageability.WSManagement
         public NetworkCredential Credentials;
 
         public WsManClient(Uri address, NetworkCredential credentials) { Address = address; Credentials = credentials; }
+
+        public XElement Call(XElement request)
+        {
+            HttpWebRequest web = (HttpWebRequest)WebRequest.Create(Address);
+            web.Method = "POST";
+            web.Credentials = Credentials;
+            web.ContentType = "application/xml; charset=utf-8";
+            byte[] body = Encoding.UTF8.GetBytes(request.ToString());
+            using (Stream s = web.GetRequestStream()) s.Write(body, 0, body.Length);
+            using (WebResponse response = web.GetResponse())
+            using (Stream s = response.GetResponseStream()) return XElement.Load(s);
+        }
+
+        public void Delete(CimReference reference) { Call(new XElement("Delete", reference.ToXml())); }
     }
 }
