@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using AmtDeviceStandIn;
@@ -84,6 +85,44 @@ namespace AMTInfoBrowser.Tests
             AmtRemoteControl.AmtPowerStates state; bool battery, lockup;
             Assert.Equal(AmtCallStatus.FAILED_WEB_CALL, computer.Remote.GetSystemPowerStateEx(out state, out battery, out lockup));
             Assert.Equal(AmtRemoteControl.AmtPowerStates.Unknown, state);
+        }
+    
+        // Firmware 8.1 is read through WS-Management, 2.6 through SOAP.
+        [Theory]
+        [InlineData("8.1.20", "Operating system")]
+        [InlineData("2.6.0", "BIOS")]
+        public void TheEventLogIsReadAndCleared(string version, string first)
+        {
+            device.Stop();
+            Start(version);
+            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            AmtEvent[] log = computer.Events.GetEventLog();
+            Assert.Equal(3, log.Length);
+            Assert.Equal(first, log[0].EntityTypeStr);
+            Assert.Equal("System firmware progress, Sensor specific (Offset 2)", log.Single(e => e.EntityTypeStr == "BIOS" && e.EventSensorType == 0x0F).EventDetailStr);
+            Assert.InRange(DateTime.Now.Subtract(log.Single(e => e.EntityTypeStr == "BIOS" && e.EventSensorType == 0x0F).TimeStamp).TotalSeconds, 7190, 7260);
+
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.Events.ClearLog());
+            Assert.Empty(computer.Events.GetEventLog(true));
+            Assert.Empty(device.Events.Log);
+        }
+
+        [Theory]
+        [InlineData("8.1.20")]
+        [InlineData("2.6.0")]
+        public void AnEventFilterIsAddedAndRemoved(string version)
+        {
+            device.Stop();
+            Start(version);
+            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            Assert.Empty(computer.Events.GetEventFilters());
+            EventFilterType filter = new EventFilterType { AlertSubscriptionPolicyID = 5, Entity = 0x17, EventSensorType = 0x05, EventType = 0x6F, EventOffset = 0x0F, FilterAction = 0x81, FilterConfiguration = 0x80 };
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.Events.AddEventFilter(filter));
+
+            AmtEventFilter added = computer.Events.GetEventFilters().Single();
+            Assert.Equal(new object[] { (byte)5, (byte)0x17, "System chassis, Sensor specific, Physical security", "Log event and alert" }, new object[] { added.Filter.AlertSubscriptionPolicyID, added.Filter.Entity, added.GetFilterString(), added.GetActionString() });
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.Events.RemoveEventFilter(added));
+            Assert.Empty(computer.Events.GetEventFilters());
         }
     }
 }

@@ -57,6 +57,10 @@ namespace ManageabilityStack
 
         // The parts, made on connect.
         public AmtRemoteControl Remote { get; private set; }
+        public AmtEventManager Events { get; private set; }
+
+        // True where the firmware is reached in a mode that lacks sensors, alerts and subscriptions.
+        public bool LimitedFeatures { get; set; }
 
         public AmtSystem(string host, int port, string user, string password, bool rememberPassword, bool wsManOnly)
         {
@@ -110,14 +114,20 @@ namespace ManageabilityStack
             CoreVersion = AmtRev + AmtRevMin / ((AmtRevMin < 10) ? 10f : 100f);
             WsMan = (WsManSupport && AmtRev >= 3) ? new AmtWsMan(new WsManClient(new Uri(WebURL + "wsman"), Credentials)) : null;
             Remote = new AmtRemoteControl(Service(new RemoteControlService()), this);
+            Events = new AmtEventManager(Service(new EventManagerService()), this, false);
             SetState(AmtSystemObjState.Connected);
-            if (AutoFetchCache && OnFetchCompleted != null) OnFetchCompleted(this);
+            if (AutoFetchCache)
+            {
+                Events.FetchCache();
+                if (OnFetchCompleted != null) OnFetchCompleted(this);
+            }
         }
 
         public void Disconnect()
         {
             WsMan = null;
             Remote = null;
+            if (Events != null) { Events.Dispose(); Events = null; }
             SetState(AmtSystemObjState.Disconnected);
         }
 
@@ -161,5 +171,7 @@ namespace ManageabilityStack
         SUCCESS = 0,
         // A call that did not reach the firmware or was refused by it.
         FAILED_WEB_CALL = 0xFFFFFFFF,
+        // A call that was not made.
+        CALL_SKIPPED = 0xFFFFFFFE,
     }
 }

@@ -7,6 +7,12 @@ namespace ManageabilityStack
     /// </summary>
     public static class Utils
     {
+        static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        // The firmware's clock: seconds since 1970 UTC, shown in local time.
+        public static DateTime ClockToDate(uint clock) { return Epoch.AddSeconds(clock).ToLocalTime(); }
+        public static uint DateToClock(DateTime date) { return (uint)date.ToUniversalTime().Subtract(Epoch).TotalSeconds; }
+
         static char[] hexlookup = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F' };
 
         // Uppercase, no separators.

@@ -20,6 +20,7 @@ namespace AmtDeviceStandIn
     {
         public string User, Password, Version;
         public WsManService WsMan = new WsManService();
+        public EventManagerHandler Events;
         // System power state: 0 on (S0), 1 to 4 sleeping (S1 to S4), 5 off (S5).
         public byte PowerState = 0;
         // The boot options of the last remote control command: special command, its parameter, boot options.
@@ -32,6 +33,7 @@ namespace AmtDeviceStandIn
             User = user; Password = password; Version = version;
             AddService(typeof(ManageabilityStack.GeneralInfoService), new GeneralInfoHandler(this));
             AddService(typeof(ManageabilityStack.RemoteControlService), new RemoteControlHandler(this));
+            AddService(typeof(ManageabilityStack.EventManagerService), Events = new EventManagerHandler(WsMan));
             WsMan.Add("AMT_BootCapabilities").Set("ForceDiagnosticBoot", true);
         }
 

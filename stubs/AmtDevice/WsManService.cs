@@ -19,11 +19,17 @@ namespace AmtDeviceStandIn
         public delegate uint Method(CimInstance input, CimInstance output);
         private Dictionary<string, List<CimInstance>> classes = new Dictionary<string, List<CimInstance>>();
         private Dictionary<string, Method> methods = new Dictionary<string, Method>();
+        private Dictionary<string, Action<CimInstance>> refresh = new Dictionary<string, Action<CimInstance>>(); // computes a class's live properties before it is read
         private int nextId = 1;
 
         public List<CimInstance> Instances(string cimClass) { List<CimInstance> l; if (!classes.TryGetValue(cimClass, out l)) classes[cimClass] = l = new List<CimInstance>(); return l; }
         public CimInstance Add(string cimClass) { CimInstance i = new CimInstance().Set("InstanceID", "Intel(r) AMT:" + cimClass + " " + nextId++); lock (this) Instances(cimClass).Add(i); return i; }
         public void AddMethod(string cimClass, string name, Method method) { methods[cimClass + "." + name] = method; }
+        public void AddRefresh(string cimClass, Action<CimInstance> action) { refresh[cimClass] = action; }
+
+        // The handle of an instance, for the SOAP calls: the number that ends its InstanceID.
+        public static uint Handle(CimInstance i) { string id = i["InstanceID", 0]; return uint.Parse(id.Substring(id.LastIndexOf(' ') + 1)); }
+        public CimInstance ByHandle(string cimClass, uint handle) { return Instances(cimClass).FirstOrDefault(i => Handle(i) == handle); }
 
         private static XElement ToXml(string cimClass, CimInstance i) { return new XElement("Instance", new XAttribute("Class", cimClass), i.SelectMany(p => p.Value.Select(v => new XElement("Property", new XAttribute("Name", p.Key), v)))); }
         private static CimInstance FromXml(XElement e) { CimInstance i = new CimInstance(); foreach (XElement p in e.Elements("Property")) { string n = (string)p.Attribute("Name"); if (!i.ContainsKey(n)) i[n] = new List<string>(); i[n].Add(p.Value); } return i; }
@@ -42,6 +48,8 @@ namespace AmtDeviceStandIn
             string cimClass = (string)request.Attribute("Class");
             lock (this)
             {
+                Action<CimInstance> update;
+                if (cimClass != null && refresh.TryGetValue(cimClass, out update)) foreach (CimInstance i in Instances(cimClass)) update(i);
                 switch (request.Name.LocalName)
                 {
                     case "Get":

@@ -48,6 +48,8 @@ namespace Intel.Manageability.Cim
         protected bool Exist(string name) { return properties.ContainsKey(name); }
         protected string GetString(string name) { return Exist(name) ? properties[name][0] : null; }
         protected string[] GetStrings(string name) { return Exist(name) ? properties[name].ToArray() : new string[0]; }
+        protected byte GetByte(string name) { return Exist(name) ? byte.Parse(GetString(name)) : (byte)0; }
+        protected bool GetBool(string name) { return GetString(name) == "true"; }
         protected void Set(string name, object value) { properties[name] = new List<string> { Text(value) }; }
         internal static string Text(object value) { return (value is bool) ? ((bool)value ? "true" : "false") : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); }
         protected void Remove(string name) { properties.Remove(name); }
