@@ -124,5 +124,24 @@ namespace AMTInfoBrowser.Tests
             Assert.Equal(AmtCallStatus.SUCCESS, computer.Events.RemoveEventFilter(added));
             Assert.Empty(computer.Events.GetEventFilters());
         }
+    
+        [Theory]
+        [InlineData("8.1.20")]
+        [InlineData("2.6.0")]
+        public void TheRedirectionListenerIsSwitchedOffAndOn(string version)
+        {
+            device.Stop();
+            Start(version);
+            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            AmtRedirectEvent session = computer.Redirection.GetIderSessionLog().Single();
+            Assert.Equal(new IPEndPoint(IPAddress.Loopback, 50123), session.ConsoleAddress);
+            Assert.InRange(DateTime.Now.Subtract(session.TimeStamp).TotalMinutes, 59, 61);
+
+            Assert.True(computer.Redirection.GetRedirectionListenerState());
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.Redirection.SetRedirectionListenerState(false));
+            Assert.False(computer.Redirection.GetRedirectionListenerState());
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.Redirection.SetRedirectionListenerState(true));
+            Assert.True(computer.Redirection.GetRedirectionListenerState());
+        }
     }
 }

@@ -58,6 +58,7 @@ namespace ManageabilityStack
         // The parts, made on connect.
         public AmtRemoteControl Remote { get; private set; }
         public AmtEventManager Events { get; private set; }
+        public AmtRedirect Redirection { get; private set; }
 
         // True where the firmware is reached in a mode that lacks sensors, alerts and subscriptions.
         public bool LimitedFeatures { get; set; }
@@ -115,10 +116,12 @@ namespace ManageabilityStack
             WsMan = (WsManSupport && AmtRev >= 3) ? new AmtWsMan(new WsManClient(new Uri(WebURL + "wsman"), Credentials)) : null;
             Remote = new AmtRemoteControl(Service(new RemoteControlService()), this);
             Events = new AmtEventManager(Service(new EventManagerService()), this, false);
+            Redirection = new AmtRedirect(Service(new IAMT.RedirectionService()), this);
             SetState(AmtSystemObjState.Connected);
             if (AutoFetchCache)
             {
                 Events.FetchCache();
+                Redirection.FetchCache();
                 if (OnFetchCompleted != null) OnFetchCompleted(this);
             }
         }
@@ -128,6 +131,7 @@ namespace ManageabilityStack
             WsMan = null;
             Remote = null;
             if (Events != null) { Events.Dispose(); Events = null; }
+            if (Redirection != null) { Redirection.Dispose(); Redirection = null; }
             SetState(AmtSystemObjState.Disconnected);
         }
 

@@ -34,6 +34,7 @@ namespace AmtDeviceStandIn
             AddService(typeof(ManageabilityStack.GeneralInfoService), new GeneralInfoHandler(this));
             AddService(typeof(ManageabilityStack.RemoteControlService), new RemoteControlHandler(this));
             AddService(typeof(ManageabilityStack.EventManagerService), Events = new EventManagerHandler(WsMan));
+            AddService(typeof(IAMT.RedirectionService), new RedirectionHandler(WsMan));
             WsMan.Add("AMT_BootCapabilities").Set("ForceDiagnosticBoot", true);
         }
 
@@ -51,7 +52,7 @@ namespace AmtDeviceStandIn
                 {
                     HttpListenerContext context;
                     try { context = listener.GetContext(); } catch (Exception) { return; }
-                    ThreadPool.QueueUserWorkItem(delegate { Serve(context); });
+                    new Thread(delegate () { Serve(context); }) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
         }
