@@ -1,7 +1,6 @@
 using System;
-using System.IO;
-using System.Net;
 using System.Text;
+using MeshServerStandIn;
 
 namespace AMTInfoBrowser.Tests
 {
@@ -9,22 +8,17 @@ namespace AMTInfoBrowser.Tests
     static class MeshBlockWriter
     {
         // A record [u16 type|u16 4+n|n bytes]; the store's data records have the same form.
-        public static byte[] Record(int type, params byte[][] parts)
-        {
-            MemoryStream ms = new MemoryStream();
-            foreach (byte[] p in parts) ms.Write(p, 0, p.Length);
-            return Concat(U16(type), U16(4 + (int)ms.Length), ms.ToArray());
-        }
+        public static byte[] Record(int type, params byte[][] parts) { return new BlockWriter().Record(type, new BlockWriter().Bytes(Concat(parts))).ToArray(); }
 
-        public static byte[] U16(int v) { return BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short)v)); }
-        public static byte[] U32(uint v) { return BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)v)); }
-        public static byte[] Str(string s) { byte[] b = Encoding.UTF8.GetBytes(s); return Concat(U16(b.Length), b); }
+        public static byte[] U16(int v) { return new BlockWriter().UInt16(v).ToArray(); }
+        public static byte[] U32(uint v) { return new BlockWriter().UInt32(v).ToArray(); }
+        public static byte[] Str(string s) { return new BlockWriter().String(s).ToArray(); }
 
         public static byte[] Concat(params byte[][] parts)
         {
-            MemoryStream ms = new MemoryStream();
-            foreach (byte[] p in parts) ms.Write(p, 0, p.Length);
-            return ms.ToArray();
+            BlockWriter w = new BlockWriter();
+            foreach (byte[] p in parts) w.Bytes(p);
+            return w.ToArray();
         }
 
         public static byte[] Id(byte fill) { byte[] id = new byte[32]; for (int i = 0; i < 32; i++) id[i] = fill; return id; }

@@ -57,7 +57,7 @@ namespace AmtDeviceStandIn
 
         // The firmware's clock: seconds since 1970 UTC.
         static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        private static uint Clock(DateTime t) { return (uint)t.ToUniversalTime().Subtract(Epoch).TotalSeconds; }
+        internal static uint Clock(DateTime t) { return (uint)t.ToUniversalTime().Subtract(Epoch).TotalSeconds; }
 
         public uint ClearEventLog() { lock (wsman) Log.Clear(); return 0; }
         public uint FreezeEventLog(bool NewState) { frozen = NewState; return 0; }

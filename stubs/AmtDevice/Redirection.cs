@@ -27,8 +27,8 @@ namespace AmtDeviceStandIn
             {
                 string[] p = e.Split(new string[] { ", " }, StringSplitOptions.None);
                 IPEndPoint ep = new IPEndPoint(IPAddress.Parse(p[2].Split(':')[0]), int.Parse(p[2].Split(':')[1]));
-                DateTime t = DateTime.ParseExact(p[0] + ", " + p[1], "MM/dd/yyyy, HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal).ToUniversalTime();
-                return new IderSessionLogEntryType { ConsoleAddress = BitConverter.ToUInt32(ep.Address.GetAddressBytes(), 0), Port = (ushort)ep.Port, TimeStamp = (uint)t.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds };
+                DateTime t = DateTime.ParseExact(p[0] + ", " + p[1], "MM/dd/yyyy, HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal);
+                return new IderSessionLogEntryType { ConsoleAddress = BitConverter.ToUInt32(ep.Address.GetAddressBytes(), 0), Port = (ushort)ep.Port, TimeStamp = EventManagerHandler.Clock(t) };
             }).ToArray();
             return 0;
         }
