@@ -18,6 +18,13 @@ namespace AMTInfoBrowser.Tests
 
         public AmtSystemTests() { Start("8.1.20"); }
 
+        AmtSystem Restart(string version)
+        {
+            device.Stop();
+            Start(version);
+            return Connect("P@ssw0rd", new List<AmtSystemObjState>());
+        }
+
         void Start(string version)
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
@@ -55,7 +62,7 @@ namespace AMTInfoBrowser.Tests
             device.Stop();
             Start("2.6.0");
             computer = Connect("P@ssw0rd", states);
-            Assert.Equal(new object[] { AmtSystemObjState.Connected, 2u, 6u, null }, new object[] { computer.State, computer.AmtRev, computer.AmtRevMin, computer.WsMan });
+            Assert.Equal(new object[] { AmtSystemObjState.Connected, 2u, 6u, null, null }, new object[] { computer.State, computer.AmtRev, computer.AmtRevMin, computer.WsMan, computer.Assets });
         }
 
         [Fact]
@@ -93,9 +100,7 @@ namespace AMTInfoBrowser.Tests
         [InlineData("2.6.0", "BIOS")]
         public void TheEventLogIsReadAndCleared(string version, string first)
         {
-            device.Stop();
-            Start(version);
-            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            AmtSystem computer = Restart(version);
             AmtEvent[] log = computer.Events.GetEventLog();
             Assert.Equal(3, log.Length);
             Assert.Equal(first, log[0].EntityTypeStr);
@@ -112,9 +117,7 @@ namespace AMTInfoBrowser.Tests
         [InlineData("2.6.0")]
         public void AnEventFilterIsAddedAndRemoved(string version)
         {
-            device.Stop();
-            Start(version);
-            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            AmtSystem computer = Restart(version);
             Assert.Empty(computer.Events.GetEventFilters());
             EventFilterType filter = new EventFilterType { AlertSubscriptionPolicyID = 5, Entity = 0x17, EventSensorType = 0x05, EventType = 0x6F, EventOffset = 0x0F, FilterAction = 0x81, FilterConfiguration = 0x80 };
             Assert.Equal(AmtCallStatus.SUCCESS, computer.Events.AddEventFilter(filter));
@@ -130,9 +133,7 @@ namespace AMTInfoBrowser.Tests
         [InlineData("2.6.0")]
         public void TheRedirectionListenerIsSwitchedOffAndOn(string version)
         {
-            device.Stop();
-            Start(version);
-            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            AmtSystem computer = Restart(version);
             AmtRedirectEvent session = computer.Redirection.GetIderSessionLog().Single();
             Assert.Equal(new IPEndPoint(IPAddress.Loopback, 50123), session.ConsoleAddress);
             Assert.InRange(DateTime.Now.Subtract(session.TimeStamp).TotalMinutes, 59, 61);
@@ -142,6 +143,113 @@ namespace AMTInfoBrowser.Tests
             Assert.False(computer.Redirection.GetRedirectionListenerState());
             Assert.Equal(AmtCallStatus.SUCCESS, computer.Redirection.SetRedirectionListenerState(true));
             Assert.True(computer.Redirection.GetRedirectionListenerState());
+        }
+
+        [Fact]
+        public void TheUserAccountsAreReadAndReset()
+        {
+            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            AmtSecurityAdmin.AmtUserAcl[] users;
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.SecurityAdmin.GetUserAclEntries(out users));
+            Assert.Equal("operator", users.Single().Username);
+            Assert.True(computer.SecurityAdmin.IsCached());
+
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.SecurityAdmin.ResetUserAclEntries(new[] { new AmtSecurityAdmin.AmtUserAcl("helpdesk", "H3lpdesk!", new uint[] { 3 }), new AmtSecurityAdmin.AmtUserAcl("auditor", "Aud1tor!", new uint[] { 5, 7 }) }));
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.SecurityAdmin.GetUserAclEntries(out users));
+            Assert.Equal(new[] { "helpdesk", "auditor" }, users.Select(u => u.Username));
+            Assert.Equal(new uint[] { 5, 7 }, users[1].Realms);
+            Assert.Equal("Aud1tor!", device.Security.Users.Values.Single(u => u.Name == "auditor").Password);
+        }
+
+        [Fact]
+        public void TheInventoryReadEqualsTheDevices()
+        {
+            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            Func<string, string, string> on = (cimClass, name) => device.WsMan.Instances(cimClass)[0][name, 0];
+            Assert.False(computer.Assets.IsCached());
+            Assert.Equal(on("CIM_BIOSElement", "Version"), computer.Assets.GetBios().Version);
+            Assert.True(computer.Assets.IsCached());
+            AmtHardwareComputerSystem system = computer.Assets.GetComputerSystem();
+            Assert.Equal(new[] { on("CIM_Chassis", "Manufacturer"), on("CIM_Chassis", "Model"), on("CIM_Chassis", "Version"), on("CIM_Chassis", "SerialNumber"), on("CIM_ComputerSystemPackage", "PlatformGUID") },
+                new[] { system.Manufacturer, system.Product, system.Version, system.SerialNumber, system.UUID.ToString() });
+            AmtHardwareBaseBoard board = computer.Assets.GetBaseBoard();
+            Assert.Equal(new[] { on("CIM_Card", "Manufacturer"), on("CIM_Card", "Model"), on("CIM_Card", "Version"), on("CIM_Card", "SerialNumber") }, new[] { board.Manufacturer, board.Product, board.Version, board.SerialNumber });
+            Assert.Equal(on("CIM_Processor", "Version"), computer.Assets.GetProcessors().Single().Version);
+            Assert.Equal(new[] { "DDR3 4194304 1600", "DDR3 4194304 1600", "Unknown 0 0" }, computer.Assets.GetMemoryModules().Select(m => m.Type + " " + m.Size + " " + m.Speed));
+            AmtHardwareMediaDevice disk = computer.Assets.GetMediaDevices().Single();
+            Assert.Equal(new object[] { 500107862016UL, on("CIM_MediaAccessDevice", "ElementName") }, new object[] { disk.MaxMediaSize, disk.ModelNumber });
+        }
+
+        // 8.1 goes through WS-Management; 2.6 reads the legacy parameters and writes the interface;
+        // 2.0 writes the legacy parameters with the domain name.
+        [Theory]
+        [InlineData("8.1.20")]
+        [InlineData("2.6.0")]
+        [InlineData("2.0.0")]
+        public void AStaticAddressIsSetAndReadBack(string version)
+        {
+            AmtSystem computer = Restart(version);
+            InterfaceDescriptorGetType settings = computer.Network.Wired.GetInterfaceSettings();
+            Assert.Equal(new object[] { false, 0xC0A80A14u, 0xFFFFFF00u }, new object[] { settings.DhcpEnabled, settings.IPv4Parameters.LocalAddress, settings.IPv4Parameters.SubnetMask });
+
+            IPv4ParametersType address = new IPv4ParametersType { LocalAddress = 0xC0A80A2A, SubnetMask = 0xFFFFFF00, DefaultGatewayAddress = 0xC0A80A01, PrimaryDnsAddress = 0xC0A80A01 };
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.Network.Wired.SetInterfaceSettings(new InterfaceDescriptorSetType { IPv4Parameters = address }));
+            settings = computer.Network.Wired.GetInterfaceSettings();
+            Assert.Equal(new object[] { false, 0xC0A80A2Au, 0u }, new object[] { settings.DhcpEnabled, settings.IPv4Parameters.LocalAddress, settings.IPv4Parameters.SecondaryDnsAddress });
+            AmtNetworkAdmin.DhcpMode mode;
+            StaticIPv4ParametersType parameters;
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.Network.GetTcpIpParameters(out mode, out parameters));
+            Assert.Equal(new object[] { AmtNetworkAdmin.DhcpMode.DhcpModeDisabled, 0xC0A80A2Au, "lab.example" }, new object[] { mode, parameters.LocalAddress, parameters.DomainName });
+        }
+
+        [Fact]
+        public void UserConsentTakesTheCodeShownOnTheComputer()
+        {
+            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            Assert.Equal(AmtUserConsent.OptInRequiredValues.KVM, computer.UserConsent.OptInRequired);
+            Assert.Equal(AmtUserConsent.OptInStates.NotStarted, computer.UserConsent.OptInState);
+            Assert.True(computer.UserConsent.StartOptIn());
+            Assert.Equal(AmtUserConsent.OptInStates.Displayed, computer.UserConsent.OptInState);
+            uint code = uint.Parse(device.UserConsent.Code);
+            Assert.False(computer.UserConsent.SendUserCode(code + 1));
+            Assert.True(computer.UserConsent.SendUserCode(code));
+            Assert.Equal(AmtUserConsent.OptInStates.Received, computer.UserConsent.OptInState);
+        }
+
+        // 8.1 goes through WS-Management, 4.0 through SOAP.
+        [Theory]
+        [InlineData("8.1.20")]
+        [InlineData("4.0.0")]
+        public void ARemoteAccessServerIsAddedListedAndRemoved(string version)
+        {
+            AmtSystem computer = Restart(version);
+            AmtRemoteAccessAdmin.AmtRemoteAccessServer[] servers;
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.GetRemoteServers(out servers));
+            Assert.Empty(servers);
+            uint certificate = WsManService.Handle(device.WsMan.Instances("AMT_PublicKeyCertificate")[0]);
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.AddRemoteServer(new AmtRemoteAccessAdmin.AmtRemoteAccessServer(0, "mps.lab.example", 4433, "mpsuser", "Mp$ecret1")));
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.AddRemoteServer(new AmtRemoteAccessAdmin.AmtRemoteAccessServer(0, IPAddress.Parse("fd00::10"), "mps2.lab.example", 4434, certificate)));
+
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.GetRemoteServers(out servers));
+            Assert.Equal(new object[] { "mps.lab.example", (ushort)4433, "mpsuser", "Mp$ecret1" }, new object[] { servers[0].ServerName, servers[0].Port, servers[0].Username, servers[0].Password });
+            Assert.Equal(new object[] { IPAddress.Parse("fd00::10"), "mps2.lab.example", certificate, null }, new object[] { servers[1].ServerAddress, servers[1].ServerCommonName, servers[1].MutualAuthCertHandle, servers[1].Username });
+            Assert.Equal("4", device.WsMan.Instances("AMT_ManagementPresenceRemoteSAP")[1]["InfoFormat", 0]);    // an IPv6 address
+
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.RemoveRemoteServer(servers[0]));
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.GetRemoteServers(out servers));
+            Assert.Equal("mps2.lab.example", servers.Single().ServerCommonName);
+        }
+
+        [Fact]
+        public void AUserInitiatedSwitchIsReadAgainAfterAChange()
+        {
+            AmtSystem computer = Connect("P@ssw0rd", new List<AmtSystemObjState>());
+            bool enabled;
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.EnableUserInitiatedInterface(1, false));
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.GetUserInitiatedInterfaceConfiguration(1, out enabled));
+            Assert.False(enabled);
+            Assert.Equal("32769", device.WsMan.Instances("AMT_UserInitiatedConnectionService")[0]["EnabledState", 0]);
+            Assert.Equal(AmtCallStatus.NOT_PERMITTED, computer.RemoteAccess.GetUserInitiatedInterfaceConfiguration(2, out enabled));
         }
     }
 }

@@ -31,6 +31,7 @@ namespace ManageabilityStack {
 
         public void ClearCache() {
             GetInterfaceSettingsCache = null;
+            Get8021XWiredProfileCache = null;
         }
 
         /// <summary>
@@ -306,9 +307,8 @@ namespace ManageabilityStack {
 
             AmtCallStatus ret = (AmtCallStatus)service.Get8021XWiredProfile(handle, out xprofile);
 
-            // A successful read clears the cache rather than filling it, so only a successful
-            // Set8021XWiredProfile makes later reads come from the cache.
-            if (ret == AmtCallStatus.SUCCESS) Get8021XWiredProfileCache = null;
+            // A successful read fills the cache, as a successful Set8021XWiredProfile does.
+            if (ret == AmtCallStatus.SUCCESS) Get8021XWiredProfileCache = xprofile;
             return ret;
         }
 

@@ -119,7 +119,7 @@ namespace ManageabilityStack
 						IpAddressType a = new IpAddressType();
 						a.Ip = new NodeAddressType();
 						a.Ip.Item = ServerAddress.ToString();
-						a.Ip.ItemElementName = EventItemChoiceType.IPv4Address;
+						a.Ip.ItemElementName = (ServerAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6) ? EventItemChoiceType.IPv6Address : EventItemChoiceType.IPv4Address;
 						a.CN = ServerCommonName;
 						MpsAddressType addr = new MpsAddressType();
 						addr.Item = a;
@@ -765,8 +765,8 @@ namespace ManageabilityStack
 					Intel.Manageability.Cim.Typed.AMT_UserInitiatedConnectionService obj = new Intel.Manageability.Cim.Typed.AMT_UserInitiatedConnectionService(system.WsMan.Client); 
 					AmtCallStatus status = (AmtCallStatus)obj.RequestStateChange(distance, null, out output);
 					if (status != AmtCallStatus.SUCCESS) return status;
-					// The WS-Management path updates only this set flag, not the cached values.
-					UserInitiatedInterfaceConfigurationCacheSet = new bool[] { false, true }; 
+					// Both switches are read again on the next Get.
+					UserInitiatedInterfaceConfigurationCacheSet = new bool[] { false, false }; 
 					return status;
 				}
 				catch (System.Exception e) { if (system != null && system.WsMan != null) system.WsMan.WsmanException(e); return AmtCallStatus.FAILED_WEB_CALL; }
@@ -786,8 +786,8 @@ namespace ManageabilityStack
 
 		public AmtCallStatus GetUserInitiatedInterfaceConfiguration(uint source, out bool enabled)
 		{
-			// source is not range-checked before indexing, so a value of 2 or more throws here
-			// before reaching the MEI check below.
+			// Only sources 0 and 1 exist.
+			if (source >= 2) { enabled = false; return AmtCallStatus.NOT_PERMITTED; }
 			if (UserInitiatedInterfaceConfigurationCacheSet[source]) { enabled = UserInitiatedInterfaceConfigurationCache[source]; return AmtCallStatus.SUCCESS; }
 			if (system.LimitedFeatures) { enabled = true; return AmtCallStatus.SUCCESS; }
 			

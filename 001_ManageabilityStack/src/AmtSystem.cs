@@ -55,10 +55,19 @@ namespace ManageabilityStack
         // The WS-Management service, for firmware of version 3.0 and later; null otherwise.
         public AmtWsMan WsMan { get; private set; }
 
-        // The parts, made on connect.
+        // A mobile platform (battery power, wireless interface); desktop unless set.
+        public bool IsMobile { get; set; }
+
+        // The parts, made on connect. Assets needs WS-Management and is null without it.
+        public AmtGeneralInfo Info { get; private set; }
         public AmtRemoteControl Remote { get; private set; }
         public AmtEventManager Events { get; private set; }
         public AmtRedirect Redirection { get; private set; }
+        public AmtSecurityAdmin SecurityAdmin { get; private set; }
+        public AmtAssets Assets { get; private set; }
+        public AmtNetworkAdmin Network { get; private set; }
+        public AmtUserConsent UserConsent { get; private set; }
+        public AmtRemoteAccessAdmin RemoteAccess { get; private set; }
 
         // True where the firmware is reached in a mode that lacks sensors, alerts and subscriptions.
         public bool LimitedFeatures { get; set; }
@@ -79,7 +88,8 @@ namespace ManageabilityStack
 
         public NetworkCredential Credentials { get { return new NetworkCredential(Username, Password); } }
 
-        private T Service<T>(T service) where T : System.Web.Services.Protocols.SoapHttpClientProtocol
+        // Points a SOAP service of the firmware's at this computer.
+        internal T Service<T>(T service) where T : System.Web.Services.Protocols.SoapHttpClientProtocol
         {
             service.Url = WebURL + typeof(T).Name;
             service.Credentials = Credentials;
@@ -104,10 +114,7 @@ namespace ManageabilityStack
         private void ConnectEx()
         {
             string version;
-            try
-            {
-                if (Service(new GeneralInfoService()).GetCoreVersion(out version) != (uint)AmtCallStatus.SUCCESS) throw new WebException("The firmware gave no version");
-            }
+            try { version = (Info = new AmtGeneralInfo(Service(new GeneralInfoService()))).GetCoreVersion(); }
             catch (Exception) { SetState(AmtSystemObjState.Error); return; }
             string[] v = version.Split('.');
             AmtRev = uint.Parse(v[0]);
@@ -117,11 +124,18 @@ namespace ManageabilityStack
             Remote = new AmtRemoteControl(Service(new RemoteControlService()), this);
             Events = new AmtEventManager(Service(new EventManagerService()), this, false);
             Redirection = new AmtRedirect(Service(new IAMT.RedirectionService()), this);
+            SecurityAdmin = new AmtSecurityAdmin(Service(new SecurityAdministrationService()), this);
+            Assets = (WsMan != null) ? new AmtAssets(this) : null;
+            Network = new AmtNetworkAdmin(this, new NetworkAdministrationService());
+            UserConsent = new AmtUserConsent(this);
+            RemoteAccess = new AmtRemoteAccessAdmin(this, Service(new RemoteAccessAdminService()));
             SetState(AmtSystemObjState.Connected);
             if (AutoFetchCache)
             {
                 Events.FetchCache();
                 Redirection.FetchCache();
+                SecurityAdmin.FetchCache();
+                if (Assets != null) Assets.FetchCache();
                 if (OnFetchCompleted != null) OnFetchCompleted(this);
             }
         }
@@ -132,6 +146,11 @@ namespace ManageabilityStack
             Remote = null;
             if (Events != null) { Events.Dispose(); Events = null; }
             if (Redirection != null) { Redirection.Dispose(); Redirection = null; }
+            if (RemoteAccess != null) { RemoteAccess.Dispose(); RemoteAccess = null; }
+            SecurityAdmin = null;
+            Assets = null;
+            Network = null;
+            UserConsent = null;
             SetState(AmtSystemObjState.Disconnected);
         }
 
@@ -158,6 +177,26 @@ namespace ManageabilityStack
     }
 
     /// <summary>
+    /// The firmware's general information.
+    /// </summary>
+    public class AmtGeneralInfo
+    {
+        private GeneralInfoService service;
+        private string coreVersion;
+
+        public AmtGeneralInfo(GeneralInfoService service) { this.service = service; }
+
+        // The firmware's version, such as "8.1.20", read once.
+        public string GetCoreVersion()
+        {
+            string version;
+            if (coreVersion == null && service.GetCoreVersion(out version) == (uint)AmtCallStatus.SUCCESS) coreVersion = version;
+            if (coreVersion == null) throw new WebException("The firmware gave no version");
+            return coreVersion;
+        }
+    }
+
+    /// <summary>
     /// The firmware's WS-Management service: its client, and the report of a failed call.
     /// </summary>
     public class AmtWsMan
@@ -173,6 +212,10 @@ namespace ManageabilityStack
     public enum AmtCallStatus : uint
     {
         SUCCESS = 0,
+        // The call is not allowed in this mode or on this version, or the firmware lacks it
+        // (also given by the stack without calling).
+        NOT_PERMITTED = 0x10,
+        UNSUPPORTED = 0x11,
         // A call that did not reach the firmware or was refused by it.
         FAILED_WEB_CALL = 0xFFFFFFFF,
         // A call that was not made.

@@ -13,6 +13,9 @@ namespace ManageabilityStack
         public static DateTime ClockToDate(uint clock) { return Epoch.AddSeconds(clock).ToLocalTime(); }
         public static uint DateToClock(DateTime date) { return (uint)date.ToUniversalTime().Subtract(Epoch).TotalSeconds; }
 
+        // True in a 64-bit process, which loads 64-bit native libraries only.
+        public static bool is64Bit() { return IntPtr.Size == 8; }
+
         static char[] hexlookup = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F' };
 
         // Uppercase, no separators.

@@ -21,6 +21,8 @@ namespace AmtDeviceStandIn
         public string User, Password, Version;
         public WsManService WsMan = new WsManService();
         public EventManagerHandler Events;
+        public SecurityAdminHandler Security = new SecurityAdminHandler();
+        public UserConsentHandler UserConsent;
         // System power state: 0 on (S0), 1 to 4 sleeping (S1 to S4), 5 off (S5).
         public byte PowerState = 0;
         // The boot options of the last remote control command: special command, its parameter, boot options.
@@ -35,6 +37,11 @@ namespace AmtDeviceStandIn
             AddService(typeof(ManageabilityStack.RemoteControlService), new RemoteControlHandler(this));
             AddService(typeof(ManageabilityStack.EventManagerService), Events = new EventManagerHandler(WsMan));
             AddService(typeof(IAMT.RedirectionService), new RedirectionHandler(WsMan));
+            AddService(typeof(ManageabilityStack.SecurityAdministrationService), Security);
+            AddService(typeof(ManageabilityStack.NetworkAdministrationService), new NetworkHandler(WsMan));
+            AddService(typeof(ManageabilityStack.RemoteAccessAdminService), new RemoteAccessHandler(WsMan));
+            UserConsent = new UserConsentHandler(WsMan);
+            Inventory.Add(WsMan);
             WsMan.Add("AMT_BootCapabilities").Set("ForceDiagnosticBoot", true);
         }
 

@@ -33,7 +33,9 @@ namespace AmtDeviceStandIn
 
         private static XElement ToXml(string cimClass, CimInstance i) { return new XElement("Instance", new XAttribute("Class", cimClass), i.SelectMany(p => p.Value.Select(v => new XElement("Property", new XAttribute("Name", p.Key), v)))); }
         private static CimInstance FromXml(XElement e) { CimInstance i = new CimInstance(); foreach (XElement p in e.Elements("Property")) { string n = (string)p.Attribute("Name"); if (!i.ContainsKey(n)) i[n] = new List<string>(); i[n].Add(p.Value); } return i; }
-        private static XElement Reference(string cimClass, CimInstance i) { return new XElement("Reference", new XAttribute("Class", cimClass), new XElement("Selector", new XAttribute("Name", "InstanceID"), i["InstanceID", 0])); }
+        public static XElement Reference(string cimClass, CimInstance i) { return new XElement("Reference", new XAttribute("Class", cimClass), new XElement("Selector", new XAttribute("Name", "InstanceID"), i["InstanceID", 0])); }
+        // A reference as a property holds it: its XML.
+        public static string ReferenceText(string cimClass, CimInstance i) { return Reference(cimClass, i).ToString(SaveOptions.DisableFormatting); }
 
         // The instance a request names by its reference, else the class's first.
         private CimInstance Find(string cimClass, XElement request)
@@ -80,6 +82,9 @@ namespace AmtDeviceStandIn
                             CimInstance i = Find((string)r.Attribute("Class"), r);
                             if (i == null) throw new KeyNotFoundException(cimClass);
                             Instances((string)r.Attribute("Class")).Remove(i);
+                            // The associations that point at it go with it.
+                            string pointer = ">" + i["InstanceID", 0] + "</Selector>";
+                            foreach (List<CimInstance> l in classes.Values) l.RemoveAll(x => x.Values.Any(v => v.Any(t => t.StartsWith("<Reference") && t.Contains(pointer))));
                             return new XElement("Deleted");
                         }
                     case "Invoke":

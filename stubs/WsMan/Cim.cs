@@ -19,6 +19,11 @@ namespace Intel.Manageability.Cim
 
         public XElement ToXml() { return new XElement("Reference", new XAttribute("Class", Class), Selectors.Select(p => new XElement("Selector", new XAttribute("Name", p.Key), p.Value))); }
 
+        // The address of the class, by which callers tell what a reference points at.
+        public class ReferenceParameters { public string ResourceURI; }
+        public ReferenceParameters referenceParameters { get { return new ReferenceParameters { ResourceURI = "urn:amt-device:cim/" + Class }; } }
+        public Type GetReferenceType() { return typeof(CimReference).Assembly.GetType("Intel.Manageability.Cim.Typed." + Class); }
+
         public static CimReference FromXml(XElement e)
         {
             CimReference r = new CimReference { Class = (string)e.Attribute("Class") };
@@ -50,8 +55,18 @@ namespace Intel.Manageability.Cim
         protected string[] GetStrings(string name) { return Exist(name) ? properties[name].ToArray() : new string[0]; }
         protected byte GetByte(string name) { return Exist(name) ? byte.Parse(GetString(name)) : (byte)0; }
         protected bool GetBool(string name) { return GetString(name) == "true"; }
+        protected T Get<T>(string name) { return Exist(name) ? (T)Convert.ChangeType(GetString(name), typeof(T), System.Globalization.CultureInfo.InvariantCulture) : default(T); }
+        protected byte[] GetBytes(string name) { return Exist(name) ? Convert.FromBase64String(GetString(name)) : null; }
+        // A reference property holds the reference's XML.
+        protected CimReference GetReference(string name) { return Exist(name) ? CimReference.FromXml(XElement.Parse(GetString(name))) : null; }
         protected void Set(string name, object value) { properties[name] = new List<string> { Text(value) }; }
-        internal static string Text(object value) { return (value is bool) ? ((bool)value ? "true" : "false") : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); }
+        internal static string Text(object value)
+        {
+            if (value is bool) return (bool)value ? "true" : "false";
+            if (value is byte[]) return Convert.ToBase64String((byte[])value);
+            if (value is CimReference) return ((CimReference)value).ToXml().ToString(SaveOptions.DisableFormatting);
+            return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+        }
         protected void Remove(string name) { properties.Remove(name); }
 
         public CimReference Reference { get { CimReference r = new CimReference { Class = ClassName }; if (Exist("InstanceID")) r.Selectors["InstanceID"] = GetString("InstanceID"); return r; } }
@@ -68,11 +83,12 @@ namespace Intel.Manageability.Cim
             return list;
         }
 
-        // Calls a method of the class; the output properties come back by name.
+        // Calls a method of the class with name and value pairs (an array value repeats its
+        // property); the output properties come back by name.
         protected uint Invoke(string method, Dictionary<string, List<string>> outputs, params object[] inputs)
         {
             XElement call = new XElement("Invoke", new XAttribute("Class", ClassName), new XAttribute("Method", method));
-            for (int i = 0; i + 1 < inputs.Length; i += 2) if (inputs[i + 1] != null) call.Add(new XElement("Property", new XAttribute("Name", inputs[i]), Text(inputs[i + 1])));
+            for (int i = 0; i + 1 < inputs.Length; i += 2) if (inputs[i + 1] != null) foreach (object v in (inputs[i + 1] as object[]) ?? new[] { inputs[i + 1] }) call.Add(new XElement("Property", new XAttribute("Name", inputs[i]), Text(v)));
             XElement result = client.Call(call);
             if (outputs != null) foreach (XElement p in result.Elements("Property")) { string n = (string)p.Attribute("Name"); if (!outputs.ContainsKey(n)) outputs[n] = new List<string>(); outputs[n].Add(p.Value); }
             return (uint)result.Attribute("ReturnValue");

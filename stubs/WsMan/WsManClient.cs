@@ -6,7 +6,8 @@
 //   <Invoke Class=C Method=M><Property/>...</Invoke> -> <Result ReturnValue=n><Property/>...</Result>
 //   <Delete><Reference/></Delete>
 // An instance is <Instance Class=C><Property Name=P>value</Property>...</Instance>; an array
-// property repeats its element. A refused call is an HTTP error.
+// property repeats its element. A refused call is an HTTP error; a call that the device could not
+// carry out (HTTP 500) is thrown as a WSManException.
 using System;
 using System.IO;
 using System.Net;
@@ -31,8 +32,15 @@ namespace Intel.Manageability.WSManagement
             web.ContentType = "application/xml; charset=utf-8";
             byte[] body = Encoding.UTF8.GetBytes(request.ToString());
             using (Stream s = web.GetRequestStream()) s.Write(body, 0, body.Length);
-            using (WebResponse response = web.GetResponse())
-            using (Stream s = response.GetResponseStream()) return XElement.Load(s);
+            try
+            {
+                using (WebResponse response = web.GetResponse())
+                using (Stream s = response.GetResponseStream()) return XElement.Load(s);
+            }
+            catch (WebException e) when (e.Response is HttpWebResponse && ((HttpWebResponse)e.Response).StatusCode == HttpStatusCode.InternalServerError)
+            {
+                throw new Exceptions.WSManException(new Exceptions.Fault("s:Receiver", "InternalError", ((HttpWebResponse)e.Response).StatusDescription, request.Name.LocalName + " " + (string)request.Attribute("Class")), e);
+            }
         }
 
         public void Delete(CimReference reference) { Call(new XElement("Delete", reference.ToXml())); }

@@ -64,6 +64,11 @@ namespace ManageabilityStack.Properties
             get { return ResourceManager.GetString("EventManager_ALTEVT", resourceCulture); }
         }
 
+        internal static string WiredInterface
+        {
+            get { return ResourceManager.GetString("WiredInterface", resourceCulture); }
+        }
+
         internal static string EventManager_LOGALTEVT
         {
             get { return ResourceManager.GetString("EventManager_LOGALTEVT", resourceCulture); }
