@@ -50,7 +50,7 @@ namespace AmtDeviceStandIn
         {
             lock (wsman)
             {
-                if (user == null && (certificate == null || wsman.Instances(Certificate).All(c => !certificate.Contains(">" + c["InstanceID", 0] + "<")))) return null;
+                if (user == null && (certificate == null || !wsman.Instances(Certificate).Contains(wsman.Resolve(certificate)))) return null;
                 CimInstance server = wsman.Add(Server).Set("AccessInfo", accessInfo).Set("InfoFormat", infoFormat).Set("Port", port);
                 server.Set("Name", server["InstanceID", 0]);
                 if (cn != null) server.Set("CN", cn);
@@ -63,8 +63,7 @@ namespace AmtDeviceStandIn
         private CimInstance Credentials(CimInstance server)
         {
             CimInstance context = wsman.Instances(Context).First(c => c["ElementProvidingContext", 0] == WsManService.ReferenceText(Server, server));
-            XElement r = XElement.Parse(context["ElementInContext", 0]);
-            return wsman.Instances((string)r.Attribute("Class")).First(i => i["InstanceID", 0] == r.Element("Selector").Value);
+            return wsman.Resolve(context["ElementInContext", 0]);
         }
 
         public uint EnumerateMpServers(out uint[] Handles) { lock (wsman) Handles = wsman.Instances(Server).Select(WsManService.Handle).ToArray(); return 0; }

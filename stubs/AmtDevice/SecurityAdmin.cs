@@ -20,9 +20,9 @@ namespace AmtDeviceStandIn
         public uint GetUserAclEntry(uint Handle, out string Username, out uint[] Realms)
         {
             UserAccount u;
-            lock (Users) if (!Users.TryGetValue(Handle, out u)) u = null;
-            Username = (u == null) ? null : u.Name;
-            Realms = (u == null) ? null : u.Realms;
+            lock (Users) Users.TryGetValue(Handle, out u);
+            Username = u?.Name;
+            Realms = u?.Realms;
             return (u == null) ? 1u : 0u;
         }
 

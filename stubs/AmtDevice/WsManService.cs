@@ -37,6 +37,9 @@ namespace AmtDeviceStandIn
         // A reference as a property holds it: its XML.
         public static string ReferenceText(string cimClass, CimInstance i) { return Reference(cimClass, i).ToString(SaveOptions.DisableFormatting); }
 
+        // The instance that a reference property names, or null.
+        public CimInstance Resolve(string reference) { XElement r = XElement.Parse(reference); return Find((string)r.Attribute("Class"), r); }
+
         // The instance a request names by its reference, else the class's first.
         private CimInstance Find(string cimClass, XElement request)
         {

@@ -53,7 +53,7 @@ namespace Intel.Manageability.Cim
         protected bool Exist(string name) { return properties.ContainsKey(name); }
         protected string GetString(string name) { return Exist(name) ? properties[name][0] : null; }
         protected string[] GetStrings(string name) { return Exist(name) ? properties[name].ToArray() : new string[0]; }
-        protected byte GetByte(string name) { return Exist(name) ? byte.Parse(GetString(name)) : (byte)0; }
+        protected byte GetByte(string name) { return Get<byte>(name); }
         protected bool GetBool(string name) { return GetString(name) == "true"; }
         protected T Get<T>(string name) { return Exist(name) ? (T)Convert.ChangeType(GetString(name), typeof(T), System.Globalization.CultureInfo.InvariantCulture) : default(T); }
         protected byte[] GetBytes(string name) { return Exist(name) ? Convert.FromBase64String(GetString(name)) : null; }
