@@ -37,7 +37,7 @@ namespace AmtDeviceStandIn
             {
                 CimInstance rule = wsman.Add("AMT_RemoteAccessPolicyRule").Set("Trigger", input["Trigger", 0]).Set("TunnelLifeTime", input["TunnelLifeTime", 0]);
                 if (input.ContainsKey("ExtendedData")) rule.Set("ExtendedData", input["ExtendedData", 0]);
-                foreach (string server in input["MpServer"] ?? new System.Collections.Generic.List<string>()) wsman.Add("AMT_RemoteAccessPolicyAppliesToMPS").Set("PolicySet", WsManService.ReferenceText("AMT_RemoteAccessPolicyRule", rule)).Set("ManagedElement", server);
+                foreach (string server in input.ContainsKey("MpServer") ? input["MpServer"] : new System.Collections.Generic.List<string>()) wsman.Add("AMT_RemoteAccessPolicyAppliesToMPS").Set("PolicySet", WsManService.ReferenceText("AMT_RemoteAccessPolicyRule", rule)).Set("ManagedElement", server);
                 output.Set("PolicyRule", WsManService.ReferenceText("AMT_RemoteAccessPolicyRule", rule));
                 return 0;
             });
