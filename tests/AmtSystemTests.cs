@@ -16,23 +16,22 @@ namespace AMTInfoBrowser.Tests
         AmtDevice device;
         int port;
 
-        public AmtSystemTests() { Start("8.1.20"); }
-
-        AmtSystem Restart(string version)
-        {
-            device.Stop();
-            Start(version);
-            return Connect("P@ssw0rd", new List<AmtSystemObjState>());
-        }
-
-        void Start(string version)
+        // The firmware stand-in is started once a test: under Mono, an HttpListener started right
+        // after another one closed now and then never answers. A test changes its version instead.
+        public AmtSystemTests()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            device = new AmtDevice("admin", "P@ssw0rd", version);
+            device = new AmtDevice("admin", "P@ssw0rd", "8.1.20");
             device.Start(port);
+        }
+
+        AmtSystem Connect(string version)
+        {
+            device.Version = version;
+            return Connect("P@ssw0rd", new List<AmtSystemObjState>());
         }
 
         public void Dispose() { device.Stop(); }
@@ -59,8 +58,7 @@ namespace AMTInfoBrowser.Tests
             Assert.Null(computer.WsMan);
 
             // Firmware older than 3.0 has no WS-Management service.
-            device.Stop();
-            Start("2.6.0");
+            device.Version = "2.6.0";
             computer = Connect("P@ssw0rd", states);
             Assert.Equal(new object[] { AmtSystemObjState.Connected, 2u, 6u, null, null }, new object[] { computer.State, computer.AmtRev, computer.AmtRevMin, computer.WsMan, computer.Assets });
         }
@@ -100,7 +98,7 @@ namespace AMTInfoBrowser.Tests
         [InlineData("2.6.0", "BIOS")]
         public void TheEventLogIsReadAndCleared(string version, string first)
         {
-            AmtSystem computer = Restart(version);
+            AmtSystem computer = Connect(version);
             AmtEvent[] log = computer.Events.GetEventLog();
             Assert.Equal(3, log.Length);
             Assert.Equal(first, log[0].EntityTypeStr);
@@ -117,7 +115,7 @@ namespace AMTInfoBrowser.Tests
         [InlineData("2.6.0")]
         public void AnEventFilterIsAddedAndRemoved(string version)
         {
-            AmtSystem computer = Restart(version);
+            AmtSystem computer = Connect(version);
             Assert.Empty(computer.Events.GetEventFilters());
             EventFilterType filter = new EventFilterType { AlertSubscriptionPolicyID = 5, Entity = 0x17, EventSensorType = 0x05, EventType = 0x6F, EventOffset = 0x0F, FilterAction = 0x81, FilterConfiguration = 0x80 };
             Assert.Equal(AmtCallStatus.SUCCESS, computer.Events.AddEventFilter(filter));
@@ -133,7 +131,7 @@ namespace AMTInfoBrowser.Tests
         [InlineData("2.6.0")]
         public void TheRedirectionListenerIsSwitchedOffAndOn(string version)
         {
-            AmtSystem computer = Restart(version);
+            AmtSystem computer = Connect(version);
             AmtRedirectEvent session = computer.Redirection.GetIderSessionLog().Single();
             Assert.Equal(new IPEndPoint(IPAddress.Loopback, 50123), session.ConsoleAddress);
             Assert.InRange(DateTime.Now.Subtract(session.TimeStamp).TotalMinutes, 59, 61);
@@ -188,7 +186,7 @@ namespace AMTInfoBrowser.Tests
         [InlineData("2.0.0")]
         public void AStaticAddressIsSetAndReadBack(string version)
         {
-            AmtSystem computer = Restart(version);
+            AmtSystem computer = Connect(version);
             InterfaceDescriptorGetType settings = computer.Network.Wired.GetInterfaceSettings();
             Assert.Equal(new object[] { false, 0xC0A80A14u, 0xFFFFFF00u }, new object[] { settings.DhcpEnabled, settings.IPv4Parameters.LocalAddress, settings.IPv4Parameters.SubnetMask });
 
@@ -222,7 +220,7 @@ namespace AMTInfoBrowser.Tests
         [InlineData("4.0.0")]
         public void ARemoteAccessServerIsAddedListedAndRemoved(string version)
         {
-            AmtSystem computer = Restart(version);
+            AmtSystem computer = Connect(version);
             AmtRemoteAccessAdmin.AmtRemoteAccessServer[] servers;
             Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.GetRemoteServers(out servers));
             Assert.Empty(servers);
