@@ -16,8 +16,7 @@ namespace AMTInfoBrowser.Tests
         AmtDevice device;
         int port;
 
-        // The firmware stand-in is started once a test: under Mono, an HttpListener started right
-        // after another one closed now and then never answers. A test changes its version instead.
+        // The firmware stand-in is started once a test; a test changes its version instead.
         public AmtSystemTests()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -27,7 +28,8 @@ namespace AmtDeviceStandIn
         public byte PowerState = 0;
         // The boot options of the last remote control command: special command, its parameter, boot options.
         public uint[] BootOptions = new uint[3];
-        private HttpListener listener = new HttpListener();
+        private TcpListener listener;
+        private List<TcpClient> clients = new List<TcpClient>(); // the connections, closed on Stop
         private Dictionary<string, object[]> services = new Dictionary<string, object[]>(); // path -> { proxy type, handler }
 
         public AmtDevice(string user, string password, string version)
@@ -49,47 +51,73 @@ namespace AmtDeviceStandIn
 
         public void Start(int port)
         {
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.AuthenticationSchemes = AuthenticationSchemes.Basic;
-            listener.Realm = "Digest:AMT";
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             new Thread(delegate ()
             {
-                while (listener.IsListening)
+                while (true)
                 {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (Exception) { return; }
-                    new Thread(delegate () { Serve(context); }) { IsBackground = true }.Start();
+                    TcpClient client;
+                    try { client = listener.AcceptTcpClient(); } catch (Exception) { return; }
+                    lock (clients) clients.Add(client);
+                    new Thread(delegate () { Serve(client); }) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
         }
 
-        public void Stop() { listener.Close(); }
+        public void Stop() { listener.Stop(); lock (clients) clients.ForEach(c => c.Close()); }
 
-        private void Serve(HttpListenerContext context)
+        // HTTP/1.1 with blocking reads on the connection's own thread (Mono's HttpListener now and
+        // then never read a request that it had accepted): requests until the client closes.
+        private void Serve(TcpClient client)
         {
             try
             {
-                HttpListenerBasicIdentity id = (context.User == null) ? null : context.User.Identity as HttpListenerBasicIdentity;
-                if (id == null || id.Name != User || id.Password != Password) { context.Response.StatusCode = 401; context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"Digest:AMT\""); return; }
-                string path = context.Request.Url.AbsolutePath;
-                object[] service;
-                if (path == "/") Reply(context, "text/html", "<html><head><title>Intel&reg; Active Management Technology</title></head><body><p>Intel&reg; Active Management Technology " + Version + "</p></body></html>");
-                else if (path == "/wsman" && int.Parse(Version.Split('.')[0]) >= 3) Reply(context, "application/xml; charset=utf-8", WsMan.Handle(XElement.Load(context.Request.InputStream)).ToString());
-                else if (context.Request.HttpMethod == "POST" && services.TryGetValue(path, out service)) Reply(context, "text/xml; charset=utf-8", Soap.Dispatch((Type)service[0], service[1], context.Request.InputStream));
-                else context.Response.StatusCode = 404;
+                using (client)
+                using (NetworkStream stream = client.GetStream())
+                {
+                    string[] request;
+                    while ((request = ReadLine(stream).Split(' ')).Length == 3)
+                    {
+                        Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                        for (string line = ReadLine(stream); line != ""; line = ReadLine(stream)) headers[line.Substring(0, line.IndexOf(':'))] = line.Substring(line.IndexOf(':') + 1).Trim();
+                        if (headers.ContainsKey("Expect")) Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
+                        string length, auth, type = null, text = "";
+                        byte[] body = new byte[headers.TryGetValue("Content-Length", out length) ? int.Parse(length) : 0];
+                        for (int n = 0, r; n < body.Length; n += r) if ((r = stream.Read(body, n, body.Length - n)) == 0) return;
+                        int status = Answer(request[0], request[1], headers.TryGetValue("Authorization", out auth) ? auth : "", new MemoryStream(body), ref type, ref text);
+                        body = Encoding.UTF8.GetBytes(text);
+                        Write(stream, "HTTP/1.1 " + status + " " + (HttpStatusCode)status + "\r\n" + ((status == 401) ? "WWW-Authenticate: Basic realm=\"Digest:AMT\"\r\n" : "") + ((type == null) ? "" : "Content-Type: " + type + "\r\n") + "Content-Length: " + body.Length + "\r\n\r\n");
+                        stream.Write(body, 0, body.Length);
+                    }
+                }
             }
-            catch (Exception e) { context.Response.StatusCode = 500; Console.Error.WriteLine(e); }
-            finally { context.Response.Close(); }
+            catch (Exception) { } // the client closed the connection or sent no HTTP
         }
 
-        private static void Reply(HttpListenerContext context, string type, string body)
+        private int Answer(string method, string path, string auth, Stream input, ref string type, ref string body)
         {
-            byte[] b = Encoding.UTF8.GetBytes(body);
-            context.Response.ContentType = type;
-            context.Response.ContentLength64 = b.Length;
-            context.Response.OutputStream.Write(b, 0, b.Length);
+            try
+            {
+                if (auth != "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(User + ":" + Password))) return 401;
+                object[] service;
+                if (path == "/") { type = "text/html"; body = "<html><head><title>Intel&reg; Active Management Technology</title></head><body><p>Intel&reg; Active Management Technology " + Version + "</p></body></html>"; }
+                else if (path == "/wsman" && int.Parse(Version.Split('.')[0]) >= 3) { type = "application/xml; charset=utf-8"; body = WsMan.Handle(XElement.Load(input)).ToString(); }
+                else if (method == "POST" && services.TryGetValue(path, out service)) { type = "text/xml; charset=utf-8"; body = Soap.Dispatch((Type)service[0], service[1], input); }
+                else return 404;
+                return 200;
+            }
+            catch (Exception e) { Console.Error.WriteLine(e); return 500; }
         }
+
+        private static string ReadLine(Stream stream)
+        {
+            StringBuilder line = new StringBuilder();
+            for (int c = stream.ReadByte(); c != '\n' && c != -1; c = stream.ReadByte()) if (c != '\r') line.Append((char)c);
+            return line.ToString();
+        }
+
+        private static void Write(Stream stream, string text) { byte[] b = Encoding.ASCII.GetBytes(text); stream.Write(b, 0, b.Length); }
     }
 
     /// <summary>
