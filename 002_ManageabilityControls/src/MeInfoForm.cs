@@ -120,7 +120,7 @@ namespace ManageabilityControls
             byte currentControlMode = 0;
             byte[] allowedControlModes = null;
             // The control-mode rows are added only when the query returns Success.
-            if (HostBasedSetup.GetCurrentControlModes(out currentControlMode, out allowedControlModes, ManagementEngine) == ManageabilityStack.AmtCallStatus.Success)
+            if (HostBasedSetup.GetCurrentControlModes(out currentControlMode, out allowedControlModes, ManagementEngine) == ManageabilityStack.AmtCallStatus.SUCCESS)
             {
                 AddValue("Current Control Mode", HostBasedSetup.GetControlModeString(currentControlMode), provisioningGroup);
                 AddValue("Allowed Control Mode(s)", HostBasedSetup.GetControlModesString(allowedControlModes), provisioningGroup);
