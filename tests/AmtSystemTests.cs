@@ -248,5 +248,36 @@ namespace AMTInfoBrowser.Tests
             Assert.Equal("32769", device.WsMan.Instances("AMT_UserInitiatedConnectionService")[0]["EnabledState", 0]);
             Assert.Equal(AmtCallStatus.NOT_PERMITTED, computer.RemoteAccess.GetUserInitiatedInterfaceConfiguration(2, out enabled));
         }
+
+        [Fact]
+        public void ASystemDefensePolicyIsAppliedAndTakenDown()
+        {
+            AmtCircuitbreaker defense = Connect("8.1.20").CircuitBreaker;
+            CircuitBreakerPacketTCPType tcp = new CircuitBreakerPacketTCPType
+            {
+                IPPacket = new CircuitBreakerIPPacketType { Item = new CircuitBreakerIPv4Type { IPv4Desc = new CircuitBreakerIPv4AddressAndMaskType { Address = "192.168.10.0", AddressMask = "255.255.255.0", IPAddressDirection = (ushort)AmtCircuitbreaker.Direction.IPSource } } },
+                IPLayeredPort = new CircuitBreakerIPLayeredPortType { Item = new CircuitBreakerIPLayeredPortRangeType { PortMin = 100, PortMax = 200 } }
+            };
+            uint filter = defense.CircuitBreakerCreateFilter(new CircuitBreakerFilterType { FilterName = "DrTcp100-200", FilterProfile = (ushort)AmtCircuitbreaker.FilterProfile.PowerUp, FilterPacket = new CircuitBreakerPacketType { Item = tcp } });
+            CircuitBreakerPolicyType policy = new CircuitBreakerPolicyType { PolicyName = "Lab", PolicyPrecedence = 1, FilterCreationHandles = new[] { filter }, AntiSpoofingFilter = new CircuitBreakerAntiSpoofingFilterType { ActionCount = true }, DefaultRXFilter = new CircuitBreakerDefaultFilterType(), DefaultTXFilter = new CircuitBreakerDefaultFilterType { ActionDrop = true } };
+            uint handle = defense.CircuitBreakerCreatePolicy(policy);
+            Assert.Equal(AmtCallStatus.SUCCESS, defense.CircuitBreakerEnablePolicy(handle, 0));
+            Assert.True(defense.IsPolicyActive(handle, 0));
+
+            CircuitBreakerPolicyInfoType read = defense.GetCircuitBreakerPolicies().Single();
+            Assert.Equal(new object[] { "Lab", true, true, filter }, new object[] { read.Policy.PolicyName, read.Policy.AntiSpoofingFilter.ActionCount, read.Policy.DefaultTXFilter.ActionDrop, read.Policy.FilterCreationHandles.Single() });
+            CircuitBreakerPacketTCPType readTcp = (CircuitBreakerPacketTCPType)defense.GetCircuitBreakerFilter(filter).Filter.FilterPacket.Item;
+            Assert.Equal(new object[] { "192.168.10.0", (ushort)200 }, new object[] { ((CircuitBreakerIPv4Type)readTcp.IPPacket.Item).IPv4Desc.Address, ((CircuitBreakerIPLayeredPortRangeType)readTcp.IPLayeredPort.Item).PortMax });
+
+            // An enabled policy, and a filter that a policy uses, stay until they are released.
+            Assert.NotEqual(AmtCallStatus.SUCCESS, defense.CircuitBreakerRemovePolicy(handle));
+            Assert.NotEqual(AmtCallStatus.SUCCESS, defense.CircuitBreakerRemoveFilter(filter));
+            defense.CircuitBreakerDisablePolicy();
+            Assert.False(defense.IsPolicyActive(handle, 0));
+            Assert.Equal(AmtCallStatus.SUCCESS, defense.CircuitBreakerRemovePolicy(handle));
+            Assert.Equal(AmtCallStatus.SUCCESS, defense.CircuitBreakerRemoveFilter(filter));
+            Assert.Empty(defense.GetCircuitBreakerFilters());
+            Assert.Equal(AmtCircuitbreaker.InvalidHandle, defense.CircuitBreakerCreatePolicy(policy));
+        }
     }
 }

@@ -68,6 +68,7 @@ namespace ManageabilityStack
         public AmtNetworkAdmin Network { get; private set; }
         public AmtUserConsent UserConsent { get; private set; }
         public AmtRemoteAccessAdmin RemoteAccess { get; private set; }
+        public AmtCircuitbreaker CircuitBreaker { get; private set; }
 
         // True where the firmware is reached in a mode that lacks sensors, alerts and subscriptions.
         public bool LimitedFeatures { get; set; }
@@ -129,6 +130,7 @@ namespace ManageabilityStack
             Network = new AmtNetworkAdmin(this, new NetworkAdministrationService());
             UserConsent = new AmtUserConsent(this);
             RemoteAccess = new AmtRemoteAccessAdmin(this, Service(new RemoteAccessAdminService()));
+            CircuitBreaker = new AmtCircuitbreaker(Service(new CircuitBreakerService()));
             SetState(AmtSystemObjState.Connected);
             if (AutoFetchCache)
             {
@@ -151,6 +153,7 @@ namespace ManageabilityStack
             Assets = null;
             Network = null;
             UserConsent = null;
+            CircuitBreaker = null;
             SetState(AmtSystemObjState.Disconnected);
         }
 

@@ -24,6 +24,7 @@ namespace AmtDeviceStandIn
         public EventManagerHandler Events;
         public SecurityAdminHandler Security = new SecurityAdminHandler();
         public UserConsentHandler UserConsent;
+        public CircuitBreakerHandler CircuitBreaker = new CircuitBreakerHandler();
         // System power state: 0 on (S0), 1 to 4 sleeping (S1 to S4), 5 off (S5).
         public byte PowerState = 0;
         // The boot options of the last remote control command: special command, its parameter, boot options.
@@ -42,6 +43,7 @@ namespace AmtDeviceStandIn
             AddService(typeof(ManageabilityStack.SecurityAdministrationService), Security);
             AddService(typeof(ManageabilityStack.NetworkAdministrationService), new NetworkHandler(WsMan));
             AddService(typeof(ManageabilityStack.RemoteAccessAdminService), new RemoteAccessHandler(WsMan));
+            AddService(typeof(ManageabilityStack.CircuitBreakerService), CircuitBreaker);
             UserConsent = new UserConsentHandler(WsMan);
             Inventory.Add(WsMan);
             WsMan.Add("AMT_BootCapabilities").Set("ForceDiagnosticBoot", true);
