@@ -279,5 +279,18 @@ namespace AMTInfoBrowser.Tests
             Assert.Empty(defense.GetCircuitBreakerFilters());
             Assert.Equal(AmtCircuitbreaker.InvalidHandle, defense.CircuitBreakerCreatePolicy(policy));
         }
+
+        [Fact]
+        public void TheComputerListKeepsPasswordsOnlyWhereAskedTo()
+        {
+            System.Collections.ArrayList list = new System.Collections.ArrayList
+            {
+                new AmtSerialSystemSettings(new AmtSystem("lab-pc1", 16992, "admin", "P@ssw0rd", true, false)),
+                new AmtSerialSystemSettings(new AmtSystem("lab-pc2", 16993, "operator", "Op3rator!", false, false) { UseTls = true })
+            };
+            AmtSystem[] read = ((System.Collections.ArrayList)Utils.UnserializeSoap(Utils.SerializeSoap(list))).Cast<AmtSerialSystemSettings>().Select(s => s.GetSystem()).ToArray();
+            Assert.Equal(new object[] { "lab-pc1", 16992, "admin", "P@ssw0rd", false }, new object[] { read[0].HostName, read[0].Port, read[0].Username, read[0].Password, read[0].UseTls });
+            Assert.Equal(new object[] { "lab-pc2", 16993, "operator", null, true }, new object[] { read[1].HostName, read[1].Port, read[1].Username, read[1].Password, read[1].UseTls });
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Soap;
 
 namespace ManageabilityStack
 {
@@ -24,6 +26,23 @@ namespace ManageabilityStack
             char[] block = new char[data.Length * 2];
             for (int i = 0; i < data.Length; i++) { block[i * 2] = hexlookup[data[i] >> 4]; block[i * 2 + 1] = hexlookup[data[i] & 15]; }
             return new string(block);
+        }
+
+        // Carries the stack's settings over from the previous version's.
+        public static void UpdateProperties() { Properties.Settings.Default.Upgrade(); }
+
+        public static byte[] SerializeSoap(object graph)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new SoapFormatter().Serialize(stream, graph);
+                return stream.ToArray();
+            }
+        }
+
+        public static object UnserializeSoap(byte[] data)
+        {
+            using (MemoryStream stream = new MemoryStream(data)) return new SoapFormatter().Deserialize(stream);
         }
     }
 }
