@@ -292,5 +292,23 @@ namespace AMTInfoBrowser.Tests
             Assert.Equal(new object[] { "lab-pc1", 16992, "admin", "P@ssw0rd", false }, new object[] { read[0].HostName, read[0].Port, read[0].Username, read[0].Password, read[0].UseTls });
             Assert.Equal(new object[] { "lab-pc2", 16993, "operator", null, true }, new object[] { read[1].HostName, read[1].Port, read[1].Username, read[1].Password, read[1].UseTls });
         }
+
+        [Fact]
+        public void DiscoveryFindsTheFirmwareInTheRange()
+        {
+            ManageabilityStack.Properties.Settings.Default.DiscoveryRange = "127.0.0.0/30";
+            try
+            {
+                AmtDiscovery2 discovery = new AmtDiscovery2();
+                List<string> events = new List<string>();
+                discovery.OnDiscoveryEvent += (d, ep, e, c) => { lock (events) events.Add(e + (c == null ? "" : " " + c.Hostname + " " + c.Info)); };
+                Assert.Equal(2, discovery.CalcNoOfMachines());
+                discovery.Start(port);
+                Assert.Equal(new[] { "Progress", "Done" }, new[] { events.First(), events.Last() });
+                Assert.Equal(new[] { "Discovery", "Discovery", "New localhost Intel(R) Active Management Technology 8.1.20" }, events.Skip(1).Take(3).OrderBy(e => e));
+                Assert.False(discovery.IsRunning);
+            }
+            finally { ManageabilityStack.Properties.Settings.Default.DiscoveryRange = ""; }
+        }
     }
 }

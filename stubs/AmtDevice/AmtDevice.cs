@@ -89,7 +89,7 @@ namespace AmtDeviceStandIn
                         for (int n = 0, r; n < body.Length; n += r) if ((r = stream.Read(body, n, body.Length - n)) == 0) return;
                         int status = Answer(request[0], request[1], headers.TryGetValue("Authorization", out auth) ? auth : "", new MemoryStream(body), ref type, ref text);
                         body = Encoding.UTF8.GetBytes(text);
-                        Write(stream, "HTTP/1.1 " + status + " " + (HttpStatusCode)status + "\r\n" + ((status == 401) ? "WWW-Authenticate: Basic realm=\"Digest:AMT\"\r\n" : "") + ((type == null) ? "" : "Content-Type: " + type + "\r\n") + "Content-Length: " + body.Length + "\r\n\r\n");
+                        Write(stream, "HTTP/1.1 " + status + " " + (HttpStatusCode)status + "\r\nServer: Intel(R) Active Management Technology " + Version + "\r\n" + ((status == 401) ? "WWW-Authenticate: Basic realm=\"Digest:AMT\"\r\n" : "") + ((type == null) ? "" : "Content-Type: " + type + "\r\n") + "Content-Length: " + body.Length + "\r\n\r\n");
                         stream.Write(body, 0, body.Length);
                     }
                 }

@@ -24,5 +24,19 @@ namespace ManageabilityStack.Properties {
                 this["HttpTimeout"] = value;
             }
         }
+        
+        // The addresses that discovery tries, as "address/prefix length" (for example
+        // "192.168.1.0/24"); empty: the subnets of this computer's network adapters.
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string DiscoveryRange {
+            get {
+                return ((string)(this["DiscoveryRange"]));
+            }
+            set {
+                this["DiscoveryRange"] = value;
+            }
+        }
     }
 }
