@@ -310,5 +310,32 @@ namespace AMTInfoBrowser.Tests
             }
             finally { ManageabilityStack.Properties.Settings.Default.DiscoveryRange = ""; }
         }
+
+        [Fact]
+        public void TheAccountsDialogChangesTheAccounts()
+        {
+            AmtSystem computer = Connect("8.1.20");
+            AmtSecurityAdmin.AmtUserAcl[] users;
+            computer.SecurityAdmin.GetUserAclEntries(out users);
+            using (ManageabilityControls.AccessControlSetupForm form = new ManageabilityControls.AccessControlSetupForm(users, true))
+            {
+                form.Show();
+                Func<string, System.Windows.Forms.Button> button = text => form.Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Text == text);
+                System.Windows.Forms.TextBox[] boxes = form.Controls.OfType<System.Windows.Forms.TextBox>().ToArray();
+                // The firmware gave no password back: the list cannot be written without one.
+                Assert.False(button("OK").Enabled);
+                form.Controls.OfType<System.Windows.Forms.ListView>().Single().Items[0].Selected = true;
+                boxes[1].Text = "N3wPass!";
+                button("Add / Change").PerformClick();
+                boxes[0].Text = "viewer"; boxes[1].Text = "V1ewer!";
+                System.Windows.Forms.CheckedListBox realms = form.Controls.OfType<System.Windows.Forms.CheckedListBox>().Single();
+                for (int i = 0; i < realms.Items.Count; i++) realms.SetItemChecked(i, (string)realms.Items[i] == "General information");
+                button("Add / Change").PerformClick();
+                Assert.True(button("OK").Enabled);
+                button("OK").PerformClick();
+                Assert.Equal(AmtCallStatus.SUCCESS, computer.SecurityAdmin.ResetUserAclEntries(form.aclArray));
+            }
+            Assert.Equal(new[] { "operator N3wPass! 5,6", "viewer V1ewer! 13" }, device.Security.Users.Values.Select(u => u.Name + " " + u.Password + " " + string.Join(",", u.Realms)));
+        }
     }
 }
