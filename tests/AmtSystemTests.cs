@@ -337,5 +337,27 @@ namespace AMTInfoBrowser.Tests
             }
             Assert.Equal(new[] { "operator N3wPass! 5,6", "viewer V1ewer! 13" }, device.Security.Users.Values.Select(u => u.Name + " " + u.Password + " " + string.Join(",", u.Realms)));
         }
+
+        [Fact]
+        public void TheAlarmClockPowersTheComputerUp()
+        {
+            AmtSystem computer = Connect("8.1.20");
+            computer.Remote.SendRemoteControl(AmtRemoteControl.AG_POWER_DOWN, 343, 0, 0, 0, 0);
+            using (ManageabilityControls.SetAlarmForm form = new ManageabilityControls.SetAlarmForm(computer))
+            {
+                form.Show();
+                Func<string, System.Windows.Forms.Button> button = text => form.Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Text == text);
+                System.Windows.Forms.DateTimePicker time = form.Controls.OfType<System.Windows.Forms.DateTimePicker>().Single();
+                Assert.False(button("Clear").Enabled);
+                time.Value = DateTime.Now.AddDays(1);
+                button("Set").PerformClick();
+                Assert.Equal(AmtRemoteControl.AmtPowerStates.PowerOff, computer.Remote.GetSystemPowerState());
+                button("Clear").PerformClick();
+                Assert.Equal("", device.WsMan.Instances("AMT_AlarmClockService")[0]["NextAMTAlarmTime", 0]);
+                time.Value = DateTime.Now.AddMinutes(-1);
+                button("Set").PerformClick();
+            }
+            Assert.Equal(AmtRemoteControl.AmtPowerStates.PowerOn, computer.Remote.GetSystemPowerState());
+        }
     }
 }

@@ -5,6 +5,7 @@
 // 3.0 and later).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -47,6 +48,7 @@ namespace AmtDeviceStandIn
             UserConsent = new UserConsentHandler(WsMan);
             Inventory.Add(WsMan);
             WsMan.Add("AMT_BootCapabilities").Set("ForceDiagnosticBoot", true);
+            WsMan.Add("AMT_AlarmClockService").Set("NextAMTAlarmTime", "");
         }
 
         private void AddService(Type proxy, object handler) { services["/" + proxy.Name] = new object[] { proxy, handler }; }
@@ -182,7 +184,15 @@ namespace AmtDeviceStandIn
         private AmtDevice device;
         public RemoteControlHandler(AmtDevice device) { this.device = device; }
 
-        public uint GetSystemPowerState(out uint SystemPowerState) { SystemPowerState = device.PowerState; return 0; }
+        // A computer that is off powers up once its alarm time has passed; the alarm is then spent.
+        public uint GetSystemPowerState(out uint SystemPowerState)
+        {
+            CimInstance alarm = device.WsMan.Instances("AMT_AlarmClockService")[0];
+            string time = alarm["NextAMTAlarmTime", 0];
+            if (device.PowerState == 5 && !string.IsNullOrEmpty(time) && DateTime.Parse(time, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind) <= DateTime.UtcNow) { device.PowerState = 0; alarm.Set("NextAMTAlarmTime", ""); }
+            SystemPowerState = device.PowerState;
+            return 0;
+        }
 
         // Commands: 0x10 reset, 0x11 power up, 0x12 power down, 0x13 power cycle; a reset or power up
         // of a computer that is off is refused, as is a power down of one that is off.
