@@ -19,12 +19,18 @@ namespace AMTInfoBrowser.Tests
         // The firmware stand-in is started once a test; a test changes its version instead.
         public AmtSystemTests()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            port = FreePort();
             device = new AmtDevice("admin", "P@ssw0rd", "8.1.20");
             device.Start(port);
+        }
+
+        static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
         }
 
         AmtSystem Connect(string version)
@@ -358,6 +364,43 @@ namespace AMTInfoBrowser.Tests
                 button("Set").PerformClick();
             }
             Assert.Equal(AmtRemoteControl.AmtPowerStates.PowerOn, computer.Remote.GetSystemPowerState());
+        }
+
+        // The VNC server is x11vnc on the test's X display.
+        [Fact]
+        public void TheRemoteDesktopProxyReachesTheScreenThroughTheFirmware()
+        {
+            AmtSystem computer = Connect("8.1.20");
+            int vnc = FreePort();
+            device.Redirection.VncPort = vnc;
+            device.Redirection.Start(computer.RedirectionOverridePort = FreePort());
+            using (System.Diagnostics.Process x11vnc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("x11vnc", "-display " + Environment.GetEnvironmentVariable("DISPLAY") + " -rfbport " + vnc + " -localhost -nopw -forever -quiet") { UseShellExecute = false }))
+            {
+                try
+                {
+                    WaitFor(() => { try { new TcpClient("127.0.0.1", vnc).Close(); return true; } catch (SocketException) { return false; } });
+                    Func<string, string> greeting = password =>
+                    {
+                        computer.Password = password;
+                        KvmRedirectionProxy proxy = new KvmRedirectionProxy(computer);
+                        using (TcpClient viewer = new TcpClient("127.0.0.1", proxy.Start()))
+                        {
+                            viewer.ReceiveTimeout = 10000;
+                            byte[] b = new byte[12];
+                            int n = 0;
+                            for (int r; n < b.Length && (r = viewer.GetStream().Read(b, n, b.Length - n)) > 0; n += r) { }
+                            proxy.Stop();
+                            return System.Text.Encoding.ASCII.GetString(b, 0, n);
+                        }
+                    };
+                    Assert.Equal("RFB 003.008\n", greeting("P@ssw0rd"));
+                    Assert.Equal("", greeting("wrong"));
+                    // With the redirection listener off, no session starts.
+                    computer.Redirection.SetRedirectionListenerState(false);
+                    Assert.Equal("", greeting("P@ssw0rd"));
+                }
+                finally { x11vnc.Kill(); }
+            }
         }
     }
 }

@@ -26,6 +26,7 @@ namespace AmtDeviceStandIn
         public SecurityAdminHandler Security = new SecurityAdminHandler();
         public UserConsentHandler UserConsent;
         public CircuitBreakerHandler CircuitBreaker = new CircuitBreakerHandler();
+        public RedirectionPort Redirection;
         // System power state: 0 on (S0), 1 to 4 sleeping (S1 to S4), 5 off (S5).
         public byte PowerState = 0;
         // The boot options of the last remote control command: special command, its parameter, boot options.
@@ -46,6 +47,7 @@ namespace AmtDeviceStandIn
             AddService(typeof(ManageabilityStack.RemoteAccessAdminService), new RemoteAccessHandler(WsMan));
             AddService(typeof(ManageabilityStack.CircuitBreakerService), CircuitBreaker);
             UserConsent = new UserConsentHandler(WsMan);
+            Redirection = new RedirectionPort(this);
             Inventory.Add(WsMan);
             WsMan.Add("AMT_BootCapabilities").Set("ForceDiagnosticBoot", true);
             WsMan.Add("AMT_AlarmClockService").Set("NextAMTAlarmTime", "");
@@ -69,7 +71,7 @@ namespace AmtDeviceStandIn
             }) { IsBackground = true }.Start();
         }
 
-        public void Stop() { listener.Stop(); lock (clients) clients.ForEach(c => c.Close()); }
+        public void Stop() { listener.Stop(); Redirection.Stop(); lock (clients) clients.ForEach(c => c.Close()); }
 
         // HTTP/1.1 with blocking reads on the connection's own thread (Mono's HttpListener now and
         // then never read a request that it had accepted): requests until the client closes.

@@ -13,7 +13,9 @@ namespace AmtDeviceStandIn
             AmtDevice device = new AmtDevice(ConfigurationManager.AppSettings["User"], ConfigurationManager.AppSettings["Password"], ConfigurationManager.AppSettings["Version"]);
             int port = int.Parse(ConfigurationManager.AppSettings["Port"]);
             device.Start(port);
-            Console.WriteLine("Management firmware stand-in, version {0}, on 127.0.0.1:{1}", device.Version, port);
+            device.Redirection.VncPort = int.Parse(ConfigurationManager.AppSettings["VncPort"]);
+            device.Redirection.Start(int.Parse(ConfigurationManager.AppSettings["RedirectionPort"]));
+            Console.WriteLine("Management firmware stand-in, version {0}, on 127.0.0.1:{1} (redirection {2})", device.Version, port, ConfigurationManager.AppSettings["RedirectionPort"]);
             Thread.Sleep(Timeout.Infinite);
         }
     }

@@ -1,0 +1,116 @@
+// Stand-in for a management firmware: its redirection port (16994). A session opens with
+// StartRedirectionSession (0x10, the session type in bytes 4-7) and its reply (0x11, 13 bytes,
+// byte 1 the status), then authenticates with AuthenticateSession (0x13; byte 4 the method: 0
+// asks for the methods, 1 basic with user name and password, 4 digest; bytes 5-8 the length of
+// what follows, fields of a length byte and text) answered by 0x14 (byte 1: 0 done, 1 refused
+// or, under digest, the challenge of realm, nonce and qop). A remote desktop (KVMR) session then
+// asks for its channel (0x40, 8 bytes) and, answered 0x41, goes on as the bytes of a VNC
+// session, handed on to the VNC server at VncPort on this computer. Only while the redirection
+// listener is enabled.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+
+namespace AmtDeviceStandIn
+{
+    public class RedirectionPort
+    {
+        public int VncPort = 5900;
+        private AmtDevice device;
+        private TcpListener listener;
+
+        public RedirectionPort(AmtDevice device) { this.device = device; }
+
+        public void Start(int port)
+        {
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            new Thread(delegate ()
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = listener.AcceptTcpClient(); } catch (Exception) { return; }
+                    new Thread(delegate () { try { using (client) Session(client.GetStream()); } catch (Exception) { } }) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Stop() { if (listener != null) listener.Stop(); }
+
+        private void Session(NetworkStream stream)
+        {
+            byte[] start = Read(stream, 8);
+            string type = Encoding.ASCII.GetString(start, 4, 4);
+            bool listening = device.WsMan.Instances("AMT_RedirectionService")[0]["ListenerEnabled", 0] == "true";
+            bool known = start[0] == 0x10 && type == "KVMR" && listening;
+            stream.Write(new byte[] { 0x11, (byte)(known ? 0 : 1), 0, 0, start[4], start[5], start[6], start[7], 0, 0, 0, 0, 0 }, 0, 13);
+            if (!known || !Authenticate(stream)) return;
+            if (Read(stream, 8)[0] != 0x40) return;
+            stream.Write(new byte[] { 0x41, 0, 0, 0, 0, 0, 0, 0 }, 0, 8);
+            using (TcpClient vnc = new TcpClient("127.0.0.1", VncPort))
+            {
+                NetworkStream screen = vnc.GetStream();
+                Thread back = new Thread(delegate () { try { screen.CopyTo(stream); } catch (Exception) { } stream.Close(); }) { IsBackground = true };
+                back.Start();
+                try { stream.CopyTo(screen); } catch (Exception) { }
+                vnc.Close();
+                back.Join();
+            }
+        }
+
+        private bool Authenticate(NetworkStream stream)
+        {
+            string nonce = Guid.NewGuid().ToString("N"), realm = "Digest:AMT";
+            while (true)
+            {
+                byte[] header = Read(stream, 9);
+                if (header[0] != 0x13) return false;
+                List<string> f = Fields(Read(stream, BitConverter.ToInt32(header, 5)));
+                bool ok = false;
+                switch (header[4])
+                {
+                    case 0: Reply(stream, 0, 0, new byte[] { 1, 4 }); continue;
+                    case 1: ok = f.Count == 2 && f[0] == device.User && f[1] == device.Password; break;
+                    case 4:
+                        // The first digest request names only the user and the URI: it is answered with the challenge.
+                        if (f.Count == 8 && f[1] == "" && f[2] == "") { Reply(stream, 1, 4, Field(realm).Concat(Field(nonce)).Concat(Field("auth")).ToArray()); continue; }
+                        ok = f.Count == 8 && f[0] == device.User && f[1] == realm && f[2] == nonce && f[6] == Md5(Md5(f[0] + ":" + realm + ":" + device.Password) + ":" + nonce + ":" + f[5] + ":" + f[4] + ":" + f[7] + ":" + Md5("POST:" + f[3]));
+                        break;
+                }
+                Reply(stream, (byte)(ok ? 0 : 1), 0, new byte[0]);
+                return ok;
+            }
+        }
+
+        private static void Reply(Stream stream, byte status, byte method, byte[] data)
+        {
+            byte[] reply = new byte[] { 0x14, status, 0, 0, method }.Concat(BitConverter.GetBytes(data.Length)).Concat(data).ToArray();
+            stream.Write(reply, 0, reply.Length);
+        }
+
+        private static List<string> Fields(byte[] data)
+        {
+            List<string> f = new List<string>();
+            for (int i = 0; i < data.Length; i += 1 + data[i]) f.Add(Encoding.UTF8.GetString(data, i + 1, data[i]));
+            return f;
+        }
+
+        private static byte[] Field(string text) { byte[] b = Encoding.UTF8.GetBytes(text); return new[] { (byte)b.Length }.Concat(b).ToArray(); }
+
+        private static string Md5(string text) { using (MD5 md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant(); }
+
+        private static byte[] Read(Stream stream, int length)
+        {
+            byte[] b = new byte[length];
+            for (int n = 0, r; n < length; n += r) if ((r = stream.Read(b, n, length - n)) == 0) throw new EndOfStreamException();
+            return b;
+        }
+    }
+}
