@@ -374,6 +374,7 @@ namespace AMTInfoBrowser.Tests
             int vnc = FreePort();
             device.Redirection.VncPort = vnc;
             device.Redirection.Start(computer.RedirectionOverridePort = FreePort());
+            Assert.True(ManageabilityControls.RemoteDesktopViewerForm.RunViewerPossible(computer));
             using (System.Diagnostics.Process x11vnc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("x11vnc", "-display " + Environment.GetEnvironmentVariable("DISPLAY") + " -rfbport " + vnc + " -localhost -nopw -forever -quiet") { UseShellExecute = false }))
             {
                 try
@@ -382,7 +383,7 @@ namespace AMTInfoBrowser.Tests
                     Func<string, string> greeting = password =>
                     {
                         computer.Password = password;
-                        KvmRedirectionProxy proxy = new KvmRedirectionProxy(computer);
+                        KvmRedirectionProxy proxy = computer.RemoteDesktop.Proxy;
                         using (TcpClient viewer = new TcpClient("127.0.0.1", proxy.Start()))
                         {
                             viewer.ReceiveTimeout = 10000;
@@ -395,8 +396,18 @@ namespace AMTInfoBrowser.Tests
                     };
                     Assert.Equal("RFB 003.008\n", greeting("P@ssw0rd"));
                     Assert.Equal("", greeting("wrong"));
-                    // With the redirection listener off, no session starts.
-                    computer.Redirection.SetRedirectionListenerState(false);
+                    // The settings dialog turns the remote desktop off and sets the standard port's password.
+                    using (ManageabilityControls.RemoteDesktopEditForm form = new ManageabilityControls.RemoteDesktopEditForm(computer))
+                    {
+                        form.Show();
+                        System.Windows.Forms.CheckBox[] boxes = form.Controls.OfType<System.Windows.Forms.CheckBox>().ToArray();
+                        Assert.Equal(new[] { true, false }, boxes.Select(b => b.Checked));
+                        boxes[0].Checked = false; boxes[1].Checked = true;
+                        form.Controls.OfType<System.Windows.Forms.TextBox>().Single().Text = "Vnc-P4ss";
+                        form.Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Text == "OK").PerformClick();
+                        Assert.Equal(System.Windows.Forms.DialogResult.OK, form.DialogResult);
+                    }
+                    Assert.Equal(new[] { "true", "Vnc-P4ss" }, new[] { "Is5900PortEnabled", "RFBPassword" }.Select(n => device.WsMan.Instances("IPS_KVMRedirectionSettingData")[0][n, 0]));
                     Assert.Equal("", greeting("P@ssw0rd"));
                 }
                 finally { x11vnc.Kill(); }

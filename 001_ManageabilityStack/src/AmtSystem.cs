@@ -69,6 +69,8 @@ namespace ManageabilityStack
         public AmtUserConsent UserConsent { get; private set; }
         public AmtRemoteAccessAdmin RemoteAccess { get; private set; }
         public AmtCircuitbreaker CircuitBreaker { get; private set; }
+        // From firmware 6.0, with WS-Management; null otherwise.
+        public AmtRemoteDesktop RemoteDesktop { get; private set; }
 
         // True where the firmware is reached in a mode that lacks sensors, alerts and subscriptions.
         public bool LimitedFeatures { get; set; }
@@ -131,6 +133,7 @@ namespace ManageabilityStack
             UserConsent = new AmtUserConsent(this);
             RemoteAccess = new AmtRemoteAccessAdmin(this, Service(new RemoteAccessAdminService()));
             CircuitBreaker = new AmtCircuitbreaker(Service(new CircuitBreakerService()));
+            RemoteDesktop = (WsMan != null && AmtRev >= 6) ? new AmtRemoteDesktop(this) : null;
             SetState(AmtSystemObjState.Connected);
             if (AutoFetchCache)
             {
@@ -154,6 +157,7 @@ namespace ManageabilityStack
             Network = null;
             UserConsent = null;
             CircuitBreaker = null;
+            if (RemoteDesktop != null) { RemoteDesktop.Proxy.Stop(); RemoteDesktop = null; }
             SetState(AmtSystemObjState.Disconnected);
         }
 

@@ -6,7 +6,7 @@
 // or, under digest, the challenge of realm, nonce and qop). A remote desktop (KVMR) session then
 // asks for its channel (0x40, 8 bytes) and, answered 0x41, goes on as the bytes of a VNC
 // session, handed on to the VNC server at VncPort on this computer. Only while the redirection
-// listener is enabled.
+// listener is enabled, and a remote desktop session only while the remote desktop is.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,7 +25,22 @@ namespace AmtDeviceStandIn
         private AmtDevice device;
         private TcpListener listener;
 
-        public RedirectionPort(AmtDevice device) { this.device = device; }
+        private CimInstance kvm;
+
+        // The remote desktop is enabled (EnabledState 2) or disabled (3); its settings for the standard VNC port are kept, not served.
+        public RedirectionPort(AmtDevice device)
+        {
+            this.device = device;
+            kvm = device.WsMan.Add("CIM_KVMRedirectionSAP").Set("EnabledState", 2);
+            device.WsMan.Add("IPS_KVMRedirectionSettingData").Set("Is5900PortEnabled", false).Set("RFBPassword", "");
+            device.WsMan.AddMethod("CIM_KVMRedirectionSAP", "RequestStateChange", delegate (CimInstance input, CimInstance output)
+            {
+                string state = input["RequestedState", 0];
+                if (state != "2" && state != "3") return 1;
+                kvm.Set("EnabledState", state);
+                return 0;
+            });
+        }
 
         public void Start(int port)
         {
@@ -49,7 +64,7 @@ namespace AmtDeviceStandIn
             byte[] start = Read(stream, 8);
             string type = Encoding.ASCII.GetString(start, 4, 4);
             bool listening = device.WsMan.Instances("AMT_RedirectionService")[0]["ListenerEnabled", 0] == "true";
-            bool known = start[0] == 0x10 && type == "KVMR" && listening;
+            bool known = start[0] == 0x10 && type == "KVMR" && listening && kvm["EnabledState", 0] == "2";
             stream.Write(new byte[] { 0x11, (byte)(known ? 0 : 1), 0, 0, start[4], start[5], start[6], start[7], 0, 0, 0, 0, 0 }, 0, 13);
             if (!known || !Authenticate(stream)) return;
             if (Read(stream, 8)[0] != 0x40) return;

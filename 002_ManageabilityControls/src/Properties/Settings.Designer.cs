@@ -84,5 +84,18 @@ namespace ManageabilityControls.Properties {
                 this["TerminalFont"] = value;
             }
         }
+        
+        // The VNC viewer that the remote desktop starts, given "127.0.0.1::<port>".
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("vncviewer")]
+        public string VncViewer {
+            get {
+                return ((string)(this["VncViewer"]));
+            }
+            set {
+                this["VncViewer"] = value;
+            }
+        }
     }
 }
