@@ -215,6 +215,9 @@ namespace ManageabilityStack
 
     public enum AmtSystemObjState { Disconnected, Connecting, Connected, Error }
 
+    // Firmware major versions that callers compare AmtRev with.
+    public static class AmtVersion { public const uint AMT3 = 3; }
+
     // The firmware's status codes, which every call result is cast to.
     public enum AmtCallStatus : uint
     {
