@@ -34,6 +34,6 @@ namespace MeshInterface
         public MeshServiceInfo Server { get { return (MeshServiceInfo)serverComboBox.SelectedItem; } }
         public string Username { get { return userTextBox.Text; } set { userTextBox.Text = value; } }
         public string Password { get { return passwordTextBox.Text; } }
-        public bool ShowServerSelection { set { serverComboBox.Enabled = serverLabel.Enabled = value; } }
+        public bool ShowServerSelection { set { serverComboBox.Visible = serverLabel.Visible = value; } }
     }
 }
