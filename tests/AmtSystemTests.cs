@@ -413,5 +413,29 @@ namespace AMTInfoBrowser.Tests
                 finally { x11vnc.Kill(); }
             }
         }
+
+        // As the program's storage commands use it: write a file's block, read it back, erase.
+        [Fact]
+        public void AFileIsKeptInTheThirdPartyStorageAndErased()
+        {
+            AmtStorage storage = Connect("8.1.20").Storage;
+            Assert.Null(storage.LocateApplication("myEnterprise", "myVendor", "myApplication"));
+            storage.AddEnterpriseEntry("myEnterprise");
+            storage.AddStorageFpaclEntry("myVendor", "myApplication", 196608);
+            AmtStorageBlock block;
+            Assert.Equal(AmtStorageWrapper.AmtStorageStatus.Success, storage.AllocateBlock("myEnterprise", "myVendor", "myApplication", Guid.Empty, "myStorageBlock", 8192, out block));
+            AmtApplication application = storage.LocateApplication("myEnterprise", "myVendor", "myApplication");
+            block = storage.GetStorageBlocks(application).Single();
+            Assert.Equal(new object[] { "myStorageBlock", 8192u, 8192u }, new object[] { block.Name, block.Size, storage.GetStorageAttributes().TotalAllocatedStorage });
+            byte[] data = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
+            Assert.Equal(AmtStorageWrapper.AmtStorageStatus.Success, block.WriteBlock(data));
+            Assert.Equal(data, block.ReadBlock().Take(5000));
+            // An application's blocks stay within its allocation entry.
+            Assert.NotEqual(AmtStorageWrapper.AmtStorageStatus.Success, storage.AllocateBlock(application, "more", 196608, out block));
+
+            Assert.Equal(AmtCallStatus.SUCCESS, storage.RemoveApplication(storage.GetRegisteredApplications().Single()));
+            Assert.Equal(AmtCallStatus.SUCCESS, storage.RemoveEnterpriseEntry(storage.GetEnterpriseEntries().Single()));
+            Assert.Equal(0u, storage.GetStorageAttributes().TotalAllocatedStorage);
+        }
     }
 }

@@ -71,6 +71,7 @@ namespace ManageabilityStack
         public AmtCircuitbreaker CircuitBreaker { get; private set; }
         // From firmware 6.0, with WS-Management; null otherwise.
         public AmtRemoteDesktop RemoteDesktop { get; private set; }
+        public AmtStorage Storage { get; private set; }
 
         // True where the firmware is reached in a mode that lacks sensors, alerts and subscriptions.
         public bool LimitedFeatures { get; set; }
@@ -134,6 +135,7 @@ namespace ManageabilityStack
             RemoteAccess = new AmtRemoteAccessAdmin(this, Service(new RemoteAccessAdminService()));
             CircuitBreaker = new AmtCircuitbreaker(Service(new CircuitBreakerService()));
             RemoteDesktop = (WsMan != null && AmtRev >= 6) ? new AmtRemoteDesktop(this) : null;
+            Storage = new AmtStorage(this, Service(new StorageAdministrationService()));
             SetState(AmtSystemObjState.Connected);
             if (AutoFetchCache)
             {
@@ -158,6 +160,7 @@ namespace ManageabilityStack
             UserConsent = null;
             CircuitBreaker = null;
             if (RemoteDesktop != null) { RemoteDesktop.Proxy.Stop(); RemoteDesktop = null; }
+            Storage = null;
             SetState(AmtSystemObjState.Disconnected);
         }
 

@@ -27,6 +27,7 @@ namespace AmtDeviceStandIn
         public UserConsentHandler UserConsent;
         public CircuitBreakerHandler CircuitBreaker = new CircuitBreakerHandler();
         public RedirectionPort Redirection;
+        public StorageHandler Storage = new StorageHandler();
         // System power state: 0 on (S0), 1 to 4 sleeping (S1 to S4), 5 off (S5).
         public byte PowerState = 0;
         // The boot options of the last remote control command: special command, its parameter, boot options.
@@ -46,6 +47,7 @@ namespace AmtDeviceStandIn
             AddService(typeof(ManageabilityStack.NetworkAdministrationService), new NetworkHandler(WsMan));
             AddService(typeof(ManageabilityStack.RemoteAccessAdminService), new RemoteAccessHandler(WsMan));
             AddService(typeof(ManageabilityStack.CircuitBreakerService), CircuitBreaker);
+            AddService(typeof(ManageabilityStack.StorageAdministrationService), Storage);
             UserConsent = new UserConsentHandler(WsMan);
             Redirection = new RedirectionPort(this);
             Inventory.Add(WsMan);
@@ -109,6 +111,7 @@ namespace AmtDeviceStandIn
                 object[] service;
                 if (path == "/") { type = "text/html"; body = "<html><head><title>Intel&reg; Active Management Technology</title></head><body><p>Intel&reg; Active Management Technology " + Version + "</p></body></html>"; }
                 else if (path == "/wsman" && int.Parse(Version.Split('.')[0]) >= 3) { type = "application/xml; charset=utf-8"; body = WsMan.Handle(XElement.Load(input)).ToString(); }
+                else if (method == "POST" && path == "/StorageService") { type = "text/plain"; body = Storage.Handle(new StreamReader(input).ReadToEnd().Split('\n')); }
                 else if (method == "POST" && services.TryGetValue(path, out service)) { type = "text/xml; charset=utf-8"; body = Soap.Dispatch((Type)service[0], service[1], input); }
                 else return 404;
                 return 200;
