@@ -437,5 +437,31 @@ namespace AMTInfoBrowser.Tests
             Assert.Equal(AmtCallStatus.SUCCESS, storage.RemoveEnterpriseEntry(storage.GetEnterpriseEntries().Single()));
             Assert.Equal(0u, storage.GetStorageAttributes().TotalAllocatedStorage);
         }
+
+        [Fact]
+        public void TheSerialConsoleAnswersOverSerialOverLan()
+        {
+            AmtSystem computer = Connect("8.1.20");
+            device.Redirection.Start(computer.RedirectionOverridePort = FreePort());
+            Assert.True(AmtRedirectorWrapper.CheckRedirectionWrapper());
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            List<string> blocks = new List<string>();
+            using (SerialHighDriver serial = new SerialHighDriver(computer.RedirectorWrapper))
+            {
+                serial.ProcessCharEvent += (s, data) => { lock (text) text.Append(System.Text.Encoding.ASCII.GetString(data)); };
+                serial.ProcessDataBlockEvent += (s, name, data) => { lock (blocks) blocks.Add(name + " " + System.Text.Encoding.UTF8.GetString(data)); };
+                Assert.Equal(AmtRedirectorWrapper.IMRResult.Success, serial.Start());
+                serial.Write(System.Text.Encoding.ASCII.GetBytes("dir\r"));
+                WaitFor(() => { lock (text) return text.ToString().EndsWith("> dir\r\n> "); });
+                // The console echoes a data block whole, as an agent's answer comes back.
+                serial.WriteDataBlock("WMIQ|WMI|root\\cimv2|SELECT * FROM Win32_BIOS", System.Text.Encoding.UTF8.GetBytes("Version=1.0"));
+                WaitFor(() => { lock (blocks) return blocks.Count == 1; });
+                Assert.Equal("WMIQ|WMI|root\\cimv2|SELECT * FROM Win32_BIOS Version=1.0", blocks[0]);
+                Assert.DoesNotContain("WMIQ", text.ToString());
+            }
+            // With serial-over-LAN switched off on the firmware, the session is refused.
+            computer.SecurityAdmin.SetEnabledInterfaces(new AmtSecurityAdmin.EnabledInterfaces { SerialOverLAN = false, IdeRedirection = true });
+            Assert.Equal(AmtRedirectorWrapper.IMRResult.Refused, new SerialHighDriver(computer.RedirectorWrapper).Start());
+        }
     }
 }

@@ -72,6 +72,7 @@ namespace ManageabilityStack
         // From firmware 6.0, with WS-Management; null otherwise.
         public AmtRemoteDesktop RemoteDesktop { get; private set; }
         public AmtStorage Storage { get; private set; }
+        public AmtRedirectorWrapper RedirectorWrapper { get; private set; }
 
         // True where the firmware is reached in a mode that lacks sensors, alerts and subscriptions.
         public bool LimitedFeatures { get; set; }
@@ -136,6 +137,7 @@ namespace ManageabilityStack
             CircuitBreaker = new AmtCircuitbreaker(Service(new CircuitBreakerService()));
             RemoteDesktop = (WsMan != null && AmtRev >= 6) ? new AmtRemoteDesktop(this) : null;
             Storage = new AmtStorage(this, Service(new StorageAdministrationService()));
+            RedirectorWrapper = new AmtRedirectorWrapper(this);
             SetState(AmtSystemObjState.Connected);
             if (AutoFetchCache)
             {
@@ -161,6 +163,7 @@ namespace ManageabilityStack
             CircuitBreaker = null;
             if (RemoteDesktop != null) { RemoteDesktop.Proxy.Stop(); RemoteDesktop = null; }
             Storage = null;
+            if (RedirectorWrapper != null) { RedirectorWrapper.CloseSol(); RedirectorWrapper = null; }
             SetState(AmtSystemObjState.Disconnected);
         }
 

@@ -5,8 +5,9 @@
 // what follows, fields of a length byte and text) answered by 0x14 (byte 1: 0 done, 1 refused
 // or, under digest, the challenge of realm, nonce and qop). A remote desktop (KVMR) session then
 // asks for its channel (0x40, 8 bytes) and, answered 0x41, goes on as the bytes of a VNC
-// session, handed on to the VNC server at VncPort on this computer. Only while the redirection
-// listener is enabled, and a remote desktop session only while the remote desktop is.
+// session, handed on to the VNC server at VncPort on this computer. A serial-over-LAN (SOL)
+// session goes on at once as the bytes of the managed computer's serial console. Only while the
+// redirection listener is enabled, and each kind only while its interface is.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,9 +65,10 @@ namespace AmtDeviceStandIn
             byte[] start = Read(stream, 8);
             string type = Encoding.ASCII.GetString(start, 4, 4);
             bool listening = device.WsMan.Instances("AMT_RedirectionService")[0]["ListenerEnabled", 0] == "true";
-            bool known = start[0] == 0x10 && type == "KVMR" && listening && kvm["EnabledState", 0] == "2";
+            bool known = start[0] == 0x10 && listening && ((type == "KVMR" && kvm["EnabledState", 0] == "2") || (type == "SOL " && device.Security.SerialOverLAN));
             stream.Write(new byte[] { 0x11, (byte)(known ? 0 : 1), 0, 0, start[4], start[5], start[6], start[7], 0, 0, 0, 0, 0 }, 0, 13);
             if (!known || !Authenticate(stream)) return;
+            if (type == "SOL ") { Console(stream); return; }
             if (Read(stream, 8)[0] != 0x40) return;
             stream.Write(new byte[] { 0x41, 0, 0, 0, 0, 0, 0, 0 }, 0, 8);
             using (TcpClient vnc = new TcpClient("127.0.0.1", VncPort))
@@ -77,6 +79,18 @@ namespace AmtDeviceStandIn
                 try { stream.CopyTo(screen); } catch (Exception) { }
                 vnc.Close();
                 back.Join();
+            }
+        }
+
+        // The managed computer's serial console: a prompt, and each line typed is echoed back.
+        private void Console(NetworkStream stream)
+        {
+            byte[] prompt = Encoding.ASCII.GetBytes("\r\nSerial console of the managed computer\r\n> ");
+            stream.Write(prompt, 0, prompt.Length);
+            for (int c; (c = stream.ReadByte()) != -1;)
+            {
+                byte[] echo = (c == '\r') ? Encoding.ASCII.GetBytes("\r\n> ") : new[] { (byte)c };
+                stream.Write(echo, 0, echo.Length);
             }
         }
 

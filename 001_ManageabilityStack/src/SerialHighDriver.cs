@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+
+namespace ManageabilityStack
+{
+    /// <summary>
+    /// The serial link to a managed computer: its serial-over-LAN session (through
+    /// AmtRedirectorWrapper) or a stream. What comes in is text for the terminal
+    /// (ProcessCharEvent), except data blocks, which an agent on the managed computer and this
+    /// console exchange in the same link: 0x01, the name's length (16 bits) and name (UTF-8), the
+    /// data's length (32 bits) and data, lengths little-endian. A block's arrival is reported
+    /// as it comes (ProcessDataBlockProgressEvent) and once whole (ProcessDataBlockEvent).
+    /// </summary>
+    public class SerialHighDriver : IDisposable
+    {
+        public delegate void ProcessCharHandler(SerialHighDriver sender, byte[] data);
+        public delegate void ProcessDataBlockHandler(SerialHighDriver sender, string name, byte[] data);
+        public delegate void ProcessDataBlockProgressHandler(SerialHighDriver sender, string name, int received, int length);
+        public event ProcessCharHandler ProcessCharEvent;
+        public event ProcessDataBlockHandler ProcessDataBlockEvent;
+        public event ProcessDataBlockProgressHandler ProcessDataBlockProgressEvent;
+
+        // Set when the program closes: every link stops reading.
+        public static bool globalexit = false;
+
+        const byte BlockStart = 0x01;
+        private Stream stream;
+        private AmtRedirectorWrapper redirector;
+        private volatile bool disposed;
+        private MemoryStream block; // the block coming in, from its start byte on
+
+        public SerialHighDriver(Stream stream) { this.stream = stream; }
+        public SerialHighDriver(AmtRedirectorWrapper redirector) { this.redirector = redirector; }
+
+        // Opens the link and starts reading it.
+        public AmtRedirectorWrapper.IMRResult Start()
+        {
+            if (redirector != null)
+            {
+                AmtRedirectorWrapper.IMRResult result = redirector.OpenSol();
+                if (result != AmtRedirectorWrapper.IMRResult.Success) return result;
+            }
+            new Thread(ReadLoop) { IsBackground = true }.Start();
+            return AmtRedirectorWrapper.IMRResult.Success;
+        }
+
+        private void ReadLoop()
+        {
+            byte[] buffer = new byte[4096];
+            while (!disposed && !globalexit)
+            {
+                int n;
+                try { n = (redirector != null) ? redirector.ReceiveSol(buffer, 200) : stream.Read(buffer, 0, buffer.Length); }
+                catch (Exception) { return; }
+                if (n < 0 || (n == 0 && redirector == null)) return;
+                Process(buffer, n);
+            }
+        }
+
+        private void Process(byte[] buffer, int n)
+        {
+            int text = 0;
+            for (int i = 0; i < n; i++)
+            {
+                if (block == null)
+                {
+                    if (buffer[i] != BlockStart) continue;
+                    Text(buffer, text, i - text);
+                    block = new MemoryStream();
+                }
+                block.WriteByte(buffer[i]);
+                text = i + 1;
+                byte[] b = block.GetBuffer();
+                int nameLength = (block.Length >= 3) ? b[1] | b[2] << 8 : -1;
+                if (nameLength < 0 || block.Length < 7 + nameLength) continue;
+                string name = Encoding.UTF8.GetString(b, 3, nameLength);
+                int length = BitConverter.ToInt32(b, 3 + nameLength), received = (int)block.Length - 7 - nameLength;
+                if (ProcessDataBlockProgressEvent != null) ProcessDataBlockProgressEvent(this, name, received, length);
+                if (received < length) continue;
+                byte[] data = new byte[length];
+                Array.Copy(b, 7 + nameLength, data, 0, length);
+                block = null;
+                if (ProcessDataBlockEvent != null) ProcessDataBlockEvent(this, name, data);
+            }
+            if (block == null) Text(buffer, text, n - text);
+        }
+
+        private void Text(byte[] buffer, int start, int length)
+        {
+            if (length <= 0 || ProcessCharEvent == null) return;
+            byte[] data = new byte[length];
+            Array.Copy(buffer, start, data, 0, length);
+            ProcessCharEvent(this, data);
+        }
+
+        public void Write(byte[] data)
+        {
+            if (redirector != null) redirector.SendSol(data);
+            else lock (stream) stream.Write(data, 0, data.Length);
+        }
+
+        public void WriteDataBlock(string name, byte[] data)
+        {
+            byte[] n = Encoding.UTF8.GetBytes(name);
+            MemoryStream b = new MemoryStream();
+            b.WriteByte(BlockStart);
+            b.Write(BitConverter.GetBytes((ushort)n.Length), 0, 2);
+            b.Write(n, 0, n.Length);
+            b.Write(BitConverter.GetBytes((data == null) ? 0 : data.Length), 0, 4);
+            if (data != null) b.Write(data, 0, data.Length);
+            Write(b.ToArray());
+        }
+
+        // Asks the agent to answer: an empty PING block.
+        public void Ping() { WriteDataBlock("PING", null); }
+
+        public void Dispose()
+        {
+            disposed = true;
+            if (redirector != null) redirector.CloseSol();
+        }
+    }
+}
