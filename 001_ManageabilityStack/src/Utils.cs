@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Soap;
+using System.Windows.Forms;
 
 namespace ManageabilityStack
 {
@@ -44,5 +45,18 @@ namespace ManageabilityStack
         {
             using (MemoryStream stream = new MemoryStream(data)) return new SoapFormatter().Deserialize(stream);
         }
+
+        // A list entry that shows Text and carries a handle and an object.
+        public class DropDownItem
+        {
+            public string Text;
+            public int Handle;
+            public object Tag;
+            public DropDownItem(string Text, int Handle, object Tag) { this.Text = Text; this.Handle = Handle; this.Tag = Tag; }
+            public override string ToString() { return Text; }
+        }
+
+        // Tells that a file could not be opened or written, and why.
+        public static void FileErrorMessageBox(IWin32Window owner, Exception e) { MessageBox.Show(owner, e.Message, "File Error", MessageBoxButtons.OK, MessageBoxIcon.Error); }
     }
 }
