@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests read the terminal screen's colours.
+[assembly: InternalsVisibleTo("AMTInfoBrowser.Tests")]
