@@ -453,11 +453,11 @@ namespace AMTInfoBrowser.Tests
                 Assert.Equal(AmtRedirectorWrapper.IMRResult.Success, serial.Start());
                 serial.Write(System.Text.Encoding.ASCII.GetBytes("dir\r"));
                 WaitFor(() => { lock (text) return text.ToString().EndsWith("> dir\r\n> "); });
-                // The console echoes a data block whole, as an agent's answer comes back.
-                serial.WriteDataBlock("WMIQ|WMI|root\\cimv2|SELECT * FROM Win32_BIOS", System.Text.Encoding.UTF8.GetBytes("Version=1.0"));
+                // The computer's agent answers data blocks in the same link.
+                serial.WriteDataBlock("INFO", null);
                 WaitFor(() => { lock (blocks) return blocks.Count == 1; });
-                Assert.Equal("WMIQ|WMI|root\\cimv2|SELECT * FROM Win32_BIOS Version=1.0", blocks[0]);
-                Assert.DoesNotContain("WMIQ", text.ToString());
+                Assert.Equal("INFO DIAG", blocks[0]);
+                Assert.DoesNotContain("INFO", text.ToString());
             }
             // With serial-over-LAN switched off on the firmware, the session is refused.
             computer.SecurityAdmin.SetEnabledInterfaces(new AmtSecurityAdmin.EnabledInterfaces { SerialOverLAN = false, IdeRedirection = true });

@@ -17,6 +17,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 
 namespace AmtDeviceStandIn
 {
@@ -82,16 +83,62 @@ namespace AmtDeviceStandIn
             }
         }
 
-        // The managed computer's serial console: a prompt, and each line typed is echoed back.
+        // The managed computer's serial console: a prompt, and each line typed is echoed back. Its
+        // diagnostic agent answers the data blocks that the console sends in the same link (0x01,
+        // the name's length in 16 bits and name, the data's length in 32 bits and data).
         private void Console(NetworkStream stream)
         {
             byte[] prompt = Encoding.ASCII.GetBytes("\r\nSerial console of the managed computer\r\n> ");
             stream.Write(prompt, 0, prompt.Length);
             for (int c; (c = stream.ReadByte()) != -1;)
             {
+                if (c == 0x01)
+                {
+                    string name = Encoding.UTF8.GetString(Read(stream, BitConverter.ToUInt16(Read(stream, 2), 0)));
+                    byte[] block = Agent(name, Read(stream, BitConverter.ToInt32(Read(stream, 4), 0)));
+                    if (block != null) stream.Write(block, 0, block.Length);
+                    continue;
+                }
                 byte[] echo = (c == '\r') ? Encoding.ASCII.GetBytes("\r\n> ") : new[] { (byte)c };
                 stream.Write(echo, 0, echo.Length);
             }
+        }
+
+        // The agent's providers and their queries, each answered from the computer's inventory.
+        static readonly Dictionary<string, string> Queries = new Dictionary<string, string> { { "GetBios", "CIM_BIOSElement" }, { "GetProcessors", "CIM_Processor" }, { "GetMemory", "CIM_PhysicalMemory" }, { "GetDisks", "CIM_MediaAccessDevice" } };
+
+        // PING is answered PING, INFO with the features, DIAG (a query: its sequence number,
+        // provider, method and parameters) with a response: the sequence number, HRESULT, a list
+        // of strings and the result as the XML of management data.
+        private byte[] Agent(string name, byte[] data)
+        {
+            if (name == "PING") return Block("PING", new byte[0]);
+            if (name == "INFO") return Block("INFO", Encoding.UTF8.GetBytes("DIAG"));
+            if (name != "DIAG") return null;
+            BinaryReader r = new BinaryReader(new MemoryStream(data));
+            ushort sequence = r.ReadUInt16();
+            string provider = r.ReadString(), method = r.ReadString();
+            string[] strings = null;
+            string xml = "", cimClass;
+            int hresult = 0;
+            if (provider == "DiagnosticAgent" && method == "GetNames") strings = new[] { "Hardware" };
+            else if (provider == "Hardware" && method == "GetQueries") strings = Queries.Keys.ToArray();
+            else if (provider == "Hardware" && Queries.TryGetValue(method, out cimClass))
+                xml = new XElement("ManagementData", new XElement("Query", new XAttribute("QueryDetail", provider + " " + method),
+                    device.WsMan.Instances(cimClass).Select(i => new XElement("Row", i.Select(p => new XElement("Property", new XAttribute("Name", p.Key), p.Value.FirstOrDefault())))))).ToString();
+            else hresult = unchecked((int)0x80004001); // not implemented
+            MemoryStream response = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(response);
+            w.Write(sequence); w.Write(hresult); w.Write((strings == null) ? -1 : strings.Length);
+            foreach (string s in strings ?? new string[0]) w.Write(s);
+            w.Write(xml);
+            return Block("DIAG", response.ToArray());
+        }
+
+        private static byte[] Block(string name, byte[] data)
+        {
+            byte[] n = Encoding.UTF8.GetBytes(name);
+            return new byte[] { 0x01 }.Concat(BitConverter.GetBytes((ushort)n.Length)).Concat(n).Concat(BitConverter.GetBytes(data.Length)).Concat(data).ToArray();
         }
 
         private bool Authenticate(NetworkStream stream)
