@@ -2,7 +2,8 @@
 // served over HTTP on 127.0.0.1 with basic authentication. "/" is a plain page like the
 // firmware's web interface; "/<Service>" answers the SOAP calls of the proxies in stubs/AmtSoap
 // from the handler registered for that service; "/wsman" is its WS-Management service (firmware
-// 3.0 and later).
+// 3.0 and later); "/StorageService" answers the native storage library stand-in. Its redirection
+// port is RedirectionPort.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
