@@ -463,5 +463,56 @@ namespace AMTInfoBrowser.Tests
             computer.SecurityAdmin.SetEnabledInterfaces(new AmtSecurityAdmin.EnabledInterfaces { SerialOverLAN = false, IdeRedirection = true });
             Assert.Equal(AmtRedirectorWrapper.IMRResult.Refused, new SerialHighDriver(computer.RedirectorWrapper).Start());
         }
+
+        [Fact]
+        public void ATcpPortIsForwardedThroughTheSerialLink()
+        {
+            AmtSystem computer = Connect("8.1.20");
+            device.Redirection.Start(computer.RedirectionOverridePort = FreePort());
+            // A service that the managed computer reaches: it answers five bytes upper-cased.
+            TcpListener service = new TcpListener(IPAddress.Loopback, 0);
+            service.Start();
+            new System.Threading.Thread(() =>
+            {
+                using (TcpClient c = service.AcceptTcpClient())
+                {
+                    byte[] b = new byte[5];
+                    for (int n = 0; n < 5;) n += c.GetStream().Read(b, n, 5 - n);
+                    byte[] upper = System.Text.Encoding.ASCII.GetBytes(System.Text.Encoding.ASCII.GetString(b).ToUpperInvariant());
+                    c.GetStream().Write(upper, 0, 5);
+                }
+            }) { IsBackground = true }.Start();
+            string mapping = FreePort() + ":127.0.0.1:" + ((IPEndPoint)service.LocalEndpoint).Port;
+            using (SerialHighDriver serial = new SerialHighDriver(computer.RedirectorWrapper))
+            using (TcpRedirector redirector = new TcpRedirector(serial, null))
+            {
+                serial.Start();
+                // The mapping is added in the redirector's window.
+                using (ManageabilityControls.TcpRedirectForm form = new ManageabilityControls.TcpRedirectForm(redirector, computer))
+                {
+                    form.Show();
+                    System.Windows.Forms.TextBox[] boxes = form.Controls.OfType<System.Windows.Forms.TextBox>().ToArray();
+                    string[] parts = mapping.Split(':');
+                    boxes[0].Text = parts[0]; boxes[1].Text = parts[1]; boxes[2].Text = parts[2];
+                    form.Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Text == "Add").PerformClick();
+                    Assert.Single(form.Controls.OfType<System.Windows.Forms.ListView>().Single().Items);
+                }
+                Assert.Equal(mapping, redirector.GetMappingString());
+                int connections = 0, sent = 0, received = 0;
+                using (TcpClient client = new TcpClient("127.0.0.1", int.Parse(mapping.Split(':')[0])))
+                {
+                    client.GetStream().Write(System.Text.Encoding.ASCII.GetBytes("hello"), 0, 5);
+                    byte[] b = new byte[5];
+                    client.ReceiveTimeout = 10000;
+                    for (int n = 0; n < 5;) n += client.GetStream().Read(b, n, 5 - n);
+                    Assert.Equal("HELLO", System.Text.Encoding.ASCII.GetString(b));
+                    redirector.GetStats(out connections, out sent, out received);
+                    Assert.Equal(new[] { 1, 5, 5 }, new[] { connections, sent, received });
+                }
+                // The service closed its side: the connection ends here too.
+                WaitFor(() => { redirector.GetStats(out connections, out sent, out received); return connections == 0; });
+            }
+            service.Stop();
+        }
     }
 }

@@ -95,10 +95,14 @@ namespace ManageabilityStack
             ProcessCharEvent(this, data);
         }
 
+        // One write at a time, so that blocks written from several threads stay whole.
         public void Write(byte[] data)
         {
-            if (redirector != null) redirector.SendSol(data);
-            else lock (stream) stream.Write(data, 0, data.Length);
+            lock (this)
+            {
+                if (redirector != null) redirector.SendSol(data);
+                else stream.Write(data, 0, data.Length);
+            }
         }
 
         public void WriteDataBlock(string name, byte[] data)

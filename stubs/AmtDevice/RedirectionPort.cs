@@ -84,24 +84,60 @@ namespace AmtDeviceStandIn
         }
 
         // The managed computer's serial console: a prompt, and each line typed is echoed back. Its
-        // diagnostic agent answers the data blocks that the console sends in the same link (0x01,
-        // the name's length in 16 bits and name, the data's length in 32 bits and data).
+        // agent answers the data blocks that the console sends in the same link (0x01, the name's
+        // length in 16 bits and name, the data's length in 32 bits and data): diagnostics and TCP
+        // forwarding.
         private void Console(NetworkStream stream)
         {
-            byte[] prompt = Encoding.ASCII.GetBytes("\r\nSerial console of the managed computer\r\n> ");
-            stream.Write(prompt, 0, prompt.Length);
-            for (int c; (c = stream.ReadByte()) != -1;)
+            Dictionary<int, TcpClient> connections = new Dictionary<int, TcpClient>();
+            Action<byte[]> send = b => { lock (stream) stream.Write(b, 0, b.Length); };
+            send(Encoding.ASCII.GetBytes("\r\nSerial console of the managed computer\r\n> "));
+            try
             {
-                if (c == 0x01)
+                for (int c; (c = stream.ReadByte()) != -1;)
                 {
-                    string name = Encoding.UTF8.GetString(Read(stream, BitConverter.ToUInt16(Read(stream, 2), 0)));
-                    byte[] block = Agent(name, Read(stream, BitConverter.ToInt32(Read(stream, 4), 0)));
-                    if (block != null) stream.Write(block, 0, block.Length);
-                    continue;
+                    if (c == 0x01)
+                    {
+                        string name = Encoding.UTF8.GetString(Read(stream, BitConverter.ToUInt16(Read(stream, 2), 0)));
+                        byte[] data = Read(stream, BitConverter.ToInt32(Read(stream, 4), 0));
+                        byte[] block = name.StartsWith("TCP") ? Tcp(name, data, connections, send) : Agent(name, data);
+                        if (block != null) send(block);
+                        continue;
+                    }
+                    send((c == '\r') ? Encoding.ASCII.GetBytes("\r\n> ") : new[] { (byte)c });
                 }
-                byte[] echo = (c == '\r') ? Encoding.ASCII.GetBytes("\r\n> ") : new[] { (byte)c };
-                stream.Write(echo, 0, echo.Length);
             }
+            finally { lock (connections) foreach (TcpClient t in connections.Values) t.Close(); }
+        }
+
+        // The agent's TCP forwarding: TCPC (the connection's number, the port, the host) connects
+        // from the managed computer and is answered with the number and 0 or 1 (refused); TCPD
+        // (the number, bytes) carries bytes both ways; TCPX (the number) closes.
+        private byte[] Tcp(string name, byte[] data, Dictionary<int, TcpClient> connections, Action<byte[]> send)
+        {
+            int id = BitConverter.ToInt32(data, 0);
+            TcpClient target;
+            lock (connections) connections.TryGetValue(id, out target);
+            if (name == "TCPC")
+            {
+                try { target = new TcpClient(Encoding.UTF8.GetString(data, 6, data.Length - 6), BitConverter.ToUInt16(data, 4)); }
+                catch (SocketException) { return Block("TCPC", BitConverter.GetBytes(id).Concat(new byte[] { 1 }).ToArray()); }
+                lock (connections) connections[id] = target;
+                new Thread(delegate ()
+                {
+                    byte[] buffer = new byte[4096];
+                    int n;
+                    try { while ((n = target.GetStream().Read(buffer, 0, buffer.Length)) > 0) send(Block("TCPD", BitConverter.GetBytes(id).Concat(buffer.Take(n)).ToArray())); } catch (Exception) { }
+                    bool open;
+                    lock (connections) open = connections.Remove(id);
+                    if (open) try { send(Block("TCPX", BitConverter.GetBytes(id))); } catch (Exception) { }
+                }) { IsBackground = true }.Start();
+                return Block("TCPC", BitConverter.GetBytes(id).Concat(new byte[] { 0 }).ToArray());
+            }
+            if (target == null) return null;
+            if (name == "TCPD") { try { target.GetStream().Write(data, 4, data.Length - 4); } catch (Exception) { } }
+            else { lock (connections) connections.Remove(id); target.Close(); }
+            return null;
         }
 
         // The agent's providers and their queries, each answered from the computer's inventory.
