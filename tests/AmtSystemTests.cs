@@ -389,7 +389,9 @@ namespace AMTInfoBrowser.Tests
                             viewer.ReceiveTimeout = 10000;
                             byte[] b = new byte[12];
                             int n = 0;
-                            for (int r; n < b.Length && (r = viewer.GetStream().Read(b, n, b.Length - n)) > 0; n += r) { }
+                            // A session that the proxy ends may end with a reset.
+                            try { for (int r; n < b.Length && (r = viewer.GetStream().Read(b, n, b.Length - n)) > 0; n += r) { } }
+                            catch (System.IO.IOException) { }
                             proxy.Stop();
                             return System.Text.Encoding.ASCII.GetString(b, 0, n);
                         }
