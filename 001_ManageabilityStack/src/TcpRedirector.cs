@@ -86,7 +86,7 @@ namespace ManageabilityStack
             TcpClient client;
             lock (connections) if (!connections.TryGetValue(id, out client)) return;
             if (name == "TCPC" && data.Length > 4 && data[4] == 0) new Thread(delegate () { Forward(id, client); }) { IsBackground = true }.Start();
-            else if (name == "TCPD") { try { client.GetStream().Write(data, 4, data.Length - 4); Interlocked.Add(ref received, data.Length - 4); } catch (Exception) { Close(id, true); } }
+            else if (name == "TCPD") { Interlocked.Add(ref received, data.Length - 4); try { client.GetStream().Write(data, 4, data.Length - 4); } catch (Exception) { Close(id, true); } }
             else Close(id, false);
         }
 
@@ -95,7 +95,7 @@ namespace ManageabilityStack
         {
             byte[] buffer = new byte[4096];
             int n;
-            try { while ((n = client.GetStream().Read(buffer, 0, buffer.Length)) > 0) { serial.WriteDataBlock("TCPD", BitConverter.GetBytes(id).Concat(buffer.Take(n)).ToArray()); Interlocked.Add(ref sent, n); } }
+            try { while ((n = client.GetStream().Read(buffer, 0, buffer.Length)) > 0) { Interlocked.Add(ref sent, n); serial.WriteDataBlock("TCPD", BitConverter.GetBytes(id).Concat(buffer.Take(n)).ToArray()); } }
             catch (Exception) { }
             Close(id, true);
         }
