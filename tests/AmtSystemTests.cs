@@ -383,8 +383,8 @@ namespace AMTInfoBrowser.Tests
                     Func<string, string> greeting = password =>
                     {
                         computer.Password = password;
-                        KvmRedirectionProxy proxy = computer.RemoteDesktop.Proxy;
-                        using (TcpClient viewer = new TcpClient("127.0.0.1", proxy.Start()))
+                        // The proxy goes on listening on the port that its first start gave.
+                        using (TcpClient viewer = new TcpClient("127.0.0.1", computer.RemoteDesktop.Proxy.Start()))
                         {
                             viewer.ReceiveTimeout = 10000;
                             byte[] b = new byte[12];
@@ -392,7 +392,6 @@ namespace AMTInfoBrowser.Tests
                             // A session that the proxy ends may end with a reset.
                             try { for (int r; n < b.Length && (r = viewer.GetStream().Read(b, n, b.Length - n)) > 0; n += r) { } }
                             catch (System.IO.IOException) { }
-                            proxy.Stop();
                             return System.Text.Encoding.ASCII.GetString(b, 0, n);
                         }
                     };

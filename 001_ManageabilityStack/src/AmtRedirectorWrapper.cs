@@ -52,7 +52,10 @@ namespace ManageabilityStack
             if (sol >= 0) return IMRResult.Success;
             string host = (system.RedirectionOverridePort != 0) ? "127.0.0.1" : system.HostName;
             int port = (system.RedirectionOverridePort != 0) ? system.RedirectionOverridePort : 16994;
-            return Utils.is64Bit() ? X64.Redirector_Open(host, port, system.Username, system.Password, "SOL ", out sol) : X86.Redirector_Open(host, port, system.Username, system.Password, "SOL ", out sol);
+            int session;
+            IMRResult result = Utils.is64Bit() ? X64.Redirector_Open(host, port, system.Username, system.Password, "SOL ", out session) : X86.Redirector_Open(host, port, system.Username, system.Password, "SOL ", out session);
+            if (result == IMRResult.Success) sol = session;
+            return result;
         }
 
         public IMRResult SendSol(byte[] data)

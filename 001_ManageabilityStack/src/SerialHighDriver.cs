@@ -29,6 +29,7 @@ namespace ManageabilityStack
         private Stream stream;
         private AmtRedirectorWrapper redirector;
         private volatile bool disposed;
+        private Thread reader;
         private MemoryStream block; // the block coming in, from its start byte on
 
         public SerialHighDriver(Stream stream) { this.stream = stream; }
@@ -42,7 +43,8 @@ namespace ManageabilityStack
                 AmtRedirectorWrapper.IMRResult result = redirector.OpenSol();
                 if (result != AmtRedirectorWrapper.IMRResult.Success) return result;
             }
-            new Thread(ReadLoop) { IsBackground = true }.Start();
+            reader = new Thread(ReadLoop) { IsBackground = true };
+            reader.Start();
             return AmtRedirectorWrapper.IMRResult.Success;
         }
 
@@ -120,10 +122,15 @@ namespace ManageabilityStack
         // Asks the agent to answer: an empty PING block.
         public void Ping() { WriteDataBlock("PING", null); }
 
+        // The reader of a session stops (within its wait of 200 ms) before the session closes: a
+        // session opened next may get the same handle. A reader held up longer, or one blocked on a
+        // stream, is not waited for.
         public void Dispose()
         {
             disposed = true;
-            if (redirector != null) redirector.CloseSol();
+            if (redirector == null) return;
+            if (reader != null && reader != Thread.CurrentThread) reader.Join(1000);
+            redirector.CloseSol();
         }
     }
 }

@@ -4,7 +4,9 @@
  * posted to /StorageService with basic authentication (stubs/AmtDevice/Storage.cs tells the
  * requests). Attributes are handed back in these layouts: an application's as three UTF-8
  * names of 64 bytes (enterprise, vendor, application), a block's as its name (64 bytes) and
- * its size (32 bits). Any failure is status 1. */
+ * its size (32 bits). Any failure is status 1. A read that a signal interrupts (Mono's runtime
+ * sends them) is made again. */
+#include <errno.h>
 #include <netdb.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -47,11 +49,11 @@ static int call(session *s, const char *request, char *answer, size_t size)
     reply = malloc(cap);
     if (write(fd, head, strlen(head)) < 0 || write(fd, request, strlen(request)) < 0) goto done;
     /* The headers, then Content-Length bytes of body. */
-    while ((body = (got ? strstr(reply, "\r\n\r\n") : NULL)) == NULL && got < cap - 1 && (r = read(fd, reply + got, cap - 1 - got)) > 0) { got += r; reply[got] = 0; }
+    while ((body = (got ? strstr(reply, "\r\n\r\n") : NULL)) == NULL && got < cap - 1 && ((r = read(fd, reply + got, cap - 1 - got)) > 0 || (r < 0 && errno == EINTR))) { if (r > 0) got += r; reply[got] = 0; }
     if (body == NULL || strncmp(reply, "HTTP/1.1 200", 12) || (p = strstr(reply, "Content-Length: ")) == NULL) goto done;
     length = atol(p + 16);
     body += 4;
-    while ((size_t)(reply + got - body) < (size_t)length && got < cap - 1 && (r = read(fd, reply + got, cap - 1 - got)) > 0) { got += r; reply[got] = 0; }
+    while ((size_t)(reply + got - body) < (size_t)length && got < cap - 1 && ((r = read(fd, reply + got, cap - 1 - got)) > 0 || (r < 0 && errno == EINTR))) { if (r > 0) got += r; reply[got] = 0; }
     body[length] = 0;
     status = atoi(body);
     /* The lines end with a NUL each, and the last with two. */

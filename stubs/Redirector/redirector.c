@@ -2,7 +2,9 @@
  * AmtRedirectorWrapper as "IMRSDK_x64.dll" in a 64-bit process, as Mono is here): it opens a
  * redirection session on the firmware's redirection port (stubs/AmtDevice/RedirectionPort.cs
  * tells the exchange), authenticates with basic authentication, then carries the session's
- * bytes. Status: 0 success, 1 refused by the firmware, 2 not reached. */
+ * bytes. Status: 0 success, 1 refused by the firmware, 2 not reached. A call that a signal
+ * interrupts (Mono's runtime sends them) is made again. */
+#include <errno.h>
 #include <netdb.h>
 #include <poll.h>
 #include <stdio.h>
@@ -14,7 +16,7 @@ int Redirector_Version(void) { return 1; }
 
 static int full(int fd, unsigned char *b, int n)
 {
-    for (int got = 0, r; got < n; got += r) if ((r = (int)read(fd, b + got, n - got)) <= 0) return 0;
+    for (int got = 0, r; got < n; got += r) { do r = (int)read(fd, b + got, n - got); while (r < 0 && errno == EINTR); if (r <= 0) return 0; }
     return 1;
 }
 
@@ -58,16 +60,21 @@ refused:
     return 1;
 }
 
-int Redirector_Send(int session, const unsigned char *data, int length) { return write(session, data, length) == length ? 0 : 2; }
+int Redirector_Send(int session, const unsigned char *data, int length)
+{
+    for (int sent = 0, r; sent < length; sent += r) { do r = (int)write(session, data + sent, length - sent); while (r < 0 && errno == EINTR); if (r <= 0) return 2; }
+    return 0;
+}
 
 /* Bytes received, up to size: 0 when none came within the timeout, -1 once the session ended. */
 int Redirector_Receive(int session, unsigned char *buffer, int size, int timeout)
 {
     struct pollfd p = { session, POLLIN, 0 };
-    int r = poll(&p, 1, timeout);
+    int r;
+    do r = poll(&p, 1, timeout); while (r < 0 && errno == EINTR);
     if (r == 0) return 0;
     if (r < 0) return -1;
-    r = (int)read(session, buffer, size);
+    do r = (int)read(session, buffer, size); while (r < 0 && errno == EINTR);
     return r > 0 ? r : -1;
 }
 
