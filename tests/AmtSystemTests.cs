@@ -457,8 +457,15 @@ namespace AMTInfoBrowser.Tests
                 // The computer's agent answers data blocks in the same link.
                 serial.WriteDataBlock("INFO", null);
                 WaitFor(() => { lock (blocks) return blocks.Count == 1; });
-                Assert.Equal("INFO DIAG", blocks[0]);
+                Assert.Equal("INFO DIAG,PROC,TCP", blocks[0]);
                 Assert.DoesNotContain("INFO", text.ToString());
+                // The process monitor lists the computer's processes (this test's among them).
+                using (ManageabilityControls.ProcessMonitorForm form = new ManageabilityControls.ProcessMonitorForm(serial, computer))
+                {
+                    form.Show();
+                    string self = System.Diagnostics.Process.GetCurrentProcess().Id.ToString();
+                    WaitFor(() => { System.Windows.Forms.Application.DoEvents(); return form.Controls.OfType<System.Windows.Forms.ListView>().Single().Items.Cast<System.Windows.Forms.ListViewItem>().Any(i => i.Text == self); });
+                }
             }
             // With serial-over-LAN switched off on the firmware, the session is refused.
             computer.SecurityAdmin.SetEnabledInterfaces(new AmtSecurityAdmin.EnabledInterfaces { SerialOverLAN = false, IdeRedirection = true });

@@ -143,13 +143,16 @@ namespace AmtDeviceStandIn
         // The agent's providers and their queries, each answered from the computer's inventory.
         static readonly Dictionary<string, string> Queries = new Dictionary<string, string> { { "GetBios", "CIM_BIOSElement" }, { "GetProcessors", "CIM_Processor" }, { "GetMemory", "CIM_PhysicalMemory" }, { "GetDisks", "CIM_MediaAccessDevice" } };
 
-        // PING is answered PING, INFO with the features, DIAG (a query: its sequence number,
+        // PING is answered PING, INFO with the features, PROC with the processes (number, name and
+        // memory, tab-separated, a line each), DIAG (a query: its sequence number,
         // provider, method and parameters) with a response: the sequence number, HRESULT, a list
         // of strings and the result as the XML of management data.
         private byte[] Agent(string name, byte[] data)
         {
             if (name == "PING") return Block("PING", new byte[0]);
-            if (name == "INFO") return Block("INFO", Encoding.UTF8.GetBytes("DIAG"));
+            if (name == "INFO") return Block("INFO", Encoding.UTF8.GetBytes("DIAG,PROC,TCP"));
+            // The processes of this computer, which the managed computer is here.
+            if (name == "PROC") return Block("PROC", Encoding.UTF8.GetBytes(string.Concat(System.Diagnostics.Process.GetProcesses().Select(p => p.Id + "\t" + p.ProcessName + "\t" + p.WorkingSet64 + "\n"))));
             if (name != "DIAG") return null;
             BinaryReader r = new BinaryReader(new MemoryStream(data));
             ushort sequence = r.ReadUInt16();
