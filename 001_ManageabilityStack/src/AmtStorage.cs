@@ -119,7 +119,8 @@ namespace ManageabilityStack
             return application;
         }
 
-        // The applications registered, read in a session of the first enterprise's allocation; null when none can register.
+        // The applications registered, read in a session of the first enterprise and allocation entry
+        // (which registers that application where it was not); null when none can register.
         public AmtApplication[] GetRegisteredApplications()
         {
             AmtEnterprise[] enterprises = GetEnterpriseEntries();
