@@ -60,7 +60,13 @@ namespace AmtDeviceStandIn
 
         public void Start(int port)
         {
-            listener = new TcpListener(IPAddress.Loopback, port);
+            listener = Listen(port, client => { lock (clients) clients.Add(client); Serve(client); });
+        }
+
+        // Listens on 127.0.0.1:port and serves each connection on a thread of its own.
+        internal static TcpListener Listen(int port, Action<TcpClient> serve)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             new Thread(delegate ()
             {
@@ -68,10 +74,10 @@ namespace AmtDeviceStandIn
                 {
                     TcpClient client;
                     try { client = listener.AcceptTcpClient(); } catch (Exception) { return; }
-                    lock (clients) clients.Add(client);
-                    new Thread(delegate () { Serve(client); }) { IsBackground = true }.Start();
+                    new Thread(delegate () { serve(client); }) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
+            return listener;
         }
 
         public void Stop() { listener.Stop(); Redirection.Stop(); lock (clients) clients.ForEach(c => c.Close()); }

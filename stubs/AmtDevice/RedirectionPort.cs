@@ -46,17 +46,7 @@ namespace AmtDeviceStandIn
 
         public void Start(int port)
         {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(delegate ()
-            {
-                while (true)
-                {
-                    TcpClient client;
-                    try { client = listener.AcceptTcpClient(); } catch (Exception) { return; }
-                    new Thread(delegate () { try { using (client) Session(client.GetStream()); } catch (Exception) { } }) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
+            listener = AmtDevice.Listen(port, client => { try { using (client) Session(client.GetStream()); } catch (Exception) { } });
         }
 
         public void Stop() { if (listener != null) listener.Stop(); }
