@@ -11,7 +11,8 @@ namespace ManageabilityStack
     /// (ProcessCharEvent), except data blocks, which an agent on the managed computer and this
     /// console exchange in the same link: 0x01, the name's length (16 bits) and name (UTF-8), the
     /// data's length (32 bits) and data, lengths little-endian. A block's arrival is reported
-    /// as it comes (ProcessDataBlockProgressEvent) and once whole (ProcessDataBlockEvent).
+    /// as it comes, once a read (ProcessDataBlockProgressEvent), and once whole
+    /// (ProcessDataBlockEvent).
     /// </summary>
     public class SerialHighDriver : IDisposable
     {
@@ -63,7 +64,7 @@ namespace ManageabilityStack
 
         private void Process(byte[] buffer, int n)
         {
-            int text = 0;
+            int text = 0, nameLength, length;
             for (int i = 0; i < n; i++)
             {
                 if (block == null)
@@ -74,19 +75,27 @@ namespace ManageabilityStack
                 }
                 block.WriteByte(buffer[i]);
                 text = i + 1;
-                byte[] b = block.GetBuffer();
-                int nameLength = (block.Length >= 3) ? b[1] | b[2] << 8 : -1;
-                if (nameLength < 0 || block.Length < 7 + nameLength) continue;
-                string name = Encoding.UTF8.GetString(b, 3, nameLength);
-                int length = BitConverter.ToInt32(b, 3 + nameLength), received = (int)block.Length - 7 - nameLength;
-                if (ProcessDataBlockProgressEvent != null) ProcessDataBlockProgressEvent(this, name, received, length);
-                if (received < length) continue;
+                if (!Header(out nameLength, out length) || block.Length < 7 + nameLength + length) continue;
+                string name = Encoding.UTF8.GetString(block.GetBuffer(), 3, nameLength);
+                if (ProcessDataBlockProgressEvent != null) ProcessDataBlockProgressEvent(this, name, length, length);
                 byte[] data = new byte[length];
-                Array.Copy(b, 7 + nameLength, data, 0, length);
+                Array.Copy(block.GetBuffer(), 7 + nameLength, data, 0, length);
                 block = null;
                 if (ProcessDataBlockEvent != null) ProcessDataBlockEvent(this, name, data);
             }
             if (block == null) Text(buffer, text, n - text);
+            // A block still coming in is reported once for what this read brought of it.
+            else if (ProcessDataBlockProgressEvent != null && Header(out nameLength, out length))
+                ProcessDataBlockProgressEvent(this, Encoding.UTF8.GetString(block.GetBuffer(), 3, nameLength), (int)block.Length - 7 - nameLength, length);
+        }
+
+        // The lengths of the name and data of the block coming in, once its header is whole.
+        private bool Header(out int nameLength, out int length)
+        {
+            byte[] b = block.GetBuffer();
+            nameLength = (block.Length >= 3) ? b[1] | b[2] << 8 : -1;
+            length = (nameLength >= 0 && block.Length >= 7 + nameLength) ? BitConverter.ToInt32(b, 3 + nameLength) : 0;
+            return nameLength >= 0 && block.Length >= 7 + nameLength;
         }
 
         private void Text(byte[] buffer, int start, int length)
