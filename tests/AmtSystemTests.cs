@@ -457,7 +457,7 @@ namespace AMTInfoBrowser.Tests
                 // The computer's agent answers data blocks in the same link.
                 serial.WriteDataBlock("INFO", null);
                 WaitFor(() => { lock (blocks) return blocks.Count == 1; });
-                Assert.Equal("INFO DIAG,PROC,TCP", blocks[0]);
+                Assert.Equal("INFO DIAG,PROC,TCP,EXEC,DEVM,FILE,CONS", blocks[0]);
                 Assert.DoesNotContain("INFO", text.ToString());
                 // The process monitor lists the computer's processes (this test's among them).
                 using (ManageabilityControls.ProcessMonitorForm form = new ManageabilityControls.ProcessMonitorForm(serial, computer))

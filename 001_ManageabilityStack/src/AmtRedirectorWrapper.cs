@@ -7,7 +7,7 @@ namespace ManageabilityStack
     /// A computer's redirection sessions through the native redirection library (IMRSDK_x64.dll
     /// in a 64-bit process, IMRSDK.dll in a 32-bit one): serial-over-LAN, on the firmware's
     /// redirection port (16994, or RedirectionOverridePort on this computer where a tunnel
-    /// reaches it).
+    /// reaches it), and IDE-R, which gives the computer a floppy and a CD read from files here.
     /// </summary>
     public class AmtRedirectorWrapper
     {
@@ -22,6 +22,9 @@ namespace ManageabilityStack
             [DllImport(Library)] public static extern IMRResult Redirector_Send(int session, byte[] data, int length);
             [DllImport(Library)] public static extern int Redirector_Receive(int session, byte[] buffer, int size, int timeout);
             [DllImport(Library)] public static extern IMRResult Redirector_Close(int session);
+            [DllImport(Library)] public static extern IMRResult Redirector_OpenIder(string host, int port, string user, string password, string floppy, string cd, int start, out int session);
+            [DllImport(Library)] public static extern IMRResult Redirector_IderStatistics(int session, out int transfer, out long sent, out long received);
+            [DllImport(Library)] public static extern IMRResult Redirector_CloseIder(int session);
         }
 
         static class X86
@@ -32,10 +35,16 @@ namespace ManageabilityStack
             [DllImport(Library)] public static extern IMRResult Redirector_Send(int session, byte[] data, int length);
             [DllImport(Library)] public static extern int Redirector_Receive(int session, byte[] buffer, int size, int timeout);
             [DllImport(Library)] public static extern IMRResult Redirector_Close(int session);
+            [DllImport(Library)] public static extern IMRResult Redirector_OpenIder(string host, int port, string user, string password, string floppy, string cd, int start, out int session);
+            [DllImport(Library)] public static extern IMRResult Redirector_IderStatistics(int session, out int transfer, out long sent, out long received);
+            [DllImport(Library)] public static extern IMRResult Redirector_CloseIder(int session);
         }
 
+        // An IDE-R session's traffic: whether the computer's redirected drives are enabled, the bytes sent and received.
+        public class IderStatistics { public bool data_transfer; public long data_sent, data_received; }
+
         private AmtSystem system;
-        private int sol = -1;
+        private int sol = -1, ider = -1;
 
         public AmtRedirectorWrapper(AmtSystem system) { this.system = system; }
 
@@ -47,11 +56,14 @@ namespace ManageabilityStack
             catch (EntryPointNotFoundException) { return false; }
         }
 
+        private string Host { get { return (system.RedirectionOverridePort != 0) ? "127.0.0.1" : system.HostName; } }
+        private int Port { get { return (system.RedirectionOverridePort != 0) ? system.RedirectionOverridePort : 16994; } }
+
         public IMRResult OpenSol()
         {
             if (sol >= 0) return IMRResult.Success;
-            string host = (system.RedirectionOverridePort != 0) ? "127.0.0.1" : system.HostName;
-            int port = (system.RedirectionOverridePort != 0) ? system.RedirectionOverridePort : 16994;
+            string host = Host;
+            int port = Port;
             int session;
             IMRResult result = Utils.is64Bit() ? X64.Redirector_Open(host, port, system.Username, system.Password, "SOL ", out session) : X86.Redirector_Open(host, port, system.Username, system.Password, "SOL ", out session);
             if (result == IMRResult.Success) sol = session;
@@ -76,6 +88,34 @@ namespace ManageabilityStack
             if (sol < 0) return;
             if (Utils.is64Bit()) X64.Redirector_Close(sol); else X86.Redirector_Close(sol);
             sol = -1;
+        }
+    
+        // Redirects the image files (or drives) floppy and cdrom; start: 1 at once, 2 gracefully, 3 at the computer's next reset.
+        public IMRResult OpenIder(string floppy, string cdrom, int start)
+        {
+            if (ider >= 0) return IMRResult.Success;
+            int session;
+            IMRResult result = Utils.is64Bit() ? X64.Redirector_OpenIder(Host, Port, system.Username, system.Password, floppy, cdrom, start, out session) : X86.Redirector_OpenIder(Host, Port, system.Username, system.Password, floppy, cdrom, start, out session);
+            if (result == IMRResult.Success) ider = session;
+            return result;
+        }
+
+        // The IDE-R session's statistics; null while none is open.
+        public IderStatistics GetRedirectorStats()
+        {
+            if (ider < 0) return null;
+            IderStatistics stats = new IderStatistics();
+            int transfer;
+            IMRResult result = Utils.is64Bit() ? X64.Redirector_IderStatistics(ider, out transfer, out stats.data_sent, out stats.data_received) : X86.Redirector_IderStatistics(ider, out transfer, out stats.data_sent, out stats.data_received);
+            stats.data_transfer = transfer != 0;
+            return (result == IMRResult.Success) ? stats : null;
+        }
+
+        public void CloseIder()
+        {
+            if (ider < 0) return;
+            if (Utils.is64Bit()) X64.Redirector_CloseIder(ider); else X86.Redirector_CloseIder(ider);
+            ider = -1;
         }
     }
 }

@@ -49,6 +49,15 @@ namespace ManageabilityStack
             catch (Exception e) { AmtDebugForm.LogEvent(this, AmtDebugForm.EventType.CallFailed, "RemoteControl", e.Message); return AmtCallStatus.FAILED_WEB_CALL; }
         }
 
+        // The graceful commands of firmware 9.0 and later, which ask the operating system first:
+        // the CIM power states 4 sleep, 7 hibernate, 12 power off and 14 reset.
+        public AmtCallStatus RequestPowerStateChange(ushort powerState)
+        {
+            if (parent.WsMan == null) return AmtCallStatus.FAILED_WEB_CALL;
+            try { return (AmtCallStatus)new CIM_PowerManagementService(parent.WsMan.Client).RequestPowerStateChange(powerState); }
+            catch (Exception e) { parent.WsMan.WsmanException(e); return AmtCallStatus.FAILED_WEB_CALL; }
+        }
+
         // What the firmware can boot to; null where it has no WS-Management service.
         public AMT_BootCapabilities GetBootCapabilities()
         {

@@ -73,6 +73,7 @@ namespace ManageabilityStack
         public AmtRemoteDesktop RemoteDesktop { get; private set; }
         public AmtStorage Storage { get; private set; }
         public AmtRedirectorWrapper RedirectorWrapper { get; private set; }
+        public AmtWatchdog Watchdog { get; private set; }
 
         // True where the firmware is reached in a mode that lacks sensors, alerts and subscriptions.
         public bool LimitedFeatures { get; set; }
@@ -138,6 +139,7 @@ namespace ManageabilityStack
             RemoteDesktop = (WsMan != null && AmtRev >= 6) ? new AmtRemoteDesktop(this) : null;
             Storage = new AmtStorage(this, Service(new StorageAdministrationService()));
             RedirectorWrapper = new AmtRedirectorWrapper(this);
+            Watchdog = (WsMan != null) ? new AmtWatchdog(this) : null;
             SetState(AmtSystemObjState.Connected);
             if (AutoFetchCache)
             {
@@ -163,7 +165,8 @@ namespace ManageabilityStack
             CircuitBreaker = null;
             if (RemoteDesktop != null) { RemoteDesktop.Proxy.Stop(); RemoteDesktop = null; }
             Storage = null;
-            if (RedirectorWrapper != null) { RedirectorWrapper.CloseSol(); RedirectorWrapper = null; }
+            Watchdog = null;
+            if (RedirectorWrapper != null) { RedirectorWrapper.CloseSol(); RedirectorWrapper.CloseIder(); RedirectorWrapper = null; }
             SetState(AmtSystemObjState.Disconnected);
         }
 

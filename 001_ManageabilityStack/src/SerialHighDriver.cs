@@ -12,14 +12,22 @@ namespace ManageabilityStack
     /// console exchange in the same link: 0x01, the name's length (16 bits) and name (UTF-8), the
     /// data's length (32 bits) and data, lengths little-endian. A block's arrival is reported
     /// as it comes, once a read (ProcessDataBlockProgressEvent), and once whole
-    /// (ProcessDataBlockEvent).
+    /// (ProcessDataBlockEvent). In the text, a terminal query (ESC [ ... n, the status or cursor
+    /// position; ESC [ ... c, the terminal's identity) is reported to be answered
+    /// (ProcessEscapeEvent), and so are the bell and the far end closing the link
+    /// (ProcessSpecialEvent).
     /// </summary>
     public class SerialHighDriver : IDisposable
     {
         public delegate void ProcessCharHandler(SerialHighDriver sender, byte[] data);
         public delegate void ProcessDataBlockHandler(SerialHighDriver sender, string name, byte[] data);
         public delegate void ProcessDataBlockProgressHandler(SerialHighDriver sender, string name, int received, int length);
+        public delegate void ProcessEscapeHandler(SerialHighDriver sender, string sequence);
+        public enum SpecialEvent { Bell, Closed }
+        public delegate void ProcessSpecialHandler(SerialHighDriver sender, SpecialEvent special);
         public event ProcessCharHandler ProcessCharEvent;
+        public event ProcessEscapeHandler ProcessEscapeEvent;
+        public event ProcessSpecialHandler ProcessSpecialEvent;
         public event ProcessDataBlockHandler ProcessDataBlockEvent;
         public event ProcessDataBlockProgressHandler ProcessDataBlockProgressEvent;
 
@@ -32,6 +40,7 @@ namespace ManageabilityStack
         private volatile bool disposed;
         private Thread reader;
         private MemoryStream block; // the block coming in, from its start byte on
+        private StringBuilder escape; // the escape sequence coming in
 
         public SerialHighDriver(Stream stream) { this.stream = stream; }
         public SerialHighDriver(AmtRedirectorWrapper redirector) { this.redirector = redirector; }
@@ -56,8 +65,8 @@ namespace ManageabilityStack
             {
                 int n;
                 try { n = (redirector != null) ? redirector.ReceiveSol(buffer, 200) : stream.Read(buffer, 0, buffer.Length); }
-                catch (Exception) { return; }
-                if (n < 0 || (n == 0 && redirector == null)) return;
+                catch (Exception) { n = -1; }
+                if (n < 0 || (n == 0 && redirector == null)) { if (!disposed && ProcessSpecialEvent != null) ProcessSpecialEvent(this, SpecialEvent.Closed); return; }
                 Process(buffer, n);
             }
         }
@@ -100,10 +109,22 @@ namespace ManageabilityStack
 
         private void Text(byte[] buffer, int start, int length)
         {
-            if (length <= 0 || ProcessCharEvent == null) return;
+            if (length <= 0) return;
             byte[] data = new byte[length];
             Array.Copy(buffer, start, data, 0, length);
-            ProcessCharEvent(this, data);
+            foreach (byte b in data)
+            {
+                if (b == 0x1B) { escape = new StringBuilder("\u001b"); continue; }
+                if (escape == null) { if (b == 0x07 && ProcessSpecialEvent != null) ProcessSpecialEvent(this, SpecialEvent.Bell); continue; }
+                escape.Append((char)b);
+                if (escape.Length == 2 && b != '[') escape = null;
+                else if (escape.Length > 2 && b >= 0x40)
+                {
+                    if ((b == 'n' || b == 'c') && ProcessEscapeEvent != null) ProcessEscapeEvent(this, escape.ToString());
+                    escape = null;
+                }
+            }
+            if (ProcessCharEvent != null) ProcessCharEvent(this, data);
         }
 
         // One write at a time, so that blocks written from several threads stay whole.

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 namespace ManageabilityControls
 {
     /// <summary>
-    /// A serial terminal's screen, 80 columns by 25 rows: the characters, their colours and the
+    /// A serial terminal's screen, 80 (or 132) columns by 25 rows: the characters, their colours and the
     /// cursor, changed by what the managed computer sends. Besides text it follows CR, LF,
     /// backspace, tab and the ANSI sequences ESC [ n;m H or f (cursor to row n, column m), A, B,
     /// C, D (cursor up, down, right, left), J (2: clear the screen, 0: to its end), K (clear to
@@ -17,19 +17,27 @@ namespace ManageabilityControls
     /// </summary>
     public class TerminalControl
     {
-        public const int Columns = 80, Rows = 25;
+        public const int Rows = 25;
+        public int Columns { get; private set; }
         public bool UTF8TerminalEmulation;
         public event EventHandler Changed;
         public int CursorX, CursorY;
 
-        internal char[,] text = new char[Rows, Columns];
-        internal byte[,] colors = new byte[Rows, Columns]; // foreground in the low four bits, background in the high
+        internal char[,] text;
+        internal byte[,] colors; // foreground in the low four bits, background in the high
         private byte color = 7;
         private List<byte> escape; // the sequence after ESC, while one comes in
         private Decoder utf8 = Encoding.UTF8.GetDecoder();
         private static Encoding pc = Encoding.GetEncoding(437);
 
-        public TerminalControl() { ResetScreen(); }
+        public TerminalControl() { SetColumns(80); }
+
+        // The screen's width; it is cleared.
+        public void SetColumns(int columns)
+        {
+            lock (this) { Columns = columns; text = new char[Rows, columns]; colors = new byte[Rows, columns]; }
+            ResetScreen();
+        }
 
         public void ResetScreen()
         {
@@ -133,7 +141,7 @@ namespace ManageabilityControls
     }
 
     /// <summary>
-    /// Shows a TerminalControl, the font scaled so that its 80 columns and 25 rows fill the
+    /// Shows a TerminalControl, the font scaled so that its columns and 25 rows fill the
     /// control. Its key events are the user's typing.
     /// </summary>
     public class TerminalAutoSizeControl : Control
@@ -156,13 +164,13 @@ namespace ManageabilityControls
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            float cellWidth = (float)ClientSize.Width / TerminalControl.Columns, cellHeight = (float)ClientSize.Height / TerminalControl.Rows;
+            float cellWidth = (float)ClientSize.Width / Terminal.Columns, cellHeight = (float)ClientSize.Height / TerminalControl.Rows;
             if (cellWidth < 1 || cellHeight < 1) return;
             using (Font font = new Font(Font.FontFamily, Math.Max(1, Math.Min(cellHeight * 0.7f, cellWidth * 1.15f)), GraphicsUnit.Pixel))
             lock (Terminal)
             {
                 for (int y = 0; y < TerminalControl.Rows; y++)
-                    for (int x = 0; x < TerminalControl.Columns; x++)
+                    for (int x = 0; x < Terminal.Columns; x++)
                     {
                         byte c = Terminal.colors[y, x];
                         if ((c >> 4) != 0) using (Brush back = new SolidBrush(Palette[c >> 4])) e.Graphics.FillRectangle(back, x * cellWidth, y * cellHeight, cellWidth, cellHeight);

@@ -33,7 +33,7 @@ namespace ManageabilityControls
             vT100UTF8ToolStripMenuItem.Checked = vt100;
             terminalControl.UTF8TerminalEmulation = vT100UTF8ToolStripMenuItem.Checked;
 
-            kt = Settings.Default.KeyTranslation;
+            kt = Settings.Default.SpecialKeyTranslation;
             if (kt == null || kt.Length == 0) kt = "Intel";
             vT100IntelToolStripMenuItem.Checked = kt.Equals("Intel");
             alternateToolStripMenuItem.Checked = kt.Equals("Alternate");
@@ -82,7 +82,9 @@ namespace ManageabilityControls
             // letter order above the fixed items.
             for (char c = 'A'; c <= 'Z'; c++)
             {
-                DriveInfo di = new DriveInfo(c.ToString());
+                // Mono refuses a drive letter that names no drive, where Windows answers NoRootDirectory.
+                DriveInfo di;
+                try { di = new DriveInfo(c.ToString()); } catch (ArgumentException) { continue; }
                 if (di.DriveType == DriveType.Removable)
                 {
                     // Only A: and B: removable drives count as floppies. Other removable drives
@@ -304,7 +306,7 @@ namespace ManageabilityControls
                         AmtCallStatus s = computer.Remote.GetSystemPowerStateEx(out CurrentPowerState, out g_BatteryPower, out g_OsLockup);
                         // Any failed call shows as Unknown. SetPowerStateLabel then leaves out the
                         // battery and OS lockup suffixes.
-                        if (s != AmtCallStatus.Success) { CurrentPowerState = AmtRemoteControl.AmtPowerStates.Unknown; }
+                        if (s != AmtCallStatus.SUCCESS) { CurrentPowerState = AmtRemoteControl.AmtPowerStates.Unknown; }
                     }
                     if (powerPollThreadExit) return;
                     RedirectorStats = computer.RedirectorWrapper.GetRedirectorStats();
@@ -574,10 +576,10 @@ namespace ManageabilityControls
             }
             else
             {
+                foreach (var i in resetToolStripMenuItem.DropDownItems) { ToolStripItem tsmi = (ToolStripItem)i; tsmi.Enabled = true; }
                 // Booting to a redirected drive needs active storage redirection and an awake
                 // machine.
                 remoteBootToRedirectCDToolStripMenuItem.Enabled = remoteBootToRedirectFloppyToolStripMenuItem.Enabled = ((RedirectorStats != null) && (CurrentPowerState != AmtRemoteControl.AmtPowerStates.PowerSleepHibernate) && (CurrentPowerState != AmtRemoteControl.AmtPowerStates.PowerSleepSuspend));
-                foreach (var i in resetToolStripMenuItem.DropDownItems) { ToolStripItem tsmi = (ToolStripItem)i; tsmi.Enabled = true; }
                 if (CurrentPowerState != AmtRemoteControl.AmtPowerStates.PowerOn) { powerUpToolStripMenuItem.Enabled = true; } else { powerUpToolStripMenuItem.Enabled = false; }
 
                 // Disable BIOS setup options while the machine sleeps

@@ -33,6 +33,8 @@ namespace AmtDeviceStandIn
         public byte PowerState = 0;
         // The boot options of the last remote control command: special command, its parameter, boot options.
         public uint[] BootOptions = new uint[3];
+        // What the computer last booted from through IDE-R, as its boot record shows; null for none.
+        public string BootedFrom;
         private TcpListener listener;
         private List<TcpClient> clients = new List<TcpClient>(); // the connections, closed on Stop
         private Dictionary<string, object[]> services = new Dictionary<string, object[]>(); // path -> { proxy type, handler }
@@ -54,6 +56,18 @@ namespace AmtDeviceStandIn
             Inventory.Add(WsMan);
             WsMan.Add("AMT_BootCapabilities").Set("ForceDiagnosticBoot", true);
             WsMan.Add("AMT_AlarmClockService").Set("NextAMTAlarmTime", "");
+            // The serial console's agent reports in to the firmware every 30 seconds.
+            WsMan.Add("AMT_AgentPresenceWatchdog").Set("DeviceID", "DiagnosticAgent").Set("CurrentState", 2).Set("TimeoutInterval", 30);
+            // Graceful power changes: 4 sleep (S3), 7 hibernate (S4), 12 off, 14 reset; refused while off.
+            WsMan.Add("CIM_PowerManagementService");
+            WsMan.AddMethod("CIM_PowerManagementService", "RequestPowerStateChange", delegate (CimInstance input, CimInstance output)
+            {
+                byte[] states = { 0, 0, 0, 0, 3, 0, 0, 4, 0, 0, 0, 0, 5, 0, 0 };
+                int state = int.Parse(input["PowerState", 0]);
+                if (PowerState == 5 || (state != 4 && state != 7 && state != 12 && state != 14)) return 1;
+                PowerState = states[state];
+                return 0;
+            });
         }
 
         private void AddService(Type proxy, object handler) { services["/" + proxy.Name] = new object[] { proxy, handler }; }
@@ -219,6 +233,8 @@ namespace AmtDeviceStandIn
                 default: return 1;
             }
             device.BootOptions = new uint[] { SpecialCommand, SpecialCommandParameter, BootOptions };
+            // The Intel OEM command 0xC1 with bit 0 of its parameter boots from IDE-R: the CD with bit 8, else the floppy.
+            device.BootedFrom = (SpecialCommand == 0xC1 && (SpecialCommandParameter & 1) != 0) ? device.Redirection.Boot((SpecialCommandParameter & 0x100) != 0) : null;
             return 0;
         }
     }

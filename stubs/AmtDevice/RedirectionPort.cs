@@ -6,9 +6,12 @@
 // or, under digest, the challenge of realm, nonce and qop). A remote desktop (KVMR) session then
 // asks for its channel (0x40, 8 bytes) and, answered 0x41, goes on as the bytes of a VNC
 // session, handed on to the VNC server at VncPort on this computer. A serial-over-LAN (SOL)
-// session goes on at once as the bytes of the managed computer's serial console. Only while the
-// redirection listener is enabled, and each kind only while its interface is.
+// session goes on at once as the bytes of the managed computer's serial console. An IDE-R
+// session gives the computer a floppy and a CD that it reads through the console
+// (stubs/Redirector/redirector.c tells the exchange). Only while the redirection listener is
+// enabled, and each kind only while its interface is.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -28,6 +31,8 @@ namespace AmtDeviceStandIn
         private TcpListener listener;
 
         private CimInstance kvm;
+        private IderSession ider; // the open IDE-R session
+        public long IderBytesRead; // read from redirected drives since the start
 
         // The remote desktop is enabled (EnabledState 2) or disabled (3); its settings for the standard VNC port are kept, not served.
         public RedirectionPort(AmtDevice device)
@@ -56,10 +61,11 @@ namespace AmtDeviceStandIn
             byte[] start = Read(stream, 8);
             string type = Encoding.ASCII.GetString(start, 4, 4);
             bool listening = device.WsMan.Instances("AMT_RedirectionService")[0]["ListenerEnabled", 0] == "true";
-            bool known = start[0] == 0x10 && listening && ((type == "KVMR" && kvm["EnabledState", 0] == "2") || (type == "SOL " && device.Security.SerialOverLAN));
+            bool known = start[0] == 0x10 && listening && ((type == "KVMR" && kvm["EnabledState", 0] == "2") || (type == "SOL " && device.Security.SerialOverLAN) || (type == "IDER" && device.Security.IdeRedirection));
             stream.Write(new byte[] { 0x11, (byte)(known ? 0 : 1), 0, 0, start[4], start[5], start[6], start[7], 0, 0, 0, 0, 0 }, 0, 13);
             if (!known || !Authenticate(stream)) return;
             if (type == "SOL ") { Console(stream); return; }
+            if (type == "IDER") { Ider(stream); return; }
             if (Read(stream, 8)[0] != 0x40) return;
             stream.Write(new byte[] { 0x41, 0, 0, 0, 0, 0, 0, 0 }, 0, 8);
             using (TcpClient vnc = new TcpClient("127.0.0.1", VncPort))
@@ -71,6 +77,51 @@ namespace AmtDeviceStandIn
                 vnc.Close();
                 back.Join();
             }
+        }
+
+        private class IderSession
+        {
+            public NetworkStream Stream;
+            public bool Enabled, OnReset;
+            public BlockingCollection<byte[]> Replies = new BlockingCollection<byte[]>();
+            public void Enable() { Enabled = true; lock (Stream) Stream.Write(new byte[] { 0x44, 1 }, 0, 2); }
+        }
+
+        // The console's start message names when the drives are enabled (3: at the next reset)
+        // and which it gives; the replies to the computer's reads are read here.
+        private void Ider(NetworkStream stream)
+        {
+            byte[] start = Read(stream, 4);
+            IderSession session = new IderSession { Stream = stream, OnReset = start[1] == 3 };
+            ider = session;
+            if (!session.OnReset) session.Enable();
+            try { while (true) { byte[] header = Read(stream, 8); session.Replies.Add(header.Concat(Read(stream, BitConverter.ToInt32(header, 4))).ToArray()); } }
+            catch (Exception) { }
+            finally { session.Replies.CompleteAdding(); if (ider == session) ider = null; }
+        }
+
+        // Booting from a redirected drive reads its boot record: a floppy's first sector, which
+        // ends 55 AA, or a CD's volume descriptor (sector 16), "CD001" and the volume's name.
+        // Answers what the computer booted from, or null.
+        public string Boot(bool cd)
+        {
+            IderSession session = ider;
+            string booted = null;
+            byte[] reply = null;
+            if (session != null)
+            {
+                if (!session.Enabled) session.Enable();
+                lock (session.Stream) session.Stream.Write(new byte[] { 0x50, (byte)(cd ? 1 : 0), 1, 0 }.Concat(BitConverter.GetBytes(cd ? 16 : 0)).ToArray(), 0, 8);
+                session.Replies.TryTake(out reply, 10000);
+            }
+            if (reply != null && reply[1] == 0)
+            {
+                Interlocked.Add(ref IderBytesRead, reply.Length - 8);
+                if (cd && reply.Length >= 8 + 72 && Encoding.ASCII.GetString(reply, 9, 5) == "CD001") booted = "the redirected CD, volume " + Encoding.ASCII.GetString(reply, 48, 32).Trim();
+                if (!cd && reply.Length == 8 + 512 && reply[518] == 0x55 && reply[519] == 0xAA) booted = "the redirected floppy";
+            }
+            System.Console.WriteLine(booted != null ? "The computer booted from " + booted : "No bootable redirected " + (cd ? "CD" : "floppy"));
+            return booted;
         }
 
         // The managed computer's serial console: a prompt, and each line typed is echoed back. Its
@@ -90,6 +141,9 @@ namespace AmtDeviceStandIn
                     {
                         string name = Encoding.UTF8.GetString(Read(stream, BitConverter.ToUInt16(Read(stream, 2), 0)));
                         byte[] data = Read(stream, BitConverter.ToInt32(Read(stream, 4), 0));
+                        // CONS: "refresh" draws the console again, "exit" logs out and ends the session.
+                        if (name == "CONS" && Encoding.UTF8.GetString(data) == "exit") { send(Encoding.ASCII.GetBytes("\r\nlogout\r\n")); return; }
+                        if (name == "CONS") { send(Encoding.ASCII.GetBytes("\u001b[2J\u001b[1;1H> ")); continue; }
                         byte[] block = name.StartsWith("TCP") ? Tcp(name, data, connections, send) : Agent(name, data);
                         if (block != null) send(block);
                         continue;
@@ -140,7 +194,27 @@ namespace AmtDeviceStandIn
         private byte[] Agent(string name, byte[] data)
         {
             if (name == "PING") return Block("PING", new byte[0]);
-            if (name == "INFO") return Block("INFO", Encoding.UTF8.GetBytes("DIAG,PROC,TCP"));
+            if (name == "INFO") return Block("INFO", Encoding.UTF8.GetBytes("DIAG,PROC,TCP,EXEC,DEVM,FILE,CONS"));
+            // EXEC: an operating system command (sleep, shutdown, restart, logoff), answered with what it did.
+            if (name == "EXEC")
+            {
+                string command = Encoding.UTF8.GetString(data), done = "unknown command: " + command;
+                if (command == "sleep") { device.PowerState = 3; done = "sleeping"; }
+                if (command == "shutdown") { device.PowerState = 5; done = "shut down"; }
+                if (command == "restart") { device.PowerState = 0; done = "restarted"; }
+                if (command == "logoff") done = "logged off";
+                return Block("EXEC", Encoding.UTF8.GetBytes(done));
+            }
+            // DEVM: the computer's devices, a line each: the class and its description.
+            if (name == "DEVM") return Block("DEVM", Encoding.UTF8.GetBytes(string.Concat(Queries.Values.SelectMany(c => device.WsMan.Instances(c).Select(i => c + "\t" + string.Join(" ", i.Where(p => p.Key != "InstanceID").Select(p => p.Value.FirstOrDefault())) + "\n")))));
+            // FILE: a folder of the computer's (this computer's), a line each: the name and the size, or <DIR>.
+            if (name == "FILE")
+            {
+                string text;
+                try { text = string.Concat(new DirectoryInfo(Encoding.UTF8.GetString(data)).GetFileSystemInfos().Select(f => f.Name + "\t" + ((f is FileInfo) ? ((FileInfo)f).Length.ToString() : "<DIR>") + "\n")); }
+                catch (Exception e) { text = e.Message; }
+                return Block("FILE", Encoding.UTF8.GetBytes(text));
+            }
             // The processes of this computer, which the managed computer is here.
             if (name == "PROC") return Block("PROC", Encoding.UTF8.GetBytes(string.Concat(System.Diagnostics.Process.GetProcesses().Select(p => p.Id + "\t" + p.ProcessName + "\t" + p.WorkingSet64 + "\n"))));
             if (name != "DIAG") return null;

@@ -2,12 +2,15 @@
  * AmtRedirectorWrapper as "IMRSDK_x64.dll" in a 64-bit process, as Mono is here): it opens a
  * redirection session on the firmware's redirection port (stubs/AmtDevice/RedirectionPort.cs
  * tells the exchange), authenticates with basic authentication, then carries the session's
- * bytes. Status: 0 success, 1 refused by the firmware, 2 not reached. A call that a signal
- * interrupts (Mono's runtime sends them) is made again. */
+ * bytes: serial-over-LAN ones as they come, IDE-R ones answered by a thread of this library (see
+ * Redirector_OpenIder). Status: 0 success, 1 refused by the firmware, 2 not reached. A call that
+ * a signal interrupts (Mono's runtime sends them) is made again. */
 #include <errno.h>
 #include <netdb.h>
 #include <poll.h>
+#include <pthread.h>
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
 #include <sys/socket.h>
 #include <unistd.h>
@@ -30,7 +33,7 @@ static int reply(int fd, unsigned char *data, int *length)
     return h[1];
 }
 
-int Redirector_Open(const char *host, int port, const char *user, const char *password, const char *type, int *session)
+static int open_session(const char *host, int port, const char *user, const char *password, const char *type, int *session)
 {
     struct addrinfo *a, hints = { 0 };
     char service[8];
@@ -60,6 +63,11 @@ refused:
     return 1;
 }
 
+int Redirector_Open(const char *host, int port, const char *user, const char *password, const char *type, int *session)
+{
+    return open_session(host, port, user, password, type, session);
+}
+
 int Redirector_Send(int session, const unsigned char *data, int length)
 {
     for (int sent = 0, r; sent < length; sent += r) { do r = (int)write(session, data + sent, length - sent); while (r < 0 && errno == EINTR); if (r <= 0) return 2; }
@@ -79,3 +87,80 @@ int Redirector_Receive(int session, unsigned char *buffer, int size, int timeout
 }
 
 int Redirector_Close(int session) { shutdown(session, SHUT_RDWR); return close(session) ? 2 : 0; }
+
+/* IDE-R: after the login the console sends 0x42, its start mode (1 at once, 2 gracefully, 3 at
+ * the computer's next reset) and whether it gives a floppy and a CD. The firmware tells when the
+ * computer's redirected drives are enabled (0x44, 1 or 0) and reads them: 0x50, the drive (0
+ * floppy, 512-byte sectors; 1 CD, 2048-byte sectors), the sector count (16 bits) and first
+ * sector (32 bits), answered 0x51, the status (0, or 1 no medium), two zero bytes, the data's
+ * length (32 bits) and the data. The statistics count the bytes each way. */
+struct ider { int fd; FILE *drive[2]; volatile int transfer, open; volatile long long sent, received; pthread_t thread; };
+static struct ider *iders[64];
+
+static void *serve(void *p)
+{
+    struct ider *s = p;
+    unsigned char r[8];
+    while (full(s->fd, r, 2))
+    {
+        s->received += 2;
+        if (r[0] == 0x44) { s->transfer = r[1]; continue; }
+        if (r[0] != 0x50 || !full(s->fd, r + 2, 6)) break;
+        s->received += 6;
+        int size = (r[1] & 1) ? 2048 : 512, count = r[2] | r[3] << 8;
+        long first = (long)(r[4] | r[5] << 8 | r[6] << 16 | (unsigned)r[7] << 24);
+        FILE *f = s->drive[r[1] & 1];
+        unsigned char *b = calloc(1, 8 + (size_t)count * size);
+        size_t n = (f && fseek(f, first * size, SEEK_SET) == 0) ? fread(b + 8, 1, (size_t)count * size, f) : 0;
+        b[0] = 0x51; b[1] = f ? 0 : 1;
+        b[4] = (unsigned char)n; b[5] = (unsigned char)(n >> 8); b[6] = (unsigned char)(n >> 16); b[7] = (unsigned char)(n >> 24);
+        int failed = Redirector_Send(s->fd, b, (int)(8 + n));
+        free(b);
+        if (failed) break;
+        s->sent += 8 + (long long)n;
+    }
+    s->open = 0;
+    return NULL;
+}
+
+/* An IDE-R session giving the image files floppy and cd (either may be empty or absent: no medium). */
+int Redirector_OpenIder(const char *host, int port, const char *user, const char *password, const char *floppy, const char *cd, int start, int *session)
+{
+    int i = 0, fd, status;
+    while (i < 64 && iders[i]) i++;
+    if (i == 64) return 2;
+    if ((status = open_session(host, port, user, password, "IDER", &fd))) return status;
+    struct ider *s = calloc(1, sizeof *s);
+    s->fd = fd;
+    s->open = 1;
+    s->drive[0] = (floppy && *floppy) ? fopen(floppy, "rb") : NULL;
+    s->drive[1] = (cd && *cd) ? fopen(cd, "rb") : NULL;
+    unsigned char hello[4] = { 0x42, (unsigned char)start, s->drive[0] != NULL, s->drive[1] != NULL };
+    Redirector_Send(fd, hello, 4);
+    iders[i] = s;
+    pthread_create(&s->thread, NULL, serve, s);
+    *session = i;
+    return 0;
+}
+
+/* 2 once the session has ended. */
+int Redirector_IderStatistics(int session, int *transfer, long long *sent, long long *received)
+{
+    struct ider *s = (session >= 0 && session < 64) ? iders[session] : NULL;
+    if (!s || !s->open) return 2;
+    *transfer = s->transfer; *sent = s->sent; *received = s->received;
+    return 0;
+}
+
+int Redirector_CloseIder(int session)
+{
+    struct ider *s = (session >= 0 && session < 64) ? iders[session] : NULL;
+    if (!s) return 2;
+    shutdown(s->fd, SHUT_RDWR);
+    pthread_join(s->thread, NULL);
+    close(s->fd);
+    for (int d = 0; d < 2; d++) if (s->drive[d]) fclose(s->drive[d]);
+    iders[session] = NULL;
+    free(s);
+    return 0;
+}

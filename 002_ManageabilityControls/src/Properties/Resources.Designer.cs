@@ -178,5 +178,130 @@ namespace ManageabilityControls.Properties
         {
             get { return (System.Drawing.Bitmap)ResourceManager.GetObject("Chip", resourceCulture); }
         }
+
+        internal static string Term_Tool_Redirect
+        {
+            get { return ResourceManager.GetString("Term_Tool_Redirect", resourceCulture); }
+        }
+
+        internal static string Term_BatteryPower
+        {
+            get { return ResourceManager.GetString("Term_BatteryPower", resourceCulture); }
+        }
+
+        internal static string Term_PluggedIn
+        {
+            get { return ResourceManager.GetString("Term_PluggedIn", resourceCulture); }
+        }
+
+        internal static string Term_OsLockup
+        {
+            get { return ResourceManager.GetString("Term_OsLockup", resourceCulture); }
+        }
+
+        internal static string Term_PowerIndicatorDisabled
+        {
+            get { return ResourceManager.GetString("Term_PowerIndicatorDisabled", resourceCulture); }
+        }
+
+        internal static string Term_TCP
+        {
+            get { return ResourceManager.GetString("Term_TCP", resourceCulture); }
+        }
+
+        internal static string Term_SetPwrState_NoMapping
+        {
+            get { return ResourceManager.GetString("Term_SetPwrState_NoMapping", resourceCulture); }
+        }
+
+        internal static string Term_SetPwrState_NoTCP
+        {
+            get { return ResourceManager.GetString("Term_SetPwrState_NoTCP", resourceCulture); }
+        }
+
+        internal static string Term_TcpRedirectTransfer
+        {
+            get { return ResourceManager.GetString("Term_TcpRedirectTransfer", resourceCulture); }
+        }
+
+        internal static string Term_SetPwrState_IDER_Dis
+        {
+            get { return ResourceManager.GetString("Term_SetPwrState_IDER_Dis", resourceCulture); }
+        }
+
+        internal static string Term_SetPwrState_IDER_Act_Format
+        {
+            get { return ResourceManager.GetString("Term_SetPwrState_IDER_Act_Format", resourceCulture); }
+        }
+
+        internal static string Term_SetPwrState_IDER_DT_Dis
+        {
+            get { return ResourceManager.GetString("Term_SetPwrState_IDER_DT_Dis", resourceCulture); }
+        }
+
+        internal static string Term_StateChgH_TLS
+        {
+            get { return ResourceManager.GetString("Term_StateChgH_TLS", resourceCulture); }
+        }
+
+        internal static string Term_MsgBox_StartSerial_0
+        {
+            get { return ResourceManager.GetString("Term_MsgBox_StartSerial_0", resourceCulture); }
+        }
+
+        internal static string Term_MsgBox_StartSerial_1
+        {
+            get { return ResourceManager.GetString("Term_MsgBox_StartSerial_1", resourceCulture); }
+        }
+
+        internal static string Term_SOL_Conn
+        {
+            get { return ResourceManager.GetString("Term_SOL_Conn", resourceCulture); }
+        }
+
+        internal static string Term_SOL_Disconn
+        {
+            get { return ResourceManager.GetString("Term_SOL_Disconn", resourceCulture); }
+        }
+
+        internal static string Term_Web_Conn
+        {
+            get { return ResourceManager.GetString("Term_Web_Conn", resourceCulture); }
+        }
+
+        internal static string Term_Web_Disconn
+        {
+            get { return ResourceManager.GetString("Term_Web_Disconn", resourceCulture); }
+        }
+
+        internal static string Term_Web_Err
+        {
+            get { return ResourceManager.GetString("Term_Web_Err", resourceCulture); }
+        }
+
+        internal static System.Drawing.Bitmap Padlock2
+        {
+            get { return (System.Drawing.Bitmap)ResourceManager.GetObject("Padlock2", resourceCulture); }
+        }
+
+        internal static System.Drawing.Bitmap Harddisk1
+        {
+            get { return (System.Drawing.Bitmap)ResourceManager.GetObject("Harddisk1", resourceCulture); }
+        }
+
+        internal static System.Drawing.Bitmap Harddisk2
+        {
+            get { return (System.Drawing.Bitmap)ResourceManager.GetObject("Harddisk2", resourceCulture); }
+        }
+
+        internal static System.Drawing.Bitmap Harddisk3
+        {
+            get { return (System.Drawing.Bitmap)ResourceManager.GetObject("Harddisk3", resourceCulture); }
+        }
+
+        internal static System.Drawing.Bitmap Harddisk4
+        {
+            get { return (System.Drawing.Bitmap)ResourceManager.GetObject("Harddisk4", resourceCulture); }
+        }
     }
 }

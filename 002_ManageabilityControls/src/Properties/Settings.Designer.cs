@@ -25,6 +25,19 @@ namespace ManageabilityControls.Properties {
             }
         }
         
+        // The special keys' translation: Intel, Alternate or VT100+.
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string SpecialKeyTranslation {
+            get {
+                return ((string)(this["SpecialKeyTranslation"]));
+            }
+            set {
+                this["SpecialKeyTranslation"] = value;
+            }
+        }
+        
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("0")]
