@@ -110,5 +110,31 @@ namespace ManageabilityControls.Properties {
                 this["VncViewer"] = value;
             }
         }
+        
+        // The maker's web service (stubs/ReportServer stands in for it): where crash reports are
+        // posted, and where the update check asks for the latest version.
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:16980/crash")]
+        public string CrashReportUrl {
+            get {
+                return ((string)(this["CrashReportUrl"]));
+            }
+            set {
+                this["CrashReportUrl"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:16980/update")]
+        public string UpdateCheckUrl {
+            get {
+                return ((string)(this["UpdateCheckUrl"]));
+            }
+            set {
+                this["UpdateCheckUrl"] = value;
+            }
+        }
     }
 }
