@@ -235,6 +235,8 @@ namespace ManageabilityStack
         // (also given by the stack without calling).
         NOT_PERMITTED = 0x10,
         UNSUPPORTED = 0x11,
+        // The reply did not fit the caller's buffer; what fitted was returned.
+        BUFFER_TOO_SMALL = 0x1A,
         // A call that did not reach the firmware or was refused by it.
         FAILED_WEB_CALL = 0xFFFFFFFF,
         // A call that was not made.

@@ -373,8 +373,8 @@ namespace ManageabilityControls
         private void remoteRebootToDiagnosticToolStripMenuItem_Click(object sender, EventArgs e) { Reboot(ForceDiagnosticBoot, 0, UseSol); }
 
         // Booting from a redirected drive, once IDE-R is on.
-        internal void remoteBootToRedirectFloppyToolStripMenuItem_Click(object sender, EventArgs e) { Reboot(IntelOemCommand, UseIder, UseSol); }
-        internal void remoteBootToRedirectCDToolStripMenuItem_Click(object sender, EventArgs e) { Reboot(IntelOemCommand, UseIder | IderCd, UseSol); }
+        public void remoteBootToRedirectFloppyToolStripMenuItem_Click(object sender, EventArgs e) { Reboot(IntelOemCommand, UseIder, UseSol); }
+        public void remoteBootToRedirectCDToolStripMenuItem_Click(object sender, EventArgs e) { Reboot(IntelOemCommand, UseIder | IderCd, UseSol); }
         private void remoteRebootToRedirectSecureCDToolStripMenuItem_Click(object sender, EventArgs e) { Reboot(IntelOemCommand, UseIder | IderCd | EnforceSecureBoot, UseSol); }
 
         // The graceful commands of firmware 9.0 and later.

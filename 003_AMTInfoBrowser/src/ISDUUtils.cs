@@ -1120,6 +1120,17 @@ namespace AMT_Info_Browser
             return null;
         }
 
+        // The node of a whole tree that holds tag.
+        public static TreeNode GetNodeWithTagRec(TreeView tree, object tag)
+        {
+            foreach (TreeNode node in tree.Nodes)
+            {
+                TreeNode found = (node.Tag == tag) ? node : GetNodeWithTagRec(node, tag);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
         ///<summary>This API is used the Get the Tree Node with the specified Tag recursively
         ///</summary>
         /// <returns>TreeNode</returns>
@@ -1275,7 +1286,7 @@ namespace AMT_Info_Browser
         public static bool ExportMBCofig(AmtSystem system, string savepath)
         {
 #if !SILVER_BULLET
-            if ((system == null) || (system.State != AmtSystemObjState.Running)) return false;
+            if ((system == null) || (system.State != AmtSystemObjState.Connected)) return false;
 #endif
             StreamWriter sw;
             AmtHardwareBaseBoard Baseboard;
@@ -1313,7 +1324,7 @@ namespace AMT_Info_Browser
         public static bool ExportConfig(AmtSystem system, string savepath)
         {
 #if !SILVER_BULLET
-            if ((system == null) || (system.State != AmtSystemObjState.Running)) return false;
+            if ((system == null) || (system.State != AmtSystemObjState.Connected)) return false;
 #endif
             if (system.Assets == null)
             {
@@ -1510,7 +1521,7 @@ namespace AMT_Info_Browser
                 foreach (AmtApplication app in application)
                 {
                     AmtCallStatus state = computer.Storage.RemoveApplication(app);
-                    if (state != AmtCallStatus.Success)
+                    if (state != AmtCallStatus.SUCCESS)
                     {
                         MessageBox.Show(AMT_Info_Browser.Properties.Resources.Erasefailedmsg,
                                 AMT_Info_Browser.Properties.Resources.Erasefailtle,
@@ -1526,7 +1537,7 @@ namespace AMT_Info_Browser
                 foreach (AmtEnterprise enty in Enttetry)
                 {
                     AmtCallStatus state = computer.Storage.RemoveEnterpriseEntry(enty);
-                    if (state != AmtCallStatus.Success)
+                    if (state != AmtCallStatus.SUCCESS)
                     {
                         MessageBox.Show(AMT_Info_Browser.Properties.Resources.Erasefailedmsg,
                                 AMT_Info_Browser.Properties.Resources.Erasefailtle,
@@ -1820,12 +1831,12 @@ namespace AMT_Info_Browser
 
             strAssetsAndPoliciesToPrint = null;
             // Get the currently selected systems
-            System.Collections.ArrayList systems = ManageabilityStack.Utils.GetNodeTagsofTypeRec(rootNode, typeof(AmtSystem));
+            System.Collections.ArrayList systems = ISDUUtils.GetNodeTagsofTypeRec(rootNode, typeof(AmtSystem));
             if (null == systems) return;
             foreach (AmtSystem system in systems)
             {
                 // Skip offline computers
-                if (system.State != AmtSystemObjState.Running) { continue; }
+                if (system.State != AmtSystemObjState.Connected) { continue; }
 
                 // Write the System's Hostname
                 strAssetsAndPoliciesToPrint = strAssetsAndPoliciesToPrint + HOST_NAME_HEADER + system.HostName + "\r\n";

@@ -52,7 +52,7 @@ namespace AMT_Info_Browser {
                     // on the machine are ignored.
                     if (objPolicyInfo.Policy.PolicyName == this.strPolicyName)
                     {
-                        if (objPolicyInfo.Policy.AntiSpoofingFilter.ActionCount != 0)
+                        if (objPolicyInfo.Policy.AntiSpoofingFilter.ActionCount)
                         {
                             Antispoofingcheck.Checked = true;
                         }
@@ -452,7 +452,7 @@ namespace AMT_Info_Browser {
                     Settings.Default.Save();
                 }
             }
-            byte[] setting = Utils.HexToBytes(Settings.Default.MainSettings);
+            byte[] setting = ISDUUtils.HexToBytes(Settings.Default.MainSettings);
             // An empty stored setting is treated the same as none, so no deserialisation is
             // attempted.
             if ((setting != null) && (setting.Length == 0)) setting = null;
@@ -788,10 +788,10 @@ namespace AMT_Info_Browser {
 
             Child_Node.Tag = computer;
             Child_Node.Text = GetNodeName(Child_Node);
-            Utils.AddTreeNodeSorted(node, Child_Node);
+            ISDUUtils.AddTreeNodeSorted(node, Child_Node);
 
             // Force a full refresh of the tree display
-            if (Utils.IsMono() == true) mainTreeView.Invalidate();
+            if (MeshUtils.IsMono() == true) mainTreeView.Invalidate();
         }
     }
 }

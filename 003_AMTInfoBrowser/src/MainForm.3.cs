@@ -134,7 +134,7 @@ namespace AMT_Info_Browser
             {
                 if (mainTabControl.SelectedIndex == 2)
                 {
-                    if ((obj.MeshServer == null) && (obj.State == AmtSystemObjState.Identified)) btnGetState_Click(this, null);
+                    if ((obj.MeshServer == null) && (obj.State == AmtSystemObjState.Connected)) btnGetState_Click(this, null);
                 }
             }
             catch
@@ -217,7 +217,7 @@ namespace AMT_Info_Browser
             foreach (ListViewItem n in discoveryListView.SelectedItems)
             {
                 AmtSystem obj = (AmtSystem)n.Tag;
-                if (obj.State != AmtSystemObjState.Unknown) obj.Disconnect();
+                if (obj.State != AmtSystemObjState.Disconnected) obj.Disconnect();
             }
         }
 
@@ -306,7 +306,7 @@ namespace AMT_Info_Browser
         private void exportDataToolStripMenuItem_Click(object sender, System.EventArgs e)
         {
 
-            ArrayList Devices = Utils.GetNodeTagsofTypeRec(rootNode, typeof(AmtSystem));
+            ArrayList Devices = ISDUUtils.GetNodeTagsofTypeRec(rootNode, typeof(AmtSystem));
             if (Devices == null || Devices.Count == 0)
             {
 
@@ -320,7 +320,7 @@ namespace AMT_Info_Browser
             {
                 // Only Identified systems are exported; if there are none, the user gets the
                 // no-data message instead of an empty file.
-                if (obj.State == AmtSystemObjState.Identified) connectedSystems++;
+                if (obj.State == AmtSystemObjState.Connected) connectedSystems++;
             }
 
             if (connectedSystems == 0)
@@ -348,7 +348,7 @@ namespace AMT_Info_Browser
 
             foreach (AmtSystem obj in Devices)
             {
-                if (obj.State == AmtSystemObjState.Identified)
+                if (obj.State == AmtSystemObjState.Connected)
                 {
                     // Each system's config is added to the same file in turn, and the export stops
                     // at the first system that fails.
@@ -370,7 +370,7 @@ namespace AMT_Info_Browser
                 // Unknown and Known systems have no live session, so no remote command is tried; a
                 // null tag also stops here. Any exception in this handler is treated as a lost
                 // connection.
-                if ((Computer == null) || (Computer.State == AmtSystemObjState.Unknown || Computer.State == AmtSystemObjState.Known)) return;
+                if ((Computer == null) || (Computer.State == AmtSystemObjState.Disconnected || Computer.State == AmtSystemObjState.Disconnected)) return;
                 if (ISDUUtils.GetNetworkStatus(Computer) == false) return;
 
                 // For a boot from a physical floppy or CD, the stored redirect paths are cleared
@@ -460,7 +460,7 @@ namespace AMT_Info_Browser
                             messagefail = global::AMT_Info_Browser.Properties.Resources.Resetfailmsg;
                             // A reset cannot wake a sleeping machine, so for Sleep_2 or Sleep_3
                             // the reset turns into a power up.
-                            if ((CurrentPowerState == AmtRemoteControl.AmtPowerStates.Sleep_2) || (CurrentPowerState == AmtRemoteControl.AmtPowerStates.Sleep_3))
+                            if ((CurrentPowerState == AmtRemoteControl.AmtPowerStates.PowerSleep) || (CurrentPowerState == AmtRemoteControl.AmtPowerStates.PowerSleepSuspend))
                             {
                                 op = AmtRemoteControl.AG_POWER_UP;
                             }
@@ -481,7 +481,7 @@ namespace AMT_Info_Browser
                             messagefail = global::AMT_Info_Browser.Properties.Resources.Powercyclefail;
                             // A power cycle of a machine in Sleep_3 is sent as a power up instead;
                             // Sleep_2 is not remapped here, unlike the reset case.
-                            if (CurrentPowerState == AmtRemoteControl.AmtPowerStates.Sleep_3)
+                            if (CurrentPowerState == AmtRemoteControl.AmtPowerStates.PowerSleepSuspend)
                             {
                                 op = AmtRemoteControl.AG_POWER_UP;
                             }
@@ -502,7 +502,7 @@ namespace AMT_Info_Browser
                             AmtCallStatus result = Computer.Remote.SendRemoteControl(op, 343, 0, 0, 0, 0);
                             // BufferTooSmall is treated as success along with Success; any other
                             // status is shown to the user with the failure text.
-                            if ((result != AmtCallStatus.Success) && (result != AmtCallStatus.BufferTooSmall))
+                            if ((result != AmtCallStatus.SUCCESS) && (result != AmtCallStatus.BUFFER_TOO_SMALL))
                             {
                                 MessageBox.Show(messagefail + " : " + result.ToString());
                             }
@@ -530,7 +530,7 @@ namespace AMT_Info_Browser
                         }
 
                         AmtCallStatus result = Computer.Remote.SendRemoteControl(op, 343, 0, 0, 0, 0);
-                        if ((result != AmtCallStatus.Success) && (result != AmtCallStatus.BufferTooSmall))
+                        if ((result != AmtCallStatus.SUCCESS) && (result != AmtCallStatus.BUFFER_TOO_SMALL))
                         {
                             MessageBox.Show(global::AMT_Info_Browser.Properties.Resources.Powerdownfailmsg + result.ToString());
                         }
@@ -556,14 +556,14 @@ namespace AMT_Info_Browser
                 // Boot to BIOS must reset a machine that is running (On or Sleep_1), but must
                 // power up a machine in any other state; a reset sent to a machine that is off
                 // would not boot it into setup.
-                if (((CurrentPowerState == AmtRemoteControl.AmtPowerStates.On) || (CurrentPowerState == AmtRemoteControl.AmtPowerStates.Sleep_1)))
+                if (((CurrentPowerState == AmtRemoteControl.AmtPowerStates.PowerOn) || (CurrentPowerState == AmtRemoteControl.AmtPowerStates.PowerSleepLight)))
                 {
                     op = AmtRemoteControl.AG_RESET;
                 }
 
                 // The state check comes after op has been chosen, so op is computed even when the
                 // method then returns without doing anything.
-                if (Computer == null || Computer.State != AmtSystemObjState.Identified) return;
+                if (Computer == null || Computer.State != AmtSystemObjState.Connected) return;
 
                 if (MessageBox.Show(global::AMT_Info_Browser.Properties.Resources.Bootbiosconfirmation, global::AMT_Info_Browser.Properties.Resources.Bootbiosconfirmationtle, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
                 {
@@ -588,7 +588,7 @@ namespace AMT_Info_Browser
                     // this call passes to the firmware, and the final 1 is the last argument; the
                     // plain power commands elsewhere pass zeros for these.
                     AmtCallStatus result = Computer.Remote.SendRemoteControl(op, 343, 0xC1, 8, 0, 1);
-                    if ((result != AmtCallStatus.Success) && (result != AmtCallStatus.BufferTooSmall))
+                    if ((result != AmtCallStatus.SUCCESS) && (result != AmtCallStatus.BUFFER_TOO_SMALL))
                     {
                         MessageBox.Show(global::AMT_Info_Browser.Properties.Resources.Bootbiosfailmsg, global::AMT_Info_Browser.Properties.Resources.Bootbiosfailmsgtle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
@@ -596,7 +596,7 @@ namespace AMT_Info_Browser
             }
             else if (remoteCmdBootImageRadioButton.Enabled)
             {
-                if (Computer == null || Computer.State != AmtSystemObjState.Identified) return;
+                if (Computer == null || Computer.State != AmtSystemObjState.Connected) return;
                 if (MessageBox.Show(global::AMT_Info_Browser.Properties.Resources.Resetconfirmationmsg, global::AMT_Info_Browser.Properties.Resources.RemoteTerminalAccess, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
                 {
                     if (Computer.MeshServer != null)
@@ -685,7 +685,7 @@ namespace AMT_Info_Browser
                 // The label is updated only if the same system is still selected; a reply for a
                 // node the user has since left is dropped.
                 if (computer != sysinfo) return;
-                if ((computer == null) || (computer.State == AmtSystemObjState.Unknown || computer.State == AmtSystemObjState.Known))
+                if ((computer == null) || (computer.State == AmtSystemObjState.Disconnected || computer.State == AmtSystemObjState.Disconnected))
                 {
                     Currentstatelabel.Text = global::AMT_Info_Browser.Properties.Resources.Currentstatelabel;
                 }

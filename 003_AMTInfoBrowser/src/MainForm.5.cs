@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using MeshInterface;
 using ManageabilityStack;
 using ManageabilityControls;
-using ISDUUtils;
 using MeshCommon;
 using MeshCommon.Wizard;
 
@@ -25,11 +24,11 @@ namespace AMT_Info_Browser
             if (this.Disposing || swarmserver == null) return;
             // This check runs before the UI-thread marshal, so a terminated session that had an
             // Ajax cookie exits the application straight from the raising thread.
-            if ((sender.CurrentState == MeshSwarmServer.State.Terminated) && (AjaxCookie != null)) Application.Exit();
+            if ((sender.CurrentState == MeshSwarmServer.State.Disconnected) && (AjaxCookie != null)) Application.Exit();
             // Tree and control updates must run on the UI thread, so calls from a worker thread
             // are re-posted through Invoke and this pass returns.
             if (this.InvokeRequired) { this.Invoke(new MeshSwarmServer.OnServerChangedHandler(server_OnConnectionStateChanged), new object[] { sender }); return; }
-            if (swarmserver.CurrentState == MeshSwarmServer.State.Ready)
+            if (swarmserver.CurrentState == MeshSwarmServer.State.Connected)
             {
                 // The current mode is closed before rootNode2 is added, so the two tree roots are
                 // never shown together.
@@ -43,7 +42,7 @@ namespace AMT_Info_Browser
                     treeView1_AfterSelect(this, null);
                 }
             }
-            if (swarmserver.CurrentState == MeshSwarmServer.State.Terminated)
+            if (swarmserver.CurrentState == MeshSwarmServer.State.Disconnected)
             {
                 // Every handler is removed before swarmserver is cleared. Otherwise the old server
                 // object could still call into this form after logout.
@@ -78,7 +77,7 @@ namespace AMT_Info_Browser
         {
             // Updates that arrive while the session is not Ready are dropped, as is anything after
             // logout has cleared swarmserver.
-            if (this.Disposing || (swarmserver == null) || (sender.CurrentState != MeshSwarmServer.State.Ready)) return;
+            if (this.Disposing || (swarmserver == null) || (sender.CurrentState != MeshSwarmServer.State.Connected)) return;
             if (this.InvokeRequired) { this.Invoke(new MeshSwarmServer.OnMeshChangedHandler(server_OnMeshInfoChanged), new object[] { sender, mesh }); return; }
 
             // Update the mesh tree
@@ -87,19 +86,19 @@ namespace AMT_Info_Browser
             // this loop is taken off, and whatever is left gets removed afterwards.
             foreach (MeshSwarmServer.MeshSummaryInfo meshinfo in sender.Meshs)
             {
-                PolicyInfoBlock mpib = (PolicyInfoBlock)sender.PolicyBlocks[Utils.BytesToHex(meshinfo.meshid)];
+                PolicyInfoBlock mpib = (PolicyInfoBlock)sender.PolicyBlocks[ISDUUtils.BytesToHex(meshinfo.meshid)];
                 // If any group has no policy block yet, the whole method returns here. Stale nodes
                 // are then not removed and policy windows are not refreshed on this pass.
                 if (mpib == null) return;
 
                 // The lookup matches on the Tag object itself. So a new MeshSummaryInfo instance
                 // for the same group would not match its existing node.
-                TreeNode meshTreeNode = Utils.GetNodeWithTagRec(mainTreeView, meshinfo);
+                TreeNode meshTreeNode = ISDUUtils.GetNodeWithTagRec(mainTreeView, meshinfo);
                 if (meshTreeNode == null)
                 {
                     TreeNode n = new TreeNode(meshinfo.name, 4, 5);
                     n.Tag = meshinfo;
-                    Utils.AddTreeNodeSorted(rootNode2, n);
+                    ISDUUtils.AddTreeNodeSorted(rootNode2, n);
                     rootNode2.Expand();
                 }
                 else
@@ -125,7 +124,7 @@ namespace AMT_Info_Browser
         {
             // Unlike the other handlers, this one does not test Disposing or a null swarmserver
             // before marshaling.
-            if (sender.CurrentState != MeshSwarmServer.State.Ready) return;
+            if (sender.CurrentState != MeshSwarmServer.State.Connected) return;
 
             if (this.InvokeRequired)
             {
@@ -137,7 +136,7 @@ namespace AMT_Info_Browser
             // The search is limited to the online tree under rootNode2. If the group has no tree
             // node yet, the update is ignored.
             TreeNode mesh = rootNode2;
-            TreeNode meshn = Utils.GetNodeWithTagRec(mesh, meshinfo);
+            TreeNode meshn = ISDUUtils.GetNodeWithTagRec(mesh, meshinfo);
             if (meshn == null)
             {
                 return;
@@ -161,7 +160,7 @@ namespace AMT_Info_Browser
                     if (tn == null)
                     {
                         // Add this machine to the mesh list
-                        string hexid = Utils.BytesToHex(info.nodeid);
+                        string hexid = ISDUUtils.BytesToHex(info.nodeid);
                         string GUser = "";
                         if (info.pushblock.MeInfo.GuestUser != null) GUser = info.pushblock.MeInfo.GuestUser;
                         // The port follows the TLS flag: 16993 when TLS is used, 16992 when it is
@@ -207,7 +206,7 @@ namespace AMT_Info_Browser
         /// </summary>
         private void server_OnError(MeshSwarmServer sender, MeshErrorCodes code, int extra)
         {
-            if (code != MeshErrorCodes.LoginFailed) return;
+            if (code != MeshErrorCodes.BADCREDENTIALS) return;
             if (this.InvokeRequired) { this.Invoke(new MeshSwarmServer.OnErrorCodeHandler(server_OnError), new object[] { sender, code, extra }); return; }
             MessageBox.Show(this, MeshUtils.TraslateErrorCode(code), "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
@@ -328,7 +327,7 @@ namespace AMT_Info_Browser
             // SelectedNode.Tag without a null test.
             if ((mainTreeView.SelectedNode.Tag.GetType() != typeof(MeshSwarmServer.MeshSummaryInfo))) return;
             MeshSwarmServer.MeshSummaryInfo meshsummary = (MeshSwarmServer.MeshSummaryInfo)mainTreeView.SelectedNode.Tag;
-            PolicyInfoBlock mpib = (PolicyInfoBlock)swarmserver.PolicyBlocks[Utils.BytesToHex(meshsummary.meshid)];
+            PolicyInfoBlock mpib = (PolicyInfoBlock)swarmserver.PolicyBlocks[ISDUUtils.BytesToHex(meshsummary.meshid)];
             if (mpib == null) return;
             using (MeshWizardForm f = new MeshWizardForm(new NormalInstallerPanel1(mpib)))
             {
@@ -341,7 +340,7 @@ namespace AMT_Info_Browser
         {
             if ((mainTreeView.SelectedNode.Tag.GetType() != typeof(MeshSwarmServer.MeshSummaryInfo))) return;
             MeshSwarmServer.MeshSummaryInfo meshsummary = (MeshSwarmServer.MeshSummaryInfo)mainTreeView.SelectedNode.Tag;
-            PolicyInfoBlock mpib = (PolicyInfoBlock)swarmserver.PolicyBlocks[Utils.BytesToHex(meshsummary.meshid)];
+            PolicyInfoBlock mpib = (PolicyInfoBlock)swarmserver.PolicyBlocks[ISDUUtils.BytesToHex(meshsummary.meshid)];
             if (mpib == null) return;
             using (PolicyEditForm f = new PolicyEditForm(mpib))
             {
@@ -361,7 +360,7 @@ namespace AMT_Info_Browser
         /// </summary>
         public void UpdateMeshInfo(MeshSwarmServer.MeshSummaryInfo mesh)
         {
-            PolicyInfoBlock mpib = (PolicyInfoBlock)swarmserver.PolicyBlocks[Utils.BytesToHex(mesh.meshid)];
+            PolicyInfoBlock mpib = (PolicyInfoBlock)swarmserver.PolicyBlocks[ISDUUtils.BytesToHex(mesh.meshid)];
             if (mpib == null) return;
 
             meshDataListView.Items.Clear();
@@ -384,7 +383,7 @@ namespace AMT_Info_Browser
         {
             if ((mainTreeView.SelectedNode.Tag.GetType() != typeof(MeshSwarmServer.MeshSummaryInfo))) return;
             MeshSwarmServer.MeshSummaryInfo meshsummary = (MeshSwarmServer.MeshSummaryInfo)mainTreeView.SelectedNode.Tag;
-            PolicyInfoBlock mpib = (PolicyInfoBlock)swarmserver.PolicyBlocks[Utils.BytesToHex(meshsummary.meshid)];
+            PolicyInfoBlock mpib = (PolicyInfoBlock)swarmserver.PolicyBlocks[ISDUUtils.BytesToHex(meshsummary.meshid)];
             if (mpib == null) return;
 
             try
@@ -429,7 +428,7 @@ namespace AMT_Info_Browser
                 }
                 TreeNode n = mainTreeView.SelectedNode;
                 AmtSystem ns = (AmtSystem)mainTreeView.SelectedNode.Tag;
-                if (ns.State == AmtSystemObjState.Ready)
+                if (ns.State == AmtSystemObjState.Connected)
                 {
                     // Setup a mesh sub-server tunnel if needed
                     if ((ns.MeshServer != null) && (ns.RedirectionOverridePort == 0))
@@ -471,7 +470,7 @@ namespace AMT_Info_Browser
                     // computer reports TLS.
                     AmtSystem ns = new AmtSystem(f.Hostname, 16992, f.Username, f.Password, f.RememberPassword, false);
                     ns.UseTls = dc.UseTls;
-                    ns.Tag = new UserOptions();
+                    ns.Tag = new ISDUUtils.UserOptions();
                     AddComputer(ns);
                     if (rootNode != null) rootNode.Expand();
                 }

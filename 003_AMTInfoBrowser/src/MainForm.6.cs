@@ -26,7 +26,7 @@ namespace AMT_Info_Browser
 		{
 			// Only a successful setup adds the local machine, using the password the setup
 			// produced. Any other status leaves the list unchanged.
-			if (s == AmtCallStatus.Success)
+			if (s == AmtCallStatus.SUCCESS)
 			{
 				AmtSystem r = new AmtSystem("127.0.0.1", 16992, "admin", password, false, false);
 				AddComputer(r);

@@ -21,6 +21,5 @@ namespace AMT_Info_Browser
 		//
 
 		private delegate void SetTextCallback(string text);
-		private delegate void UpdatePowerState2Handler(ManageabilityStack.AmtSystem computer, ManageabilityStack.AmtRemoteControl.AmtPowerStates sysPowerState);
 	}
 }

@@ -284,11 +284,11 @@ namespace AMT_Info_Browser
                 TreeNode tnDevType = mainTreeView.SelectedNode;
                 AmtSystem computer = (AmtSystem)tnDevType.Tag;
                 // Clearing is refused while the system is Disconnected or HalfConnected.
-                if ((computer == null) || (computer.State == AmtSystemObjState.Disconnected) || (computer.State == AmtSystemObjState.HalfConnected)) { return; }
+                if ((computer == null) || (computer.State == AmtSystemObjState.Disconnected) || (computer.State == AmtSystemObjState.Connecting)) { return; }
                 if (ISDUUtils.GetNetworkStatus(computer) == false) { return; }// We are in an error state, fetch is disabled.
                 AmtCallStatus event_ret = computer.Events.FreezeEventLog(false); // 22 feb for tr#mli000174
                 AmtCallStatus clr_ret = computer.Events.ClearLog();
-                if (clr_ret != AmtCallStatus.Success)
+                if (clr_ret != AmtCallStatus.SUCCESS)
                     System.Windows.Forms.MessageBox.Show(AMT_Info_Browser.Properties.Resources.Eventlogclearfailmsg);
                 // The list is emptied even when ClearLog fails; the failure is reported only by
                 // the message box.
@@ -359,7 +359,7 @@ namespace AMT_Info_Browser
                     }
                     catch (Exception ex)
                     {
-                        AutoUpdate.ReportCrash(System.Windows.Forms.Application.ProductName, ex.ToString());
+                        ManageabilityControls.AutoUpdate.ReportCrash(System.Windows.Forms.Application.ProductName, ex.ToString());
                         MessageBox.Show(ex.Message + "\n\n" + ex.GetType().ToString() + "\n" + ex.StackTrace, AMT_Info_Browser.Properties.Resources.Exception);
                     }
 
@@ -386,7 +386,7 @@ namespace AMT_Info_Browser
                         }
                     }
                 }
-                else if ((computer.State == AmtSystemObjState.Connected) || (computer.State == AmtSystemObjState.HalfConnected))
+                else if ((computer.State == AmtSystemObjState.Connected) || (computer.State == AmtSystemObjState.Connecting))
                 {
                     //turn off active items
                     TerminalForm.DisposeRemotingForm(computer);
@@ -570,7 +570,7 @@ namespace AMT_Info_Browser
                         RefreshNetworkpolicyTab();
                         EnableControlsAfterConnect(computer);
                     }
-                    else if (computer.State == AmtSystemObjState.HalfConnected)
+                    else if (computer.State == AmtSystemObjState.Connecting)
                     {
                         connectButton.Text = AMT_Info_Browser.Properties.Resources.Abortconnection;
                         connectButton.Enabled = true;
@@ -608,7 +608,7 @@ namespace AMT_Info_Browser
             }
             catch (Exception ex)
             {
-                AutoUpdate.ReportCrash(System.Windows.Forms.Application.ProductName, ex.ToString());
+                ManageabilityControls.AutoUpdate.ReportCrash(System.Windows.Forms.Application.ProductName, ex.ToString());
                 MessageBox.Show(ex.Message + "\n\n" + ex.GetType().ToString() + "\n" + ex.StackTrace, AMT_Info_Browser.Properties.Resources.Exception);
             }
 
@@ -629,7 +629,7 @@ namespace AMT_Info_Browser
                 }
                 catch (Exception ex)
                 {
-                    AutoUpdate.ReportCrash(System.Windows.Forms.Application.ProductName, ex.ToString());
+                    ManageabilityControls.AutoUpdate.ReportCrash(System.Windows.Forms.Application.ProductName, ex.ToString());
                     MessageBox.Show(ex.Message + "\n\n" + ex.GetType().ToString() + "\n" + ex.StackTrace, AMT_Info_Browser.Properties.Resources.Exception);
                 }
             }

@@ -111,7 +111,7 @@ namespace AMT_Info_Browser
             AmtSystem computer = (AmtSystem)mainTreeView.SelectedNode.Tag;
             if (null == computer) return;
             
-            SettargetimageGrp.Enabled = ((computer.State == AmtSystemObjState.Activated));
+            SettargetimageGrp.Enabled = ((computer.State == AmtSystemObjState.Connected));
 
             // If the computer has no stored options, the radio buttons keep whatever state the
             // previously selected computer left them in.
@@ -141,7 +141,7 @@ namespace AMT_Info_Browser
 
             // This handler is called with null event args, so it must not read them.
             RemoteControl_CheckedChanged(this, null);
-            if (computer.State == AmtSystemObjState.Activated)
+            if (computer.State == AmtSystemObjState.Connected)
             {
                 this.SettargetimageGrp.Enabled = false;
                 this.remoteCmdBootImageRadioButton.Enabled = false;
@@ -249,7 +249,7 @@ namespace AMT_Info_Browser
             }
             // The list is SOAP-serialised and then hex-encoded so it can be stored as a single
             // string setting.
-            AMT_Info_Browser.Properties.Settings.Default.MainSettings = Utils.BytesToHex(Utils.SerializeSoap(systemsInfo));
+            AMT_Info_Browser.Properties.Settings.Default.MainSettings = ISDUUtils.BytesToHex(Utils.SerializeSoap(systemsInfo));
             AMT_Info_Browser.Properties.Settings.Default.Save();
         }
 
@@ -360,7 +360,7 @@ namespace AMT_Info_Browser
         //Export motherboard data of activated AMT systems
         private void exportMotherBoardSeriToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            ArrayList arrComputers = Utils.GetNodeTagsofTypeRec(rootNode, typeof(AmtSystem));
+            ArrayList arrComputers = ISDUUtils.GetNodeTagsofTypeRec(rootNode, typeof(AmtSystem));
             if ((arrComputers == null) || (arrComputers.Count == 0))
             {
                 System.Windows.Forms.MessageBox.Show(AMT_Info_Browser.Properties.Resources.Nodatamsg, AMT_Info_Browser.Properties.Resources.Nodatamsgtle);
@@ -371,7 +371,7 @@ namespace AMT_Info_Browser
             int arrComputersCount = 0;
             foreach (AmtSystem computer in arrComputers)
             {
-                if (computer.State == AmtSystemObjState.Activated) arrComputersCount++;
+                if (computer.State == AmtSystemObjState.Connected) arrComputersCount++;
             }
             if (arrComputersCount == 0)
             {
@@ -402,7 +402,7 @@ namespace AMT_Info_Browser
             ISDUUtils.iRowCount = 0;
             foreach (AmtSystem computer in arrComputers)
             {
-                if (computer.State == AmtSystemObjState.Activated)
+                if (computer.State == AmtSystemObjState.Connected)
                 {
                     // A false result stops the export for all remaining systems, not just the
                     // current one.
@@ -427,7 +427,7 @@ namespace AMT_Info_Browser
             if ((mainTreeView.SelectedNode.Tag != null) && (mainTreeView.SelectedNode.Tag.GetType() == typeof(AmtSystem)))
             {
                 AmtSystem computer = (AmtSystem)mainTreeView.SelectedNode.Tag;
-                if ((computer.State == AmtSystemObjState.Activated) && (computer.RemoteDesktop != null))
+                if ((computer.State == AmtSystemObjState.Connected) && (computer.RemoteDesktop != null))
                 {
                     if (new RemoteDesktopEditForm(computer).ShowDialog(this) == DialogResult.OK)
                     {
@@ -444,7 +444,7 @@ namespace AMT_Info_Browser
             TreeNode node = mainTreeView.SelectedNode;
             AmtSystem computer = (AmtSystem)node.Tag;
             // The alarm dialog opens only for activated systems with CoreVersion 6 or higher.
-            if ((computer == null) || (computer.State != AmtSystemObjState.Activated) || (computer.CoreVersion < 6)) return;
+            if ((computer == null) || (computer.State != AmtSystemObjState.Connected) || (computer.CoreVersion < 6)) return;
             new SetAlarmForm(computer).ShowDialog(this);
         }
         #endregion
@@ -506,14 +506,14 @@ namespace AMT_Info_Browser
                 if (!computerSystem.Manufacturer.Equals(Properties.Resources.NotSpecified))
                 {
                     ListViewItem item = new ListViewItem(new string[2] {Properties.Resources.AssetManufacturer,
-                        Utils.FilterStrEx(computerSystem.Manufacturer)}, imageIndex);
+                        ISDUUtils.FilterStrEx(computerSystem.Manufacturer)}, imageIndex);
                     item.Group = group;
                     assetListView.Items.Add(item);
                 }
                 if (!computerSystem.Product.Equals(Properties.Resources.NotSpecified))
                 {
                     ListViewItem item = new ListViewItem(new string[2] {Properties.Resources.AssetProduct,
-                        Utils.FilterStrEx(computerSystem.Product)}, imageIndex);
+                        ISDUUtils.FilterStrEx(computerSystem.Product)}, imageIndex);
                     item.Group = group;
                     assetListView.Items.Add(item);
                 }
@@ -527,7 +527,7 @@ namespace AMT_Info_Browser
                 if (!computerSystem.Version.Equals(Properties.Resources.NotSpecified))
                 {
                     ListViewItem item = new ListViewItem(new string[2] {Properties.Resources.AssetVersion,
-                        Utils.FilterStrEx(computerSystem.Version)}, imageIndex);
+                        ISDUUtils.FilterStrEx(computerSystem.Version)}, imageIndex);
                     item.Group = group;
                     assetListView.Items.Add(item);
                 }
@@ -546,19 +546,19 @@ namespace AMT_Info_Browser
                 group = new ListViewGroup(Properties.Resources.AssetMotherboard);
                 assetListView.Groups.Add(group);
                 ListViewItem item = new ListViewItem(new string[2] { Properties.Resources.AssetManufacturer,
-                    Utils.FilterStrEx(baseBoard.Manufacturer) }, imageIndex);
+                    ISDUUtils.FilterStrEx(baseBoard.Manufacturer) }, imageIndex);
                 item.Group = group;
                 assetListView.Items.Add(item);
                 item = new ListViewItem(new string[2] { Properties.Resources.AssetProduct,
-                    Utils.FilterStrEx(baseBoard.Product) }, imageIndex);
+                    ISDUUtils.FilterStrEx(baseBoard.Product) }, imageIndex);
                 item.Group = group;
                 assetListView.Items.Add(item);
                 item = new ListViewItem(new string[2] { Properties.Resources.AssetVersion, 
-                    Utils.FilterStrEx(baseBoard.Version) }, imageIndex);
+                    ISDUUtils.FilterStrEx(baseBoard.Version) }, imageIndex);
                 item.Group = group;
                 assetListView.Items.Add(item);
                 item = new ListViewItem(new string[2] { Properties.Resources.AssetSerialNumber, 
-                    Utils.FilterStrEx(baseBoard.SerialNumber) }, imageIndex);
+                    ISDUUtils.FilterStrEx(baseBoard.SerialNumber) }, imageIndex);
                 item.Group = group;
                 assetListView.Items.Add(item);
             }
@@ -577,7 +577,7 @@ namespace AMT_Info_Browser
                         if (processor.Version != null)
                         {
                             ListViewItem item = new ListViewItem(new string[2] {string.Format(Properties.Resources.AssetProcessorNumber, n),
-                        Utils.FilterStrEx(processor.Version.ToString()) }, 8);
+                        ISDUUtils.FilterStrEx(processor.Version.ToString()) }, 8);
                             item.Group = group;
                             assetListView.Items.Add(item);
                         }

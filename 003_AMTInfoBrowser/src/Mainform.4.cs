@@ -12,7 +12,6 @@ using System.Deployment.Internal;
 using Microsoft.Win32;
 
 using ManageabilityStack;
-using ManageabilityStack.TLS;
 using ManageabilityControls;
 using MeshInterface;
 using MeshCommon;
@@ -435,7 +434,7 @@ namespace AMT_Info_Browser
             }
             catch (Exception exception)
             {
-                AutoUpdate.ReportCrash(Application.ProductName, exception.ToString());
+                ManageabilityControls.AutoUpdate.ReportCrash(Application.ProductName, exception.ToString());
                 MessageBox.Show(exception.ToString(), Properties.Resources.Filtercreationfailmsg);
             }            
         }
@@ -497,7 +496,7 @@ namespace AMT_Info_Browser
                 }
                 catch (Exception exception)
                 {
-                    AutoUpdate.ReportCrash(Application.ProductName, exception.ToString());
+                    ManageabilityControls.AutoUpdate.ReportCrash(Application.ProductName, exception.ToString());
                     MessageBox.Show(Properties.Resources.Origerrormsg + exception.Message);
                 }
             }
@@ -677,7 +676,7 @@ namespace AMT_Info_Browser
             {
                 AmtSystem selectedSystem = (AmtSystem)node.Tag;
                 // Paused systems are disconnected as well as connected ones.
-                if (selectedSystem != null && (selectedSystem.State == AmtSystemObjState.Connected || selectedSystem.State == AmtSystemObjState.Paused))
+                if (selectedSystem != null && (selectedSystem.State == AmtSystemObjState.Connected || selectedSystem.State == AmtSystemObjState.Connecting))
                 {
                     selectedSystem.Disconnect();
                     node.Tag = selectedSystem;
@@ -715,7 +714,7 @@ namespace AMT_Info_Browser
             }
             catch (Exception exception)
             {
-                AutoUpdate.ReportCrash(Application.ProductName, exception.ToString());
+                ManageabilityControls.AutoUpdate.ReportCrash(Application.ProductName, exception.ToString());
                 MessageBox.Show(exception.ToString(), Properties.Resources.Filtercreationfailmsg);
             }
 
@@ -800,7 +799,7 @@ namespace AMT_Info_Browser
                     ((computer.MeshServer == null) || 
                      ((computer.MeshInfo.GetType() == typeof(MeshInterface.MeshSwarmServer.NodeSummaryInfo)) &&
                       ((MeshInterface.MeshSwarmServer.NodeSummaryInfo)computer.MeshInfo).pushblock.MeInfo.GuestUser != null)));
-                disconnectToolStripMenuItem1.Visible = computer.State == AmtSystemObjState.Connected || computer.State == AmtSystemObjState.Paused;
+                disconnectToolStripMenuItem1.Visible = computer.State == AmtSystemObjState.Connected || computer.State == AmtSystemObjState.Connecting;
                 // Only systems without a MeshId can be removed.
                 removeComputerToolStripMenuItem.Visible = (computer.MeshId == null);
                 // Export follows disconnect and is offered only while the system is connected or
