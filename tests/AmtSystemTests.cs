@@ -24,7 +24,7 @@ namespace AMTInfoBrowser.Tests
             device.Start(port);
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();

@@ -22,14 +22,7 @@ namespace AMTInfoBrowser.Tests
         AmtSystem computer;
         string folder = Path.Combine(Path.GetTempPath(), "terminal-" + Guid.NewGuid().ToString("N"));
 
-        static int FreePort()
-        {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            return port;
-        }
+        static int FreePort() { return AmtSystemTests.FreePort(); }
 
         public TerminalFormTests()
         {

@@ -44,7 +44,8 @@ namespace ManageabilityStack
         private static List<IPAddress> Addresses()
         {
             List<IPAddress> list = new List<IPAddress>();
-            string range = Properties.Settings.Default.DiscoveryRange;
+            // The program's config (appSettings DiscoveryRange) comes first.
+            string range = System.Configuration.ConfigurationManager.AppSettings["DiscoveryRange"] ?? Properties.Settings.Default.DiscoveryRange;
             if (!string.IsNullOrEmpty(range))
             {
                 string[] r = range.Split('/');

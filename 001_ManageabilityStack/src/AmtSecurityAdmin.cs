@@ -113,6 +113,9 @@ namespace ManageabilityStack
 
         public AmtCallStatus CommitChanges() { return (AmtCallStatus)service.CommitChanges(); }
 
+        // The administrator's account name and password.
+        public AmtCallStatus SetAdminAclEntry(string username, string password) { return (AmtCallStatus)service.SetAdminAclEntry(username, password); }
+
         /// <summary>
         /// The certificates in the firmware's store, read over WS-Management.
         /// </summary>

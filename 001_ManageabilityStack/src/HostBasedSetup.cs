@@ -1,5 +1,5 @@
 // Setup of this computer's own management firmware from the host, through the local engine
-// (HeciWrapper): whether it is possible, the control modes, and unprovisioning.
+// (HeciWrapper): whether it is possible, the setup, the control modes, and unprovisioning.
 using System;
 using System.Threading;
 
@@ -43,6 +43,13 @@ namespace ManageabilityStack
         public static string GetControlModeString(byte mode) { return (mode < ControlModes.Length) ? ControlModes[mode] : mode.ToString(); }
 
         public static string GetControlModesString(byte[] modes) { return string.Join(", ", Array.ConvertAll(modes, GetControlModeString)); }
+
+        // Sets the firmware up from the host, in client control mode, with this admin password.
+        public static HeciWrapper.AMTSTATUS SetupMEI(HeciWrapper engine, string password)
+        {
+            string value;
+            return engine.Call("setup " + password, out value);
+        }
 
         public static HeciWrapper.AMTSTATUS UnProvisionMEI(HeciWrapper engine)
         {

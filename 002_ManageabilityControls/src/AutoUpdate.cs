@@ -53,8 +53,8 @@ namespace ManageabilityControls
                 catch (Exception) { return; } // no answer, or not a version: nothing to tell
                 owner.BeginInvoke((MethodInvoker)delegate
                 {
-                    Form notice = new Form { Text = product, ClientSize = new Size(360, 60), FormBorderStyle = FormBorderStyle.FixedToolWindow, StartPosition = FormStartPosition.CenterParent };
-                    LinkLabel link = new LinkLabel { Text = string.Format("Version {0} is out: {1}", latest[0], latest[1]), Dock = DockStyle.Fill, Padding = new Padding(8) };
+                    Form notice = new Form { Text = product, ClientSize = new Size(420, 48), FormBorderStyle = FormBorderStyle.FixedToolWindow, StartPosition = FormStartPosition.CenterParent };
+                    LinkLabel link = new LinkLabel { Text = string.Format("Version {0} is out: {1}", latest[0], latest[1]), Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter };
                     link.LinkClicked += delegate { Process.Start(latest[1]); };
                     notice.Controls.Add(link);
                     notice.Show(owner);

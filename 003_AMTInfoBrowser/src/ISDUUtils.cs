@@ -2196,7 +2196,8 @@ namespace AMT_Info_Browser
         public static string AppName = "ISDU";
         public static string AppVersion = "2.0.0";
         public static string AppType = "instantiation";
-        public static Uri ReportUri = new Uri("http://reports.example/public/report.ashx");
+        // The program's config (appSettings ReportUri) may name another address.
+        public static Uri ReportUri = new Uri(System.Configuration.ConfigurationManager.AppSettings["ReportUri"] ?? "http://reports.example/public/report.ashx");
         private static string strAssetsAndPoliciesToPrint = null;
         private static System.Drawing.Font TIMES_NEW_ROMAN_SIZE_10 = new System.Drawing.Font("TIMES NEW ROMAN", 12);
 

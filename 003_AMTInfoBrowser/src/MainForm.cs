@@ -308,6 +308,8 @@ namespace AMT_Info_Browser
                 //
                 TreeNode tnDevType = mainTreeView.SelectedNode;
                 AmtSystem computer = (AmtSystem)tnDevType.Tag;
+                // A mesh computer keeps its own address and credentials; the boxes may show another's.
+                if (computer.MeshId != null) { hostname = computer.HostName; usrname = computer.Username; pwd = computer.Password; }
 
                 if (computer.MeshId == null)
                 {

@@ -51,6 +51,7 @@ namespace AmtDeviceStandIn
             AddService(typeof(ManageabilityStack.RemoteAccessAdminService), new RemoteAccessHandler(WsMan));
             AddService(typeof(ManageabilityStack.CircuitBreakerService), CircuitBreaker);
             AddService(typeof(ManageabilityStack.StorageAdministrationService), Storage);
+            Security.SetAdmin = (name, secret) => { User = name; Password = secret; };
             UserConsent = new UserConsentHandler(WsMan);
             Redirection = new RedirectionPort(this);
             Inventory.Add(WsMan);

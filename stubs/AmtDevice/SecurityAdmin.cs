@@ -38,6 +38,16 @@ namespace AmtDeviceStandIn
             return 0;
         }
 
+        // The administrator's account: a name and a password of eight characters or more. The
+        // device takes it (AmtDevice.User and Password).
+        public System.Action<string, string> SetAdmin;
+        public uint SetAdminAclEntry(string Username, string Password)
+        {
+            if (string.IsNullOrEmpty(Username) || Password == null || Password.Length < 8) return 1;
+            SetAdmin(Username, Password);
+            return 0;
+        }
+
         public uint RemoveUserAclEntry(uint Handle) { lock (Users) return Users.Remove(Handle) ? 0u : 1u; }
 
         public uint GetEnabledInterfaces(out bool SerialOverLAN, out bool IdeRedirection) { SerialOverLAN = this.SerialOverLAN; IdeRedirection = this.IdeRedirection; return 0; }

@@ -46,6 +46,9 @@ namespace ManageabilityStack
         [SoapDocumentMethod(Ns + "/SetEnabledInterfaces", RequestNamespace = Ns, ResponseNamespace = Ns)]
         public uint SetEnabledInterfaces(bool SerialOverLAN, bool IdeRedirection) { return (uint)Call("SetEnabledInterfaces", SerialOverLAN, IdeRedirection)[0]; }
 
+        [SoapDocumentMethod(Ns + "/SetAdminAclEntry", RequestNamespace = Ns, ResponseNamespace = Ns)]
+        public uint SetAdminAclEntry(string Username, string Password) { return (uint)Call("SetAdminAclEntry", Username, Password)[0]; }
+
         [SoapDocumentMethod(Ns + "/CommitChanges", RequestNamespace = Ns, ResponseNamespace = Ns)]
         public uint CommitChanges() { return (uint)Call("CommitChanges")[0]; }
     }

@@ -1,7 +1,8 @@
 /* Stand-in for the local management engine driver (libHeci.so, loaded by ManageabilityStack's
  * HeciWrapper as "Heci"). It holds one engine's facts as named values in memory and answers a
- * text request a call: "get <name>", "set <name> <value>" or "unprovision" (allowed in client
- * control mode only: the engine goes back to pre-provisioning). Each answer begins with the
+ * text request a call: "get <name>", "set <name> <value>", "unprovision" (allowed in client
+ * control mode only: the engine goes back to pre-provisioning) or "setup <admin password>"
+ * (host-based setup, allowed in pre-provisioning only: client control mode). Each answer begins with the
  * status number; HeciWrapper.AMTSTATUS names them. An unknown name answers status 1. */
 #include <stdio.h>
 #include <string.h>
@@ -55,6 +56,12 @@ int HeciCall(const char *request, char *response, int size)
     {
         if (strcmp(get("ControlMode"), "1")) return snprintf(response, size, "3");
         set("ProvisioningState", "0"); set("ControlMode", "0"); set("AuditRecord", "");
+        return snprintf(response, size, "0");
+    }
+    if (!strncmp(request, "setup ", 6))
+    {
+        if (strcmp(get("ProvisioningState"), "0")) return snprintf(response, size, "3");
+        set("ProvisioningState", "2"); set("ControlMode", "1"); set("AdminPassword", request + 6);
         return snprintf(response, size, "0");
     }
     if (sscanf(request, "set %31s", name) == 1 && strlen(request) > strlen(name) + 4)

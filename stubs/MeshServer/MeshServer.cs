@@ -235,6 +235,12 @@ namespace MeshServerStandIn
                     {
                         PolicyInfoBlock p = PolicyInfoBlock.Unserialize(body);
                         MeshData m = (p == null) ? null : server.Data.GetMesh(p.PolicyID);
+                        // A new mesh: its identifier is its certificate's key hash; the user administers it.
+                        if (m == null && p != null && p.Certificate != null && p.Name != null && server.Data.GetMesh(p.Name) == null && MeshUtils.ByteArrayCompare(MeshUtils.GetKeyHash(p.Certificate), p.PolicyID))
+                        {
+                            lock (server.Data) server.Data.Meshes.Add(m = new MeshData { Name = p.Name, Id = p.PolicyID, Cert = p.Certificate, Policy = new PolicyInfoBlock { Serial = 0 } });
+                            user.Access.Add(new AccessData { Mesh = p.Name, Rights = 0xFFFF });
+                        }
                         if (m == null || Rights(m) != 0xFFFF) { Error(MeshErrorCodes.NOROUTE, 0); break; }
                         if (p.Serial <= m.Policy.Serial) break;
                         if (p.Certificate == null) p.Certificate = m.Cert;

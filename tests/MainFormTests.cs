@@ -1,0 +1,214 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using AMT_Info_Browser;
+using AmtDeviceStandIn;
+using ManageabilityStack;
+using MeshAgentStandIn;
+using MeshServerStandIn;
+using Xunit;
+
+namespace AMTInfoBrowser.Tests
+{
+    // The program's main window on the firmware stand-in at 127.0.0.1:16992, the port that the
+    // program gives the computers it adds.
+    [Collection("MeshStore")]
+    public class MainFormTests : IDisposable
+    {
+        AmtDevice device = new AmtDevice("admin", "P@ssw0rd", "8.1.20");
+        MainForm form;
+        string folder = Path.Combine(Path.GetTempPath(), "mainform-" + Guid.NewGuid().ToString("N"));
+
+        public MainFormTests()
+        {
+            device.Start(16992);
+            Directory.CreateDirectory(folder);
+            AMT_Info_Browser.Properties.Settings.Default.MainSettings = "";
+            this_form = form = new MainForm();
+            form.Show();
+        }
+
+        public void Dispose()
+        {
+            if (!form.IsDisposed) form.Close();
+            // Closing the program's window stops every serial link (as the program ends).
+            SerialHighDriver.globalexit = false;
+            device.Stop();
+            Directory.Delete(folder, true);
+        }
+
+        static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o); }
+        void Click(string item) { ((ToolStripItem)Field(form, item)).PerformClick(); }
+        void Press(string button) { ((Button)Field(form, button)).PerformClick(); }
+        TreeNode Computers { get { return (TreeNode)Field(form, "rootNode"); } }
+
+        static void Wait(Func<bool> done)
+        {
+            for (int i = 0; i < 400 && !done(); i++) { Application.DoEvents(); Thread.Sleep(50); }
+            Assert.True(done());
+        }
+
+        // The next modal window (a dialog or a message box) is answered by act.
+        static void OnModal(Action<Form> act)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                Form modal = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+                if (modal == null) return;
+                timer.Stop();
+                act(modal);
+            };
+            timer.Start();
+        }
+
+        static void Answer(Form modal, string button) { modal.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick(); }
+
+        // A file dialog (Mono draws its own) given a file name.
+        static MainForm this_form;
+        void AnswerFile(string path)
+        {
+            OnModal(modal =>
+            {
+                FileDialog dialog = new[] { "saveFileDialog", "openFileDialog" }.Select(n => (FileDialog)Field(this_form, n)).First(d => typeof(FileDialog).GetField("form", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(d) == modal);
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = path;
+                ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
+            });
+        }
+
+        void AddByHand(string password)
+        {
+            OnModal(modal =>
+            {
+                TextBox[] boxes = modal.Controls.OfType<TextBox>().ToArray();
+                boxes[0].Text = "127.0.0.1"; boxes[1].Text = "admin"; boxes[2].Text = password;
+                modal.AcceptButton.PerformClick();
+            });
+            Press("addComputerButton");
+        }
+
+        [Fact]
+        public void ConnectingShowsTheFirmwareAndDisconnecting()
+        {
+            AddByHand("P@ssw0rd");
+            TreeNode node = Computers.Nodes.Cast<TreeNode>().Single();
+            ((TreeView)Field(form, "mainTreeView")).SelectedNode = node;
+            Press("connectButton");
+            Wait(() => ((Control)Field(form, "connectButton")).Text == "Disconnect" && ((Control)Field(form, "Useraccunknownlabel")).Text == "1 account");
+            Assert.Equal(new[] { "8.1", "LS.86A.0042.2026.0105", "http://127.0.0.1:16992/" }, new[] { "Versionunknownlbl", "BIOSversionunknownlabel", "webLinkLabel" }.Select(n => ((Control)Field(form, n)).Text));
+            Press("connectButton");
+            Wait(() => ((AmtSystem)node.Tag).State == AmtSystemObjState.Disconnected);
+            Assert.Equal("Connect", ((Control)Field(form, "connectButton")).Text);
+        }
+
+        [Fact]
+        public void ComputersAreAddedRemovedSavedLoadedAndKept()
+        {
+            AddByHand("P@ssw0rd");
+            Assert.Equal("127.0.0.1", Computers.Nodes.Cast<TreeNode>().Single().Text);
+            string file = Path.Combine(folder, "computers.xml");
+            AnswerFile(file);
+            Click("saveComputersToolStripMenuItem");
+            Assert.Contains("127.0.0.1", File.ReadAllText(file));
+            ((TreeView)Field(form, "mainTreeView")).SelectedNode = Computers.Nodes[0];
+            Click("removeComputerToolStripMenuItem");
+            Assert.Empty(Computers.Nodes);
+            AnswerFile(file);
+            Click("loadComputersToolStripMenuItem");
+            Assert.Equal("127.0.0.1", Computers.Nodes.Cast<TreeNode>().Single().Text);
+            // Closing keeps the list; the next start shows it again.
+            form.Close();
+            this_form = form = new MainForm();
+            form.Show();
+            Assert.Equal("127.0.0.1", Computers.Nodes.Cast<TreeNode>().Single().Text);
+        }
+
+        [Fact]
+        public void DiscoveryFindsTheFirmwareAndAddsIt()
+        {
+            ManageabilityStack.Properties.Settings.Default.DiscoveryRange = "127.0.0.1/32";
+            ListView found = (ListView)Field(form, "discoveryListView");
+            Press("startScanButton");
+            Wait(() => found.Items.Count == 1);
+            found.Items[0].Selected = true;
+            OnModal(modal => { modal.Controls.OfType<TextBox>().ToArray()[2].Text = "P@ssw0rd"; modal.AcceptButton.PerformClick(); });
+            Press("addSelectedComputerButton");
+            // The computer found is named as this machine names the address.
+            Assert.Equal(System.Net.Dns.GetHostEntry("127.0.0.1").HostName, Computers.Nodes.Cast<TreeNode>().Single().Text);
+        }
+
+        [Fact]
+        public void TheLocalAgentsComputerConnectsWithItsPolicysCredentials()
+        {
+            // The mesh's certificate, which the computer's credentials are sealed for, is the
+            // user's, with its private key (Mono's store keeps the key only as certmgr imports it).
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("certmgr", "-importKey -c -p mesh My mesh-lab.pfx") { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+            System.Security.Cryptography.X509Certificates.X509Store store = new System.Security.Cryptography.X509Certificates.X509Store(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser);
+            store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadWrite);
+            store.Add(new System.Security.Cryptography.X509Certificates.X509Certificate2("mesh-lab.cer"));
+            MeshAgent agent = new MeshAgent(MeshServerData.Load("meshserver.xml"), "LAB-PC2");
+            agent.Start(16990);
+            try
+            {
+                form.Close();
+                this_form = form = new MainForm();
+                form.Show();
+                Wait(() => Computers.Nodes.Cast<TreeNode>().Any(n => n.Text == "LAB-PC1"));
+                TreeNode node = Computers.Nodes.Cast<TreeNode>().Single(n => n.Text == "LAB-PC1");
+                Assert.Equal(new[] { "admin", "P@ssw0rd" }, new[] { ((AmtSystem)node.Tag).Username, ((AmtSystem)node.Tag).Password });
+                ((TreeView)Field(form, "mainTreeView")).SelectedNode = node;
+                form.GetType().GetMethod("mainTreeView_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, EventArgs.Empty });
+                Wait(() => ((AmtSystem)node.Tag).State == AmtSystemObjState.Connected);
+            }
+            finally { form.Close(); agent.Stop(); store.Remove(new System.Security.Cryptography.X509Certificates.X509Certificate2("mesh-lab.pfx", "mesh")); store.Close(); }
+        }
+
+        [Fact]
+        public void TheLanguageMenuReopensTheWindowInTheOtherCulture()
+        {
+            System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                OnModal(modal => Answer(modal, "Yes"));
+                Click("germanToolStripMenuItem");
+                Assert.True(form.IsDisposed);
+                Assert.Equal("de", Thread.CurrentThread.CurrentUICulture.Name);
+            }
+            finally { Thread.CurrentThread.CurrentUICulture = culture; }
+        }
+
+        [Fact]
+        public void AboutDebugInformationAndToggleView()
+        {
+            string about = null;
+            OnModal(modal => { about = modal.Text; modal.Close(); });
+            Click("aboutToolStripMenuItem");
+            Assert.StartsWith("About ", about);
+            Click("debugInformationToolStripMenuItem");
+            Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is AmtDebugForm);
+            SplitContainer split = (SplitContainer)Field(form, "splitContainer1");
+            Press("toggleViewButton");
+            Assert.True(split.Panel1Collapsed || split.Panel2Collapsed);
+        }
+
+        [Fact]
+        public void ACrashIsLoggedAndReported()
+        {
+            ReportServerStandIn.ReportServer server = new ReportServerStandIn.ReportServer(Path.Combine(folder, "latest.txt"), Path.Combine(folder, "reports.log"));
+            ManageabilityControls.Properties.Settings.Default.CrashReportUrl = "http://127.0.0.1:" + server.Start(0) + "/crash";
+            string directory = Environment.CurrentDirectory;
+            try
+            {
+                Environment.CurrentDirectory = folder;
+                OnModal(modal => Answer(modal, "OK"));
+                typeof(MainForm).Assembly.GetType("AMT_Info_Browser.Program").GetMethod("ExceptionSink").Invoke(null, new object[] { this, new ThreadExceptionEventArgs(new InvalidOperationException("lab crash")) });
+                Assert.Contains("System.InvalidOperationException: lab crash", File.ReadAllText(Path.Combine(folder, "Exceptions-SystemDefense.txt")));
+                Assert.Contains("lab%20crash", File.ReadAllText(server.LogFile));
+            }
+            finally { Environment.CurrentDirectory = directory; server.Stop(); }
+        }
+    }
+}
