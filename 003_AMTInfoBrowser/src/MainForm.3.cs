@@ -370,7 +370,7 @@ namespace AMT_Info_Browser
                 // Unknown and Known systems have no live session, so no remote command is tried; a
                 // null tag also stops here. Any exception in this handler is treated as a lost
                 // connection.
-                if ((Computer == null) || (Computer.State == AmtSystemObjState.Disconnected || Computer.State == AmtSystemObjState.Disconnected)) return;
+                if ((Computer == null) || (Computer.State == AmtSystemObjState.Disconnected || Computer.State == AmtSystemObjState.Error)) return;
                 if (ISDUUtils.GetNetworkStatus(Computer) == false) return;
 
                 // For a boot from a physical floppy or CD, the stored redirect paths are cleared
@@ -685,7 +685,7 @@ namespace AMT_Info_Browser
                 // The label is updated only if the same system is still selected; a reply for a
                 // node the user has since left is dropped.
                 if (computer != sysinfo) return;
-                if ((computer == null) || (computer.State == AmtSystemObjState.Disconnected || computer.State == AmtSystemObjState.Disconnected))
+                if ((computer == null) || (computer.State == AmtSystemObjState.Disconnected || computer.State == AmtSystemObjState.Error))
                 {
                     Currentstatelabel.Text = global::AMT_Info_Browser.Properties.Resources.Currentstatelabel;
                 }
