@@ -25,14 +25,16 @@ namespace AMTInfoBrowser.Tests
         public MainFormTests()
         {
             device.Start(16992);
+            said.Clear();
             Directory.CreateDirectory(folder);
             AMT_Info_Browser.Properties.Settings.Default.MainSettings = "";
-            this_form = form = new MainForm();
+            form = new MainForm();
             form.Show();
         }
 
         public void Dispose()
         {
+            if (modals != null) modals.Stop();
             if (!form.IsDisposed) form.Close();
             // Closing the program's window stops every serial link (as the program ends).
             SerialHighDriver.globalexit = false;
@@ -42,7 +44,7 @@ namespace AMTInfoBrowser.Tests
 
         static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o); }
         void Click(string item) { ((ToolStripItem)Field(form, item)).PerformClick(); }
-        void Press(string button) { ((Button)Field(form, button)).PerformClick(); }
+        void Push(string button) { ((Button)Field(form, button)).PerformClick(); }
         TreeNode Computers { get { return (TreeNode)Field(form, "rootNode"); } }
 
         static void Wait(Func<bool> done)
@@ -51,32 +53,59 @@ namespace AMTInfoBrowser.Tests
             Assert.True(done());
         }
 
-        // The next modal window (a dialog or a message box) is answered by act.
-        static void OnModal(Action<Form> act)
+        System.Windows.Forms.Timer modals;
+
+        // The next modal windows (dialogs and message boxes), in turn, are answered by actions.
+        void OnModal(params Action<Form>[] actions)
         {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
-            timer.Tick += delegate
+            System.Collections.Generic.Queue<Action<Form>> queue = new System.Collections.Generic.Queue<Action<Form>>(actions);
+            Form last = null;
+            if (modals != null) modals.Stop();
+            modals = new System.Windows.Forms.Timer { Interval = 200 };
+            modals.Tick += delegate
             {
-                Form modal = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
-                if (modal == null) return;
-                timer.Stop();
+                Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && f != last);
+                if (modal == null || queue.Count == 0) return;
+                last = modal;
+                Action<Form> act = queue.Dequeue();
+                if (queue.Count == 0) modals.Stop();
                 act(modal);
             };
-            timer.Start();
+            modals.Start();
         }
 
-        static void Answer(Form modal, string button) { modal.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick(); }
+        // What the message boxes answered said.
+        static System.Collections.Generic.List<string> said = new System.Collections.Generic.List<string>();
+
+        static void Answer(Form modal, string button)
+        {
+            FieldInfo text = modal.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (text != null) said.Add((string)text.GetValue(modal));
+            modal.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+        }
 
         // A file dialog (Mono draws its own) given a file name.
-        static MainForm this_form;
-        void AnswerFile(string path)
+        static Action<Form> Save(string path)
         {
-            OnModal(modal =>
+            return modal =>
             {
-                FileDialog dialog = new[] { "saveFileDialog", "openFileDialog" }.Select(n => (FileDialog)Field(this_form, n)).First(d => typeof(FileDialog).GetField("form", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(d) == modal);
+                FileDialog dialog = (FileDialog)modal.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(modal);
                 ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = path;
                 ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
-            });
+            };
+        }
+
+        static Action<Form> Press(string button) { return modal => Answer(modal, button); }
+
+        // The computer added by hand, selected and connected.
+        AmtSystem Connect()
+        {
+            AddByHand("P@ssw0rd");
+            ((TreeView)Field(form, "mainTreeView")).SelectedNode = Computers.Nodes[0];
+            Push("connectButton");
+            AmtSystem computer = (AmtSystem)Computers.Nodes[0].Tag;
+            Wait(() => computer.State == AmtSystemObjState.Connected && ((Control)Field(form, "connectButton")).Text == "Disconnect");
+            return computer;
         }
 
         void AddByHand(string password)
@@ -87,7 +116,7 @@ namespace AMTInfoBrowser.Tests
                 boxes[0].Text = "127.0.0.1"; boxes[1].Text = "admin"; boxes[2].Text = password;
                 modal.AcceptButton.PerformClick();
             });
-            Press("addComputerButton");
+            Push("addComputerButton");
         }
 
         [Fact]
@@ -96,10 +125,10 @@ namespace AMTInfoBrowser.Tests
             AddByHand("P@ssw0rd");
             TreeNode node = Computers.Nodes.Cast<TreeNode>().Single();
             ((TreeView)Field(form, "mainTreeView")).SelectedNode = node;
-            Press("connectButton");
+            Push("connectButton");
             Wait(() => ((Control)Field(form, "connectButton")).Text == "Disconnect" && ((Control)Field(form, "Useraccunknownlabel")).Text == "1 account");
             Assert.Equal(new[] { "8.1", "LS.86A.0042.2026.0105", "http://127.0.0.1:16992/" }, new[] { "Versionunknownlbl", "BIOSversionunknownlabel", "webLinkLabel" }.Select(n => ((Control)Field(form, n)).Text));
-            Press("connectButton");
+            Push("connectButton");
             Wait(() => ((AmtSystem)node.Tag).State == AmtSystemObjState.Disconnected);
             Assert.Equal("Connect", ((Control)Field(form, "connectButton")).Text);
         }
@@ -110,18 +139,18 @@ namespace AMTInfoBrowser.Tests
             AddByHand("P@ssw0rd");
             Assert.Equal("127.0.0.1", Computers.Nodes.Cast<TreeNode>().Single().Text);
             string file = Path.Combine(folder, "computers.xml");
-            AnswerFile(file);
+            OnModal(Save(file));
             Click("saveComputersToolStripMenuItem");
             Assert.Contains("127.0.0.1", File.ReadAllText(file));
             ((TreeView)Field(form, "mainTreeView")).SelectedNode = Computers.Nodes[0];
             Click("removeComputerToolStripMenuItem");
             Assert.Empty(Computers.Nodes);
-            AnswerFile(file);
+            OnModal(Save(file));
             Click("loadComputersToolStripMenuItem");
             Assert.Equal("127.0.0.1", Computers.Nodes.Cast<TreeNode>().Single().Text);
             // Closing keeps the list; the next start shows it again.
             form.Close();
-            this_form = form = new MainForm();
+            form = new MainForm();
             form.Show();
             Assert.Equal("127.0.0.1", Computers.Nodes.Cast<TreeNode>().Single().Text);
         }
@@ -131,11 +160,11 @@ namespace AMTInfoBrowser.Tests
         {
             ManageabilityStack.Properties.Settings.Default.DiscoveryRange = "127.0.0.1/32";
             ListView found = (ListView)Field(form, "discoveryListView");
-            Press("startScanButton");
+            Push("startScanButton");
             Wait(() => found.Items.Count == 1);
             found.Items[0].Selected = true;
             OnModal(modal => { modal.Controls.OfType<TextBox>().ToArray()[2].Text = "P@ssw0rd"; modal.AcceptButton.PerformClick(); });
-            Press("addSelectedComputerButton");
+            Push("addSelectedComputerButton");
             // The computer found is named as this machine names the address.
             Assert.Equal(System.Net.Dns.GetHostEntry("127.0.0.1").HostName, Computers.Nodes.Cast<TreeNode>().Single().Text);
         }
@@ -154,7 +183,7 @@ namespace AMTInfoBrowser.Tests
             try
             {
                 form.Close();
-                this_form = form = new MainForm();
+                form = new MainForm();
                 form.Show();
                 Wait(() => Computers.Nodes.Cast<TreeNode>().Any(n => n.Text == "LAB-PC1"));
                 TreeNode node = Computers.Nodes.Cast<TreeNode>().Single(n => n.Text == "LAB-PC1");
@@ -172,7 +201,7 @@ namespace AMTInfoBrowser.Tests
             System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
             try
             {
-                OnModal(modal => Answer(modal, "Yes"));
+                OnModal(Press("Yes"));
                 Click("germanToolStripMenuItem");
                 Assert.True(form.IsDisposed);
                 Assert.Equal("de", Thread.CurrentThread.CurrentUICulture.Name);
@@ -190,7 +219,7 @@ namespace AMTInfoBrowser.Tests
             Click("debugInformationToolStripMenuItem");
             Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is AmtDebugForm);
             SplitContainer split = (SplitContainer)Field(form, "splitContainer1");
-            Press("toggleViewButton");
+            Push("toggleViewButton");
             Assert.True(split.Panel1Collapsed || split.Panel2Collapsed);
         }
 
@@ -203,7 +232,7 @@ namespace AMTInfoBrowser.Tests
             try
             {
                 Environment.CurrentDirectory = folder;
-                OnModal(modal => Answer(modal, "OK"));
+                OnModal(Press("OK"));
                 typeof(MainForm).Assembly.GetType("AMT_Info_Browser.Program").GetMethod("ExceptionSink").Invoke(null, new object[] { this, new ThreadExceptionEventArgs(new InvalidOperationException("lab crash")) });
                 Assert.Contains("System.InvalidOperationException: lab crash", File.ReadAllText(Path.Combine(folder, "Exceptions-SystemDefense.txt")));
                 Assert.Contains("lab%20crash", File.ReadAllText(server.LogFile));

@@ -141,14 +141,21 @@ namespace ManageabilityStack
             RedirectorWrapper = new AmtRedirectorWrapper(this);
             Watchdog = (WsMan != null) ? new AmtWatchdog(this) : null;
             SetState(AmtSystemObjState.Connected);
-            if (AutoFetchCache)
+            if (!AutoFetchCache) return;
+            // A disconnection while the caches fill ends the fetch.
+            AmtEventManager events = Events;
+            AmtRedirect redirection = Redirection;
+            AmtSecurityAdmin securityAdmin = SecurityAdmin;
+            AmtAssets assets = Assets;
+            try
             {
-                Events.FetchCache();
-                Redirection.FetchCache();
-                SecurityAdmin.FetchCache();
-                if (Assets != null) Assets.FetchCache();
-                if (OnFetchCompleted != null) OnFetchCompleted(this);
+                events.FetchCache();
+                redirection.FetchCache();
+                securityAdmin.FetchCache();
+                if (assets != null) assets.FetchCache();
             }
+            catch (Exception) { return; }
+            if (state == AmtSystemObjState.Connected && OnFetchCompleted != null) OnFetchCompleted(this);
         }
 
         public void Disconnect()
