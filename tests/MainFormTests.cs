@@ -54,22 +54,30 @@ namespace AMTInfoBrowser.Tests
         }
 
         System.Windows.Forms.Timer modals;
+        System.Collections.Generic.Queue<Action<Form>> answers = new System.Collections.Generic.Queue<Action<Form>>();
 
-        // The next modal windows (dialogs and message boxes), in turn, are answered by actions.
+        // The next modal windows (dialogs and message boxes), in turn, are answered by actions; one
+        // that none is left for is closed, and what it said noted.
         void OnModal(params Action<Form>[] actions)
         {
-            System.Collections.Generic.Queue<Action<Form>> queue = new System.Collections.Generic.Queue<Action<Form>>(actions);
+            foreach (Action<Form> a in actions) answers.Enqueue(a);
+            if (modals != null) return;
             Form last = null;
-            if (modals != null) modals.Stop();
+            int unexpected = 0;
             modals = new System.Windows.Forms.Timer { Interval = 200 };
             modals.Tick += delegate
             {
                 Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && f != last);
-                if (modal == null || queue.Count == 0) return;
+                if (modal == null) { unexpected = 0; return; }
+                // A file dialog is answered once it has listed its folder.
+                if (modal.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.FieldType == typeof(CommonDialog) && ++unexpected < 8) return;
+                if (answers.Count == 0 && ++unexpected < 10) return;
                 last = modal;
-                Action<Form> act = queue.Dequeue();
-                if (queue.Count == 0) modals.Stop();
-                act(modal);
+                unexpected = 0;
+                // Answered after this tick, so that a window that the answer opens gets its own.
+                Action<Form> act = (answers.Count > 0) ? answers.Dequeue() : (Action<Form>)(m => { FieldInfo text = m.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance); said.Add("unanswered: " + m.Text + " " + (text == null ? "" : text.GetValue(m))); m.Close(); });
+                if (modal.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.FieldType == typeof(CommonDialog)) act(modal);
+                else modal.BeginInvoke((MethodInvoker)delegate { act(modal); });
             };
             modals.Start();
         }
@@ -193,6 +201,80 @@ namespace AMTInfoBrowser.Tests
                 Wait(() => ((AmtSystem)node.Tag).State == AmtSystemObjState.Connected);
             }
             finally { form.Close(); agent.Stop(); store.Remove(new System.Security.Cryptography.X509Certificates.X509Certificate2("mesh-lab.pfx", "mesh")); store.Close(); }
+        }
+
+        [Fact]
+        public void TheAccountsAndTheAlarmClock()
+        {
+            Connect();
+            // The firmware gives no password back: the dialog takes the account with a new one.
+            string[] accounts = null;
+            OnModal(modal =>
+            {
+                ListView list = modal.Controls.OfType<ListView>().Single();
+                accounts = list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                list.Items[0].Selected = true;
+                modal.Controls.OfType<TextBox>().ToArray()[1].Text = "N3w-Pass!";
+                Answer(modal, "Add / Change");
+                Answer(modal, "OK");
+            });
+            Push("viewAccountsButton");
+            Assert.Equal(new[] { "operator" }, accounts);
+            Assert.Equal(new[] { "operator", "N3w-Pass!" }, new[] { device.Security.Users.Values.Single().Name, device.Security.Users.Values.Single().Password });
+            // An alarm a minute ago powers the computer that is off up.
+            device.PowerState = 5;
+            OnModal(modal => { modal.Controls.OfType<DateTimePicker>().Single().Value = DateTime.Now.AddMinutes(-1); Answer(modal, "Set"); Answer(modal, "Close"); }, Press("OK"));
+            Push("alarmClockButton");
+            Assert.NotEqual("", device.WsMan.Instances("AMT_AlarmClockService")[0]["NextAMTAlarmTime", 0]);
+            uint state;
+            new RemoteControlHandler(device).GetSystemPowerState(out state);
+            Assert.Equal(0u, state);
+        }
+
+        [Fact]
+        public void TheRemoteControlTabReadsAndChangesThePower()
+        {
+            Connect();
+            ((TabControl)Field(form, "mainTabControl")).SelectedIndex = 2;
+            Wait(() => ((Control)Field(form, "Currentstatelabel")).Text == "PowerOn");
+            ((RadioButton)Field(form, "remoteCmdPowerOffRadioButton")).Checked = true;
+            OnModal(Press("Yes"));
+            Push("Remotectrlbutton");
+            Assert.Equal(5, device.PowerState);
+            Wait(() => ((Control)Field(form, "Currentstatelabel")).Text == "PowerOff");
+            ((RadioButton)Field(form, "remoteCmdPowerOnRadioButton")).Checked = true;
+            OnModal(Press("Yes"));
+            Push("Remotectrlbutton");
+            Assert.Equal(0, device.PowerState);
+        }
+
+        [Fact]
+        public void TheEventLogIsReadExportedAndCleared()
+        {
+            Connect();
+            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "eventLogTabPage");
+            int records = device.Events.Log.Count;
+            Assert.NotEqual(0, records);
+            ListView log = (ListView)Field(form, "eventLogListView");
+            Push("refreshEventLogButton");
+            Assert.Equal(records, log.Items.Count);
+            string file = Path.Combine(folder, "EventLog.csv");
+            OnModal(Save(file));
+            Push("exportEventLogButton");
+            Assert.Equal(records + 1, File.ReadAllLines(file).Length);
+            OnModal(Press("OK"));
+            Push("clearEventLogButton");
+            Assert.Empty(device.Events.Log);
+            Assert.Empty(log.Items);
+        }
+
+        [Fact]
+        public void TheAssetsTabShowsTheInventory()
+        {
+            Connect();
+            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "assetTabPage");
+            ListView assets = (ListView)Field(form, "assetListView");
+            Wait(() => assets.Items.Cast<ListViewItem>().Any(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Any(c => c.Text == "LS8100-0001")));
         }
 
         [Fact]
