@@ -278,6 +278,59 @@ namespace AMTInfoBrowser.Tests
         }
 
         [Fact]
+        public void TheSystemDefenseTabAppliesAPolicy()
+        {
+            Connect();
+            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "systemDefenseTabPage");
+            ((RadioButton)Field(form, "Nointernetradio")).Checked = true;
+            ((CheckBox)Field(form, "Nopingcheck")).Checked = true;
+            Push("Applychangesbutton");
+            CircuitBreakerPolicyType policy = device.CircuitBreaker.Policies.Values.Single();
+            Assert.Equal(new object[] { "SystemDefense", true }, new object[] { policy.PolicyName, device.CircuitBreaker.Active.ContainsValue(device.CircuitBreaker.Policies.Keys.Single()) });
+            Assert.Contains(device.CircuitBreaker.Filters.Values, f => f.FilterName == "NoPing");
+            // The tab shows the computer's policy again once read back.
+            ((CheckBox)Field(form, "Nopingcheck")).Checked = false;
+            ((RadioButton)Field(form, "Norestrictionradio")).Checked = true;
+            Push("Refreshbutton");
+            Assert.True(((CheckBox)Field(form, "Nopingcheck")).Checked);
+            Assert.True(((RadioButton)Field(form, "Nointernetradio")).Checked);
+        }
+
+        [Fact]
+        public void TheTerminalOpensFromTheRemoteControlTab()
+        {
+            device.Redirection.Start(16994);
+            AmtSystem computer = Connect();
+            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "remoteControlTabPage");
+            Push("startTerminalButton");
+            ManageabilityControls.TerminalForm terminal = (ManageabilityControls.TerminalForm)computer.ControlForm;
+            ManageabilityControls.TerminalControl screen = ((ManageabilityControls.TerminalAutoSizeControl)Field(terminal, "terminalAutoSizeControl")).Terminal;
+            Wait(() => screen.GetLine(1).Contains("Serial console"));
+            terminal.Close();
+        }
+
+        [Fact]
+        public void TheComputerBootsFromACdImage()
+        {
+            device.Redirection.Start(16994);
+            AmtSystem computer = Connect();
+            byte[] iso = new byte[17 * 2048];
+            System.Text.Encoding.ASCII.GetBytes("\u0001CD001\u0001").CopyTo(iso, 16 * 2048);
+            System.Text.Encoding.ASCII.GetBytes("LAB_BOOT".PadRight(32)).CopyTo(iso, 16 * 2048 + 40);
+            string file = Path.Combine(folder, "boot.iso");
+            System.IO.File.WriteAllBytes(file, iso);
+            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "remoteControlTabPage");
+            ((RadioButton)Field(form, "remoteCmdBootImageRadioButton")).Checked = true;
+            ((RadioButton)Field(form, "Imageradio")).Checked = true;
+            OnModal(Save(file));
+            ((Button)Field(form, "btnImageSelect")).PerformClick();
+            OnModal(Press("Yes"));
+            Push("Remotectrlbutton");
+            Assert.Equal("the redirected CD, volume LAB_BOOT", device.BootedFrom);
+            ((Form)computer.ControlForm).Close();
+        }
+
+        [Fact]
         public void TheLanguageMenuReopensTheWindowInTheOtherCulture()
         {
             System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentUICulture;

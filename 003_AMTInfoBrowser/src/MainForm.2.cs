@@ -333,9 +333,9 @@ namespace AMT_Info_Browser {
             {
                 TreeNode node = this.mainTreeView.SelectedNode;
                 AmtSystem computer = (AmtSystem)node.Tag;
-                // Nothing is applied when no machine is selected or when GetNetworkStatus returns
-                // true.
-                if ((computer == null) || ISDUUtils.GetNetworkStatus(computer))
+                // Nothing is applied when no machine is selected or when it does not answer on the
+                // network.
+                if ((computer == null) || !ISDUUtils.GetNetworkStatus(computer))
                     return;
                 ApplyPolicy(computer, true);
                 this.mainTreeView.SelectedNode.Tag = computer;
