@@ -67,6 +67,8 @@ namespace AMTInfoBrowser.Tests
             modals = new System.Windows.Forms.Timer { Interval = 200 };
             modals.Tick += delegate
             {
+                // A dialog shown again (the same window) is a new one to answer.
+                if (last != null && !last.Visible) last = null;
                 Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && f != last);
                 if (modal == null) { unexpected = 0; return; }
                 // A file dialog is answered once it has listed its folder.
@@ -328,6 +330,17 @@ namespace AMTInfoBrowser.Tests
             Push("Remotectrlbutton");
             Assert.Equal("the redirected CD, volume LAB_BOOT", device.BootedFrom);
             ((Form)computer.ControlForm).Close();
+        }
+
+        [Fact]
+        public void TheAssetsAreExportedToCsv()
+        {
+            Connect();
+            Wait(() => ((AmtSystem)Computers.Nodes[0].Tag).Assets.IsCached());
+            string file = Path.Combine(folder, "ExportData.csv");
+            OnModal(Save(file));
+            Click("assetCSVToolStripMenuItem");
+            Assert.Contains("LB-Q87", System.IO.File.ReadAllText(file));
         }
 
         [Fact]
