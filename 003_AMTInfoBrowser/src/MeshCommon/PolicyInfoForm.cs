@@ -22,17 +22,17 @@ namespace MeshCommon
             Text = "Policy";
             ClientSize = new Size(420, 280);
             Controls.Add(text);
-            Show(policy);
+            Fill(policy);
             open.Add(this);
             FormClosed += delegate { open.Remove(this); };
         }
 
         public static void UpdatePolicyInfoForm(PolicyInfoBlock policy)
         {
-            foreach (PolicyInfoForm f in open.Where(f => f.policy.PolicyIdHex == policy.PolicyIdHex).ToArray()) f.Show(policy);
+            foreach (PolicyInfoForm f in open.Where(f => f.policy.PolicyIdHex == policy.PolicyIdHex).ToArray()) f.Fill(policy);
         }
 
-        private void Show(PolicyInfoBlock policy)
+        private void Fill(PolicyInfoBlock policy)
         {
             this.policy = policy;
             string permissions = string.Join(", ", Enum.GetValues(typeof(PolicyInfoBlock.WebServicePermissionFlags)).Cast<PolicyInfoBlock.WebServicePermissionFlags>().Where(policy.IsWebServiceAllowed).Select(p => p.ToString()));
