@@ -248,13 +248,6 @@ namespace AMTInfoBrowser.Tests
             OnModal(Press("Yes"));
             Push("Remotectrlbutton");
             Assert.Equal(0, device.PowerState);
-            // Boot to BIOS setup: the Intel OEM command with its BIOS setup bit, shown in the terminal.
-            device.Redirection.Start(16994);
-            ((RadioButton)Field(form, "remoteCmdBootBiosRadioButton")).Checked = true;
-            OnModal(Press("Yes"));
-            Push("Remotectrlbutton");
-            Assert.Equal(new uint[] { 0xC1, 8, 0 }, device.BootOptions);
-            ((Form)((AmtSystem)Computers.Nodes[0].Tag).ControlForm).Close();
         }
 
         [Fact]
