@@ -20,12 +20,15 @@ namespace AMTInfoBrowser.Tests
     {
         AmtDevice device = new AmtDevice("admin", "P@ssw0rd", "8.1.20");
         MainForm form;
-        string folder = Path.Combine(Path.GetTempPath(), "mainform-" + Guid.NewGuid().ToString("N"));
+        // Mono's file dialog, clicked OK in, never returns once the folder that it last used is
+        // gone, so the tests' folder stays, emptied before each test.
+        string folder = Path.Combine(Path.GetTempPath(), "mainform-tests");
 
         public MainFormTests()
         {
             device.Start(16992);
             said.Clear();
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
             Directory.CreateDirectory(folder);
             AMT_Info_Browser.Properties.Settings.Default.MainSettings = "";
             form = new MainForm();
@@ -39,7 +42,6 @@ namespace AMTInfoBrowser.Tests
             // Closing the program's window stops every serial link (as the program ends).
             SerialHighDriver.globalexit = false;
             device.Stop();
-            Directory.Delete(folder, true);
         }
 
         static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o); }
@@ -54,6 +56,7 @@ namespace AMTInfoBrowser.Tests
         }
 
         System.Windows.Forms.Timer modals;
+        Form last;
         System.Collections.Generic.Queue<Action<Form>> answers = new System.Collections.Generic.Queue<Action<Form>>();
 
         // The next modal windows (dialogs and message boxes), in turn, are answered by actions; one
@@ -61,13 +64,13 @@ namespace AMTInfoBrowser.Tests
         void OnModal(params Action<Form>[] actions)
         {
             foreach (Action<Form> a in actions) answers.Enqueue(a);
+            // Any window answered before is closed by now; shown again, it is a new one.
+            last = null;
             if (modals != null) return;
-            Form last = null;
             int unexpected = 0;
             modals = new System.Windows.Forms.Timer { Interval = 200 };
             modals.Tick += delegate
             {
-                // A dialog shown again (the same window) is a new one to answer.
                 if (last != null && !last.Visible) last = null;
                 Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && f != last);
                 if (modal == null) { unexpected = 0; return; }
@@ -110,7 +113,7 @@ namespace AMTInfoBrowser.Tests
         // The computer added by hand, selected and connected.
         AmtSystem Connect()
         {
-            AddByHand("P@ssw0rd");
+            if (Computers.Nodes.Count == 0) AddByHand("P@ssw0rd");
             ((TreeView)Field(form, "mainTreeView")).SelectedNode = Computers.Nodes[0];
             Push("connectButton");
             AmtSystem computer = (AmtSystem)Computers.Nodes[0].Tag;
@@ -248,6 +251,13 @@ namespace AMTInfoBrowser.Tests
             OnModal(Press("Yes"));
             Push("Remotectrlbutton");
             Assert.Equal(0, device.PowerState);
+            // Boot to BIOS setup: the Intel OEM command with its BIOS setup bit, shown in the terminal.
+            device.Redirection.Start(16994);
+            ((RadioButton)Field(form, "remoteCmdBootBiosRadioButton")).Checked = true;
+            OnModal(Press("Yes"));
+            Push("Remotectrlbutton");
+            Assert.Equal(new uint[] { 0xC1, 8, 0 }, device.BootOptions);
+            ((Form)((AmtSystem)Computers.Nodes[0].Tag).ControlForm).Close();
         }
 
         [Fact]
@@ -333,14 +343,59 @@ namespace AMTInfoBrowser.Tests
         }
 
         [Fact]
-        public void TheAssetsAreExportedToCsv()
+        public void ThirdPartyStorageIsWrittenReadAndErased()
         {
             Connect();
+            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "assetTabPage");
+            string file = Path.Combine(folder, "notes.txt");
+            File.WriteAllText(file, "");
+            OnModal(Save(file), Press("OK"));
+            Push("writeNvramButton");
+            File.WriteAllText(file, "kept in the firmware");
+            OnModal(Save(file));
+            Push("writeNvramButton");
+            Assert.Contains(device.Storage.Blocks.Values, b => b.Name == "myStorageBlock");
+            string back = Path.Combine(folder, "back.txt");
+            OnModal(Save(back));
+            Push("readNvramButton");
+            Assert.Equal("kept in the firmware", File.ReadAllText(back));
+            OnModal(Press("OK"), Press("OK"));
+            Push("eraseNvramButtton");
+            Assert.Empty(device.Storage.Blocks);
+            Push("readNvramButton");
+            Assert.Equal(new[] { AMT_Info_Browser.Properties.Resources.Fileemptymsg, AMT_Info_Browser.Properties.Resources.Erasesuccessmsg, AMT_Info_Browser.Properties.Resources.NodataNVRAM }, said);
+        }
+
+        [Fact]
+        public void TheReportsAreExported()
+        {
+            AddByHand("P@ssw0rd");
+            OnModal(Press("OK"));
+            Click("assetsPoliciesToolStripMenuItem");
+            Assert.Equal(new[] { AMT_Info_Browser.Properties.Resources.Nodatamsg }, said);
+            Connect();
             Wait(() => ((AmtSystem)Computers.Nodes[0].Tag).Assets.IsCached());
-            string file = Path.Combine(folder, "ExportData.csv");
+            string file = Path.Combine(folder, "Report.txt");
+            OnModal(Save(file));
+            Click("assetsPoliciesToolStripMenuItem");
+            Assert.Contains("Host Name: 127.0.0.1\r\n", File.ReadAllText(file));
+            Assert.Contains("MB Serial Number: BSN-0042\r\n", File.ReadAllText(file));
+            Assert.Single(said);
+            Assert.Contains("Policy Name: No Policies are active.", File.ReadAllText(file));
+            // Printed to the default queue: cups-pdf writes the page to ~/PDF.
+            string pdfs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+            int printed = Directory.Exists(pdfs) ? Directory.GetFiles(pdfs).Length : 0;
+            OnModal(Press("OK"));
+            Click("PrintAssetsPoliciesToolStripMenuItem");
+            Wait(() => Directory.Exists(pdfs) && Directory.GetFiles(pdfs).Length > printed);
+            file = Path.Combine(folder, "ExportData.csv");
             OnModal(Save(file));
             Click("assetCSVToolStripMenuItem");
-            Assert.Contains("LB-Q87", System.IO.File.ReadAllText(file));
+            Assert.Contains("LB-Q87", File.ReadAllText(file));
+            file = Path.Combine(folder, "ExportMotherBoardData.csv");
+            OnModal(Save(file));
+            Click("motherBoardSerialCSVToolStripMenuItem");
+            Assert.Equal(new[] { "BSN-0042, " }, File.ReadAllLines(file));
         }
 
         [Fact]

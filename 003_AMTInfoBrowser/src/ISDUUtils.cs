@@ -1596,6 +1596,7 @@ namespace AMT_Info_Browser
                 {
                     MessageBox.Show(AMT_Info_Browser.Properties.Resources.Fileemptymsg,
                                 AMT_Info_Browser.Properties.Resources.Fileemptymsgtitle);
+                    myFs.Close();
                 }
                 else
                 {
