@@ -308,6 +308,93 @@ namespace AMTInfoBrowser.Tests
             Assert.True(((RadioButton)Field(form, "Nointernetradio")).Checked);
         }
 
+        // The VNC server is x11vnc on the test's X display; the viewer, a script that keeps the greeting.
+        [Fact]
+        public void TheRemoteDesktopViewerStartsThroughTheFirmware()
+        {
+            Connect();
+            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "remoteControlTabPage");
+            OnModal(modal =>
+            {
+                modal.Controls.OfType<CheckBox>().ElementAt(1).Checked = true;
+                modal.Controls.OfType<TextBox>().Single().Text = "Vnc-P4ss";
+                Answer(modal, "OK");
+            });
+            Push("kvmSettingsButton");
+            Assert.Equal(new[] { "true", "Vnc-P4ss" }, new[] { "Is5900PortEnabled", "RFBPassword" }.Select(n => device.WsMan.Instances("IPS_KVMRedirectionSettingData")[0][n, 0]));
+            string viewer = Path.Combine(folder, "viewer"), greeting = Path.Combine(folder, "greeting");
+            Action<Form> setup = modal => { modal.Controls.OfType<TextBox>().Single().Text = viewer; Answer(modal, "OK"); };
+            // A viewer that is not there is named in the message.
+            OnModal(setup, Press("OK"));
+            Push("kvmClientSetupButton");
+            Push("kvmStartButton");
+            Assert.Contains(viewer, said.Single());
+            File.WriteAllText(viewer, "#!/bin/bash\nexec 3<>/dev/tcp/${1%%::*}/${1##*::}\nhead -c 12 <&3 > " + greeting + ".part && mv " + greeting + ".part " + greeting + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + viewer).WaitForExit();
+            int vnc = 16995;
+            device.Redirection.VncPort = vnc;
+            device.Redirection.Start(16994);
+            using (System.Diagnostics.Process x11vnc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("x11vnc", "-display " + Environment.GetEnvironmentVariable("DISPLAY") + " -rfbport " + vnc + " -localhost -nopw -forever -quiet") { UseShellExecute = false }))
+            {
+                try
+                {
+                    Wait(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", vnc).Close(); return true; } catch (System.Net.Sockets.SocketException) { return false; } });
+                    Push("kvmStartButton");
+                    Wait(() => File.Exists(greeting));
+                    Assert.Equal("RFB 003.008\n", File.ReadAllText(greeting));
+                }
+                finally { x11vnc.Kill(); ManageabilityControls.Properties.Settings.Default.Reset(); }
+            }
+        }
+
+        // The service options dialog: only the boxes given stay ticked, the ports typed as a user would.
+        static Action<Form> Services(string typed, params string[] boxes)
+        {
+            return modal =>
+            {
+                foreach (string box in new[] { "CheckHTTP", "CheckRemoteDesktop", "CheckSSL", "CheckTelnet", "CheckSMTP", "CheckFTP" })
+                    ((CheckBox)Field(modal, box)).Checked = boxes.Contains(box);
+                TextBox ports = (TextBox)Field(modal, "BlockPorts");
+                foreach (char c in typed)
+                {
+                    KeyPressEventArgs key = new KeyPressEventArgs(c);
+                    typeof(TextBox).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ports, new object[] { key });
+                    if (!key.Handled) ports.AppendText(c.ToString());
+                }
+                ((Button)Field(modal, "Submit")).PerformClick();
+            };
+        }
+
+        [Fact]
+        public void TheServiceOptionsBlockOrAllowServices()
+        {
+            Connect();
+            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "systemDefenseTabPage");
+            Func<string[]> filters = () => device.CircuitBreaker.Filters.Values.Select(f => f.FilterName).OrderBy(n => n).ToArray();
+            ((RadioButton)Field(form, "Blockservicesradio")).Checked = true;
+            // Port 53 keeps the computer's name lookups: refused, unless the user insists.
+            OnModal(Services("53"), Press("No"));
+            Push("Selectservicesbutton");
+            Assert.Equal(new[] { AMT_Info_Browser.Properties.Resources.DHCPwarningmsg }, said);
+            Assert.Empty(device.CircuitBreaker.Policies);
+            // A letter and a second dash are refused as they are typed.
+            OnModal(Services("80x80,1000-2000-", "CheckHTTP"));
+            Push("Selectservicesbutton");
+            Assert.Equal(new[] { "DrTcp1000-2000", "FltDrpTCP80", "FltDrpTCP8080", "FltDrpUDP8080" }, filters());
+            Push("Refreshbutton");
+            Assert.True(((RadioButton)Field(form, "Blockservicesradio")).Checked);
+            ((RadioButton)Field(form, "Allowservicesradio")).Checked = true;
+            ((CheckBox)Field(form, "Antispoofingcheck")).Checked = true;
+            OnModal(Services("", "CheckSSL"));
+            Push("Allowselectservicesbutton");
+            CircuitBreakerPolicyType policy = device.CircuitBreaker.Policies.Values.Single();
+            Assert.True(policy.DefaultTXFilter.ActionDrop && policy.AntiSpoofingFilter.ActionCount);
+            Assert.Contains("FltAlwTCP443", filters());
+            Assert.DoesNotContain("FltDrpTCP80", filters());
+            Push("Refreshbutton");
+            Assert.True(((RadioButton)Field(form, "Allowservicesradio")).Checked && ((CheckBox)Field(form, "Antispoofingcheck")).Checked);
+        }
+
         [Fact]
         public void TheTerminalOpensFromTheRemoteControlTab()
         {
