@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
 using AMT_Info_Browser;
@@ -39,6 +40,7 @@ namespace AMTInfoBrowser.Tests
         {
             if (modals != null) modals.Stop();
             if (!form.IsDisposed) form.Close();
+            if (meshServer != null) { MeshInterface.MeshServiceInfo.RemoveCustomService(meshService); meshServer.Stop(); }
             // Closing the program's window stops every serial link (as the program ends).
             SerialHighDriver.globalexit = false;
             device.Stop();
@@ -188,9 +190,9 @@ namespace AMTInfoBrowser.Tests
             // The mesh's certificate, which the computer's credentials are sealed for, is the
             // user's, with its private key (Mono's store keeps the key only as certmgr imports it).
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("certmgr", "-importKey -c -p mesh My mesh-lab.pfx") { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
-            System.Security.Cryptography.X509Certificates.X509Store store = new System.Security.Cryptography.X509Certificates.X509Store(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser);
-            store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadWrite);
-            store.Add(new System.Security.Cryptography.X509Certificates.X509Certificate2("mesh-lab.cer"));
+            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(new X509Certificate2("mesh-lab.cer"));
             MeshAgent agent = new MeshAgent(MeshServerData.Load("meshserver.xml"), "LAB-PC2");
             agent.Start(16990);
             try
@@ -205,7 +207,7 @@ namespace AMTInfoBrowser.Tests
                 form.GetType().GetMethod("mainTreeView_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, EventArgs.Empty });
                 Wait(() => ((AmtSystem)node.Tag).State == AmtSystemObjState.Connected);
             }
-            finally { form.Close(); agent.Stop(); store.Remove(new System.Security.Cryptography.X509Certificates.X509Certificate2("mesh-lab.pfx", "mesh")); store.Close(); }
+            finally { form.Close(); agent.Stop(); store.Remove(new X509Certificate2("mesh-lab.pfx", "mesh")); store.Close(); }
         }
 
         [Fact]
@@ -483,6 +485,128 @@ namespace AMTInfoBrowser.Tests
             OnModal(Save(file));
             Click("motherBoardSerialCSVToolStripMenuItem");
             Assert.Equal(new[] { "BSN-0042, " }, File.ReadAllLines(file));
+        }
+
+        // The mesh server stand-in, registered as a custom service, as MeshServer.exe --register does.
+        MeshServer meshServer;
+        MeshInterface.MeshServiceInfo meshService;
+
+        void LogIn(string user, string password)
+        {
+            if (meshServer == null)
+            {
+                meshServer = new MeshServer(MeshServerData.Load("meshserver.xml"), new X509Certificate2("server.pfx", "meshserver"));
+                meshServer.Start(0);
+                meshService = new MeshInterface.MeshServiceInfo("Mesh server stand-in", "127.0.0.1", meshServer.Port, meshServer.KeyHash, new Uri("https://127.0.0.1:" + meshServer.Port + "/"), false, null);
+                MeshInterface.MeshServiceInfo.AddCustomService(meshService);
+            }
+            OnModal(modal =>
+            {
+                ComboBox servers = modal.Controls.OfType<ComboBox>().Single();
+                servers.SelectedItem = servers.Items.Cast<MeshInterface.MeshServiceInfo>().Single(i => i.Name == meshService.Name);
+                TextBox[] boxes = modal.Controls.OfType<TextBox>().ToArray();
+                boxes[0].Text = user; boxes[1].Text = password;
+                Answer(modal, "Log in");
+            });
+            Click("loginMeshCentralcomToolStripMenuItem");
+        }
+
+        TreeNode Online { get { return (TreeNode)Field(form, "rootNode2"); } }
+        TreeView Tree { get { return (TreeView)Field(form, "mainTreeView"); } }
+
+        [Fact]
+        public void TheMeshServerLoginShowsItsMeshesAndNodes()
+        {
+            OnModal(Press("OK"));
+            LogIn("admin", "wrong");
+            Wait(() => said.Count == 1 && Field(form, "swarmserver") == null);
+            Assert.Equal("Invalid username / password", said.Single());
+            // A user who may only look sees the mesh, its computer with a management engine, and its permissions.
+            LogIn("viewer", "viewer");
+            Wait(() => Tree.Nodes.Contains(Online) && Online.Nodes.Count == 1 && Online.Nodes[0].Nodes.Count == 1);
+            Assert.Equal(new[] { "Mesh server stand-in", "Lab", "LAB-PC1" }, new[] { Online.Text, Online.Nodes[0].Text, Online.Nodes[0].Nodes[0].Text });
+            Tree.SelectedNode = Online.Nodes[0];
+            Assert.Equal(10, ((ListView)Field(form, "meshDataListView")).Items.Count);
+            Click("logoutMeshCentralcomToolStripMenuItem");
+            Wait(() => Tree.Nodes.Contains(Computers) && !Tree.Nodes.Contains(Online));
+        }
+
+        [Fact]
+        public void TheMeshServicePanelMakesAMeshAndAnInstaller()
+        {
+            LogIn("admin", "P@ssw0rd");
+            Wait(() => Tree.Nodes.Contains(Online) && Online.Nodes.Count == 1);
+            Tree.SelectedNode = Online;
+            // A mesh without a name is refused; named, the server keeps it and the tree shows it.
+            OnModal(wizard =>
+            {
+                Answer(wizard, "Finish");
+                wizard.Controls[0].Controls.OfType<TextBox>().Single().Text = "Test mesh";
+                Answer(wizard, "Finish");
+            }, Press("OK"));
+            Push("newMeshButton");
+            Assert.Equal(new[] { "The mesh needs a name." }, said);
+            Assert.Contains(meshServer.Data.Meshes, m => m.Name == "Test mesh");
+            Wait(() => Online.Nodes.Cast<TreeNode>().Any(n => n.Text == "Test mesh"));
+            string installer = Path.Combine(folder, "meshagent.install");
+            OnModal(Press("Finish"), Save(installer));
+            Push("meshInstallerButton");
+            Assert.Contains("Server=127.0.0.1:" + meshServer.Port, File.ReadAllLines(installer));
+            // The mesh's administrator certificate, loaded once with a wrong password.
+            string[] listed = null;
+            Action<Form> password(string text) => modal => { modal.Controls.OfType<TextBox>().Single().Text = text; Answer(modal, "OK"); };
+            string pfx = Path.GetFullPath("mesh-lab.pfx");
+            OnModal(credentials =>
+            {
+                Answer(credentials, "Load certificate...");
+                Answer(credentials, "Load certificate...");
+                listed = credentials.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text + ": " + i.SubItems[1].Text).ToArray();
+                credentials.Close();
+            }, Save(pfx), password("wrong"), Press("OK"), Save(pfx), password("mesh"));
+            Push("meshCredentialsButton");
+            Assert.Contains("Lab: " + new X509Certificate2("mesh-lab.cer").Subject, listed);
+            Assert.Contains("Test mesh: CN=Test mesh", listed);
+            Assert.Equal(2, said.Count);
+            X509Store store = new X509Store(StoreName.My);
+            store.Open(OpenFlags.ReadWrite);
+            store.RemoveRange(store.Certificates.Find(X509FindType.FindBySubjectName, "Test mesh", false));
+            store.Remove(new X509Certificate2("mesh-lab.pfx", "mesh"));
+            store.Close();
+        }
+
+        [Fact]
+        public void TheMeshPanelEditsThePolicyAndMakesAnInstaller()
+        {
+            LogIn("admin", "P@ssw0rd");
+            Wait(() => Tree.Nodes.Contains(Online) && Online.Nodes.Count == 1);
+            Tree.SelectedNode = Online.Nodes[0];
+            ListView permissions = (ListView)Field(form, "meshDataListView");
+            Assert.Equal(45, permissions.Items[8].ImageIndex);
+            // Remote control allowed, once after an empty name is refused.
+            OnModal(edit =>
+            {
+                TextBox name = edit.Controls.OfType<TextBox>().First();
+                name.Text = "";
+                Answer(edit, "OK");
+                name.Text = "Lab";
+                edit.Controls.OfType<CheckedListBox>().Single().SetItemChecked(8, true);
+                Answer(edit, "OK");
+            }, Press("OK"));
+            Push("editPolicyButton");
+            Assert.Equal(new[] { "The mesh needs a name." }, said);
+            MeshData lab = meshServer.Data.Meshes.Single(m => m.Name == "Lab");
+            Wait(() => lab.Policy.Serial == 2);
+            Assert.Equal(511u, lab.Policy.WebPermissionFlags1);
+            Wait(() => { Tree.SelectedNode = null; Tree.SelectedNode = Online.Nodes[0]; return permissions.Items[8].ImageIndex == 44; });
+            string installer = Path.Combine(folder, "meshagent.install");
+            OnModal(Press("Finish"), Save(installer));
+            Push("createInstallerButton");
+            Assert.Contains("MeshId=" + lab.Policy.PolicyIdHex, File.ReadAllLines(installer));
+            // The policy's certificate, shown from the mesh panel's picture.
+            string[] shown = null;
+            OnModal(window => { shown = window.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).ToArray(); window.Close(); });
+            form.GetType().GetMethod("pictureBox11_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            Assert.Contains(lab.Policy.Certificate.Thumbprint, shown);
         }
 
         [Fact]

@@ -36,8 +36,6 @@ namespace MeshCommon.Wizard
             Controls.AddRange(new Control[] { nameTextBox, localInstallerCheckBox });
         }
 
-        protected override void OnParentChanged(EventArgs e) { }
-
         public override bool Finish()
         {
             string name = nameTextBox.Text.Trim();

@@ -30,11 +30,11 @@ namespace MeshCommon.Wizard
             Controls.AddRange(new Control[] { textLabel, meshComboBox });
         }
 
-        // The meshes of the session's server, by name.
-        protected void ListMeshes()
+        // The meshes of the session's server, by name, once the wizard opens.
+        public override void Start()
         {
             MeshSwarmServer server = Wizard.Server;
-            if (server == null) return;
+            if (server == null || meshComboBox.Items.Count > 0) return;
             foreach (MeshSwarmServer.MeshSummaryInfo m in server.Meshs ?? new MeshSwarmServer.MeshSummaryInfo[0])
             {
                 PolicyInfoBlock p = server.PolicyBlocks[MeshUtils.BytesToHex(m.meshid)] as PolicyInfoBlock;
@@ -42,8 +42,6 @@ namespace MeshCommon.Wizard
             }
             if (meshComboBox.Items.Count > 0) meshComboBox.SelectedIndex = 0;
         }
-
-        protected override void OnParentChanged(EventArgs e) { base.OnParentChanged(e); if (Wizard != null && meshComboBox.Items.Count == 0) ListMeshes(); }
 
         public override bool Finish()
         {

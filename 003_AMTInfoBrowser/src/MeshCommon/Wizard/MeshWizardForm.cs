@@ -7,12 +7,14 @@ using MeshInterface;
 namespace MeshCommon.Wizard
 {
     /// <summary>
-    /// A step of a wizard: the controls that ask what it needs, and Finish, which does its work
-    /// (false, with the reason shown, keeps the wizard open).
+    /// A step of a wizard: the controls that ask what it needs, Start, run when the wizard opens
+    /// with its session, and Finish, which does its work (false, with the reason shown, keeps the
+    /// wizard open).
     /// </summary>
     public class WizardPanel : UserControl
     {
         public MeshWizardForm Wizard;
+        public virtual void Start() { }
         public virtual bool Finish() { return true; }
 
         protected bool Refuse(string reason)
@@ -70,6 +72,7 @@ namespace MeshCommon.Wizard
             Button finish = new Button { Text = "Finish", Bounds = new Rectangle(292, 268, 75, 23) };
             Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Bounds = new Rectangle(373, 268, 75, 23) };
             finish.Click += delegate { if (panel.Finish()) DialogResult = DialogResult.OK; };
+            Load += delegate { panel.Start(); };
             Controls.AddRange(new Control[] { panel, finish, cancel });
             AcceptButton = finish;
             CancelButton = cancel;
