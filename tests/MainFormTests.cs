@@ -41,6 +41,8 @@ namespace AMTInfoBrowser.Tests
             if (modals != null) modals.Stop();
             if (!form.IsDisposed) form.Close();
             if (meshServer != null) { MeshInterface.MeshServiceInfo.RemoveCustomService(meshService); meshServer.Stop(); }
+            if (x11vnc != null) x11vnc.Kill();
+            ManageabilityControls.Properties.Settings.Default.Reset();
             // Closing the program's window stops every serial link (as the program ends).
             SerialHighDriver.globalexit = false;
             device.Stop();
@@ -83,8 +85,10 @@ namespace AMTInfoBrowser.Tests
                 unexpected = 0;
                 // Answered after this tick, so that a window that the answer opens gets its own.
                 Action<Form> act = (answers.Count > 0) ? answers.Dequeue() : (Action<Form>)(m => { FieldInfo text = m.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance); said.Add("unanswered: " + m.Text + " " + (text == null ? "" : text.GetValue(m))); m.Close(); });
-                if (modal.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.FieldType == typeof(CommonDialog)) act(modal);
-                else modal.BeginInvoke((MethodInvoker)delegate { act(modal); });
+                // An answer that fails closes its window, noted, so that the test goes on to fail.
+                MethodInvoker run = delegate { try { act(modal); } catch (Exception e) { said.Add("failed: " + e.Message); modal.Close(); } };
+                if (modal.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.FieldType == typeof(CommonDialog)) run();
+                else modal.BeginInvoke(run);
             };
             modals.Start();
         }
@@ -310,7 +314,23 @@ namespace AMTInfoBrowser.Tests
             Assert.True(((RadioButton)Field(form, "Nointernetradio")).Checked);
         }
 
-        // The VNC server is x11vnc on the test's X display; the viewer, a script that keeps the greeting.
+        // x11vnc serving the test's X display on a port, ended with the test.
+        System.Diagnostics.Process x11vnc;
+        void ServeTheScreen(int port)
+        {
+            x11vnc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("x11vnc", "-display " + Environment.GetEnvironmentVariable("DISPLAY") + " -rfbport " + port + " -localhost -nopw -forever -quiet") { UseShellExecute = false });
+            Wait(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", port).Close(); return true; } catch (System.Net.Sockets.SocketException) { return false; } });
+        }
+
+        // The viewer program: a script that keeps the VNC server's greeting in the file "greeting".
+        string Viewer { get { return Path.Combine(folder, "viewer"); } }
+        string Greeting { get { return Path.Combine(folder, "greeting"); } }
+        void WriteViewer()
+        {
+            File.WriteAllText(Viewer, "#!/bin/bash\nexec 3<>/dev/tcp/${1%%::*}/${1##*::}\nhead -c 12 <&3 > " + Greeting + ".part && mv " + Greeting + ".part " + Greeting + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Viewer).WaitForExit();
+        }
+
         [Fact]
         public void TheRemoteDesktopViewerStartsThroughTheFirmware()
         {
@@ -324,29 +344,18 @@ namespace AMTInfoBrowser.Tests
             });
             Push("kvmSettingsButton");
             Assert.Equal(new[] { "true", "Vnc-P4ss" }, new[] { "Is5900PortEnabled", "RFBPassword" }.Select(n => device.WsMan.Instances("IPS_KVMRedirectionSettingData")[0][n, 0]));
-            string viewer = Path.Combine(folder, "viewer"), greeting = Path.Combine(folder, "greeting");
-            Action<Form> setup = modal => { modal.Controls.OfType<TextBox>().Single().Text = viewer; Answer(modal, "OK"); };
             // A viewer that is not there is named in the message.
-            OnModal(setup, Press("OK"));
+            OnModal(modal => { modal.Controls.OfType<TextBox>().Single().Text = Viewer; Answer(modal, "OK"); }, Press("OK"));
             Push("kvmClientSetupButton");
             Push("kvmStartButton");
-            Assert.Contains(viewer, said.Single());
-            File.WriteAllText(viewer, "#!/bin/bash\nexec 3<>/dev/tcp/${1%%::*}/${1##*::}\nhead -c 12 <&3 > " + greeting + ".part && mv " + greeting + ".part " + greeting + "\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + viewer).WaitForExit();
-            int vnc = 16995;
-            device.Redirection.VncPort = vnc;
+            Assert.Contains(Viewer, said.Single());
+            WriteViewer();
+            device.Redirection.VncPort = 16995;
             device.Redirection.Start(16994);
-            using (System.Diagnostics.Process x11vnc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("x11vnc", "-display " + Environment.GetEnvironmentVariable("DISPLAY") + " -rfbport " + vnc + " -localhost -nopw -forever -quiet") { UseShellExecute = false }))
-            {
-                try
-                {
-                    Wait(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", vnc).Close(); return true; } catch (System.Net.Sockets.SocketException) { return false; } });
-                    Push("kvmStartButton");
-                    Wait(() => File.Exists(greeting));
-                    Assert.Equal("RFB 003.008\n", File.ReadAllText(greeting));
-                }
-                finally { x11vnc.Kill(); ManageabilityControls.Properties.Settings.Default.Reset(); }
-            }
+            ServeTheScreen(16995);
+            Push("kvmStartButton");
+            Wait(() => File.Exists(Greeting));
+            Assert.Equal("RFB 003.008\n", File.ReadAllText(Greeting));
         }
 
         // The service options dialog: only the boxes given stay ticked, the ports typed as a user would.
@@ -491,7 +500,7 @@ namespace AMTInfoBrowser.Tests
         MeshServer meshServer;
         MeshInterface.MeshServiceInfo meshService;
 
-        void LogIn(string user, string password)
+        void StartMeshServer()
         {
             if (meshServer == null)
             {
@@ -500,14 +509,21 @@ namespace AMTInfoBrowser.Tests
                 meshService = new MeshInterface.MeshServiceInfo("Mesh server stand-in", "127.0.0.1", meshServer.Port, meshServer.KeyHash, new Uri("https://127.0.0.1:" + meshServer.Port + "/"), false, null);
                 MeshInterface.MeshServiceInfo.AddCustomService(meshService);
             }
+        }
+
+        // Logs in; the windows that follow are answered by then.
+        void LogIn(string user, string password, params Action<Form>[] then)
+        {
+            StartMeshServer();
             OnModal(modal =>
             {
                 ComboBox servers = modal.Controls.OfType<ComboBox>().Single();
-                servers.SelectedItem = servers.Items.Cast<MeshInterface.MeshServiceInfo>().Single(i => i.Name == meshService.Name);
+                servers.SelectedItem = servers.Items.Cast<MeshInterface.MeshServiceInfo>().Single(i => i.Name == meshService.Name && i.Port == meshService.Port);
                 TextBox[] boxes = modal.Controls.OfType<TextBox>().ToArray();
                 boxes[0].Text = user; boxes[1].Text = password;
                 Answer(modal, "Log in");
             });
+            OnModal(then);
             Click("loginMeshCentralcomToolStripMenuItem");
         }
 
@@ -517,8 +533,7 @@ namespace AMTInfoBrowser.Tests
         [Fact]
         public void TheMeshServerLoginShowsItsMeshesAndNodes()
         {
-            OnModal(Press("OK"));
-            LogIn("admin", "wrong");
+            LogIn("admin", "wrong", Press("OK"));
             Wait(() => said.Count == 1 && Field(form, "swarmserver") == null);
             Assert.Equal("Invalid username / password", said.Single());
             // A user who may only look sees the mesh, its computer with a management engine, and its permissions.
@@ -607,6 +622,93 @@ namespace AMTInfoBrowser.Tests
             OnModal(window => { shown = window.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).ToArray(); window.Close(); });
             form.GetType().GetMethod("pictureBox11_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
             Assert.Contains(lab.Policy.Certificate.Thumbprint, shown);
+        }
+
+        // LAB-PC1 has a guest account, so its firmware is reached at once: through the server's tunnels.
+        [Fact]
+        public void AMeshComputerIsReachedThroughTheServersTunnels()
+        {
+            LogIn("admin", "P@ssw0rd");
+            Wait(() => Tree.Nodes.Contains(Online) && Online.Nodes.Count == 1 && Online.Nodes[0].Nodes.Count == 1);
+            TreeNode pc1 = Online.Nodes[0].Nodes[0];
+            Tree.SelectedNode = pc1;
+            // The mesh's certificate is not loaded, so the admin password is asked for: none given, nothing is done.
+            Func<string, Action<Form>> admin = password => modal => { modal.Controls.OfType<TextBox>().ElementAt(1).Text = password; Answer(modal, "OK"); };
+            OnModal(admin(""));
+            Push("connectButton");
+            Assert.Equal(AmtSystemObjState.Disconnected, ((AmtSystem)pc1.Tag).State);
+            OnModal(admin("P@ssw0rd"));
+            Push("connectButton");
+            // Connecting puts a new computer object in the tree.
+            AmtSystem computer = (AmtSystem)pc1.Tag;
+            Wait(() => computer.State == AmtSystemObjState.Connected && ((Control)Field(form, "connectButton")).Text == "Disconnect");
+            Assert.Equal("127.0.0.1", computer.HostName);
+            Assert.NotEqual(16992, computer.Port);
+            device.Redirection.Start(16994);
+            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "remoteControlTabPage");
+            Push("startTerminalButton");
+            ManageabilityControls.TerminalForm terminal = (ManageabilityControls.TerminalForm)computer.ControlForm;
+            ManageabilityControls.TerminalControl screen = ((ManageabilityControls.TerminalAutoSizeControl)Field(terminal, "terminalAutoSizeControl")).Terminal;
+            Wait(() => screen.GetLine(1).Contains("Serial console"));
+            terminal.Close();
+            // The remote desktop: the viewer reaches the computer's standard VNC port through its own tunnel.
+            WriteViewer();
+            ManageabilityControls.Properties.Settings.Default.VncViewer = Viewer;
+            ServeTheScreen(5900);
+            Push("kvmStartButton");
+            Wait(() => File.Exists(Greeting));
+            Assert.Equal("RFB 003.008\n", File.ReadAllText(Greeting));
+            Tree.SelectedNode = Online;
+            Push("showTunnelsButton");
+            ListView tunnels = Application.OpenForms.OfType<MeshCommon.TunnelViewerForm>().Single().Controls.OfType<ListView>().Single();
+            Assert.Equal(new[] { "LAB-PC1 16992", "LAB-PC1 16994", "LAB-PC1 5900" }, tunnels.Items.Cast<ListViewItem>().Select(i => i.Text + " " + i.SubItems[2].Text).OrderBy(t => t));
+            Application.OpenForms.OfType<MeshCommon.TunnelViewerForm>().Single().Close();
+        }
+
+        [System.Runtime.InteropServices.DllImport("Heci")] static extern int HeciCall(string request, System.Text.StringBuilder response, int size);
+
+        // Without a guest account, LAB-PC1's panel offers the secure password wizard. Then this
+        // computer's engine (the driver stand-in): unprovisioned from its information dialog, and set up again.
+        [Fact]
+        public void AMeshComputerGetsANewPasswordAndThisComputerIsSetUp()
+        {
+            StartMeshServer();
+            meshServer.Data.Nodes[0].Amt.GuestUser = null;
+            LogIn("admin", "P@ssw0rd");
+            Wait(() => Tree.Nodes.Contains(Online) && Online.Nodes.Count == 1 && Online.Nodes[0].Nodes.Count == 1);
+            TreeNode pc1 = Online.Nodes[0].Nodes[0];
+            Tree.SelectedNode = pc1;
+            AmtSystem computer = (AmtSystem)pc1.Tag;
+            Func<string, string, Action<Form>> passwords = (password, again) => wizard =>
+            {
+                TextBox[] boxes = wizard.Controls[0].Controls.OfType<TextBox>().ToArray();
+                boxes[0].Text = password; boxes[1].Text = again;
+                Answer(wizard, "Finish");
+            };
+            OnModal(wizard => { passwords("N3w-P@ssw0rd", "N3w-P@ssword")(wizard); passwords("N3w-P@ssw0rd", "N3w-P@ssw0rd")(wizard); }, Press("OK"),
+                modal => { modal.Controls.OfType<TextBox>().ElementAt(1).Text = "P@ssw0rd"; Answer(modal, "OK"); });
+            Push("secureAmtPasswordButton");
+            Assert.Equal(new[] { "The two passwords differ." }, said);
+            Assert.Equal("N3w-P@ssw0rd", device.Password);
+            Wait(() => computer.State == AmtSystemObjState.Connected && computer.Password == "N3w-P@ssw0rd");
+            Click("logoutMeshCentralcomToolStripMenuItem");
+            Wait(() => Tree.Nodes.Contains(Computers));
+            System.Text.StringBuilder answer = new System.Text.StringBuilder(256);
+            HeciCall("set ProvisioningState 2", answer, 256);
+            HeciCall("set ControlMode 1", answer, 256);
+            OnModal(info =>
+            {
+                Button unprovision = info.Controls.OfType<Button>().Single(b => b.Text == "Unprovision");
+                Wait(() => unprovision.Visible);
+                unprovision.PerformClick();
+                info.Close();
+            }, Press("OK"), passwords("P@ssw0rd", "P@ssw0rd"));
+            Click("intelMEInformationToolStripMenuItem");
+            Assert.True(((Control)Field(form, "localSetupPanel")).Visible);
+            Push("localSetupButton");
+            HeciCall("get AdminPassword", answer, 256);
+            Assert.Equal("0 P@ssw0rd", answer.ToString());
+            Assert.Equal(new object[] { "127.0.0.1", "admin", "P@ssw0rd" }, Computers.Nodes.Cast<TreeNode>().Select(n => (AmtSystem)n.Tag).Select(c => new object[] { c.HostName, c.Username, c.Password }).Single());
         }
 
         [Fact]

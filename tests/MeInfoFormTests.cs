@@ -10,7 +10,9 @@ using static AMTInfoBrowser.Tests.MeshSwarmServerTests;
 
 namespace AMTInfoBrowser.Tests
 {
-    // The local management engine, through the driver stand-in (libHeci.so).
+    // The local management engine, through the driver stand-in (libHeci.so), whose state the
+    // main window's tests share.
+    [Collection("MeshStore")]
     public class MeInfoFormTests
     {
         [DllImport("Heci")] static extern int HeciOpen();
