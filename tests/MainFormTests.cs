@@ -257,7 +257,7 @@ namespace AMTInfoBrowser.Tests
             OnModal(Press("Yes"));
             Push("Remotectrlbutton");
             Assert.Equal(0, device.PowerState);
-            // Boot to BIOS setup: the Intel OEM command with its BIOS setup bit, shown in the terminal.
+            // Boot to BIOS setup: the special command 0xC1 with its BIOS setup bit, shown in the terminal.
             device.Redirection.Start(16994);
             ((RadioButton)Field(form, "remoteCmdBootBiosRadioButton")).Checked = true;
             OnModal(Press("Yes"));
@@ -410,7 +410,12 @@ namespace AMTInfoBrowser.Tests
         public void TheTerminalOpensFromTheRemoteControlTab()
         {
             device.Redirection.Start(16994);
-            AmtSystem computer = Connect();
+            OpenTheTerminal(Connect());
+        }
+
+        // The terminal, from the remote control tab, shows the computer's serial console.
+        void OpenTheTerminal(AmtSystem computer)
+        {
             ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "remoteControlTabPage");
             Push("startTerminalButton");
             ManageabilityControls.TerminalForm terminal = (ManageabilityControls.TerminalForm)computer.ControlForm;
@@ -645,12 +650,7 @@ namespace AMTInfoBrowser.Tests
             Assert.Equal("127.0.0.1", computer.HostName);
             Assert.NotEqual(16992, computer.Port);
             device.Redirection.Start(16994);
-            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "remoteControlTabPage");
-            Push("startTerminalButton");
-            ManageabilityControls.TerminalForm terminal = (ManageabilityControls.TerminalForm)computer.ControlForm;
-            ManageabilityControls.TerminalControl screen = ((ManageabilityControls.TerminalAutoSizeControl)Field(terminal, "terminalAutoSizeControl")).Terminal;
-            Wait(() => screen.GetLine(1).Contains("Serial console"));
-            terminal.Close();
+            OpenTheTerminal(computer);
             // The remote desktop: the viewer reaches the computer's standard VNC port through its own tunnel.
             WriteViewer();
             ManageabilityControls.Properties.Settings.Default.VncViewer = Viewer;

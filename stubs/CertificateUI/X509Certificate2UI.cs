@@ -11,7 +11,6 @@ namespace System.Security.Cryptography.X509Certificates
     {
         public static void DisplayCertificate(X509Certificate2 certificate, IntPtr hwndParent)
         {
-            if (certificate == null) throw new ArgumentNullException("certificate");
             using (Form window = new Form { Text = "Certificate", ClientSize = new Size(480, 200), StartPosition = FormStartPosition.CenterParent, MinimizeBox = false })
             {
                 ListView fields = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
