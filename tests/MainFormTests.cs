@@ -393,17 +393,17 @@ namespace AMTInfoBrowser.Tests
             Push("Selectservicesbutton");
             Assert.Equal(new[] { "DrTcp1000-2000", "FltDrpTCP80", "FltDrpTCP8080", "FltDrpUDP8080" }, filters());
             Push("Refreshbutton");
-            Assert.True(((RadioButton)Field(form, "Blockservicesradio")).Checked);
+            Assert.True(((RadioButton)Field(form, "Blockservicesradio")).Checked, string.Join("|", said));
             ((RadioButton)Field(form, "Allowservicesradio")).Checked = true;
             ((CheckBox)Field(form, "Antispoofingcheck")).Checked = true;
             OnModal(Services("", "CheckSSL"));
             Push("Allowselectservicesbutton");
             CircuitBreakerPolicyType policy = device.CircuitBreaker.Policies.Values.Single();
-            Assert.True(policy.DefaultTXFilter.ActionDrop && policy.AntiSpoofingFilter.ActionCount);
+            Assert.True(policy.DefaultTXFilter.ActionDrop && policy.AntiSpoofingFilter.ActionCount, string.Join("|", said));
             Assert.Contains("FltAlwTCP443", filters());
             Assert.DoesNotContain("FltDrpTCP80", filters());
             Push("Refreshbutton");
-            Assert.True(((RadioButton)Field(form, "Allowservicesradio")).Checked && ((CheckBox)Field(form, "Antispoofingcheck")).Checked);
+            Assert.True(((RadioButton)Field(form, "Allowservicesradio")).Checked && ((CheckBox)Field(form, "Antispoofingcheck")).Checked, string.Join("|", said));
         }
 
         [Fact]
