@@ -51,6 +51,7 @@ namespace AMTInfoBrowser.Tests
         static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o); }
         void Click(string item) { ((ToolStripItem)Field(form, item)).PerformClick(); }
         void Push(string button) { ((Button)Field(form, button)).PerformClick(); }
+        void ShowTab(string page) { ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, page); }
         TreeNode Computers { get { return (TreeNode)Field(form, "rootNode"); } }
 
         static void Wait(Func<bool> done)
@@ -115,6 +116,9 @@ namespace AMTInfoBrowser.Tests
         }
 
         static Action<Form> Press(string button) { return modal => Answer(modal, button); }
+
+        // The window that asks for a mesh computer's admin password, given one.
+        static Action<Form> AdminPassword(string password) { return modal => { modal.Controls.OfType<TextBox>().ElementAt(1).Text = password; Answer(modal, "OK"); }; }
 
         // The computer added by hand, selected and connected.
         AmtSystem Connect()
@@ -270,7 +274,7 @@ namespace AMTInfoBrowser.Tests
         public void TheEventLogIsReadExportedAndCleared()
         {
             Connect();
-            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "eventLogTabPage");
+            ShowTab("eventLogTabPage");
             int records = device.Events.Log.Count;
             Assert.NotEqual(0, records);
             ListView log = (ListView)Field(form, "eventLogListView");
@@ -290,7 +294,7 @@ namespace AMTInfoBrowser.Tests
         public void TheAssetsTabShowsTheInventory()
         {
             Connect();
-            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "assetTabPage");
+            ShowTab("assetTabPage");
             ListView assets = (ListView)Field(form, "assetListView");
             Wait(() => assets.Items.Cast<ListViewItem>().Any(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Any(c => c.Text == "LS8100-0001")));
         }
@@ -299,7 +303,7 @@ namespace AMTInfoBrowser.Tests
         public void TheSystemDefenseTabAppliesAPolicy()
         {
             Connect();
-            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "systemDefenseTabPage");
+            ShowTab("systemDefenseTabPage");
             ((RadioButton)Field(form, "Nointernetradio")).Checked = true;
             ((CheckBox)Field(form, "Nopingcheck")).Checked = true;
             Push("Applychangesbutton");
@@ -335,7 +339,7 @@ namespace AMTInfoBrowser.Tests
         public void TheRemoteDesktopViewerStartsThroughTheFirmware()
         {
             Connect();
-            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "remoteControlTabPage");
+            ShowTab("remoteControlTabPage");
             OnModal(modal =>
             {
                 modal.Controls.OfType<CheckBox>().ElementAt(1).Checked = true;
@@ -380,7 +384,7 @@ namespace AMTInfoBrowser.Tests
         public void TheServiceOptionsBlockOrAllowServices()
         {
             Connect();
-            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "systemDefenseTabPage");
+            ShowTab("systemDefenseTabPage");
             Func<string[]> filters = () => device.CircuitBreaker.Filters.Values.Select(f => f.FilterName).OrderBy(n => n).ToArray();
             ((RadioButton)Field(form, "Blockservicesradio")).Checked = true;
             // Port 53 keeps the computer's name lookups: refused, unless the user insists.
@@ -416,7 +420,7 @@ namespace AMTInfoBrowser.Tests
         // The terminal, from the remote control tab, shows the computer's serial console.
         void OpenTheTerminal(AmtSystem computer)
         {
-            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "remoteControlTabPage");
+            ShowTab("remoteControlTabPage");
             Push("startTerminalButton");
             ManageabilityControls.TerminalForm terminal = (ManageabilityControls.TerminalForm)computer.ControlForm;
             ManageabilityControls.TerminalControl screen = ((ManageabilityControls.TerminalAutoSizeControl)Field(terminal, "terminalAutoSizeControl")).Terminal;
@@ -434,7 +438,7 @@ namespace AMTInfoBrowser.Tests
             System.Text.Encoding.ASCII.GetBytes("LAB_BOOT".PadRight(32)).CopyTo(iso, 16 * 2048 + 40);
             string file = Path.Combine(folder, "boot.iso");
             System.IO.File.WriteAllBytes(file, iso);
-            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "remoteControlTabPage");
+            ShowTab("remoteControlTabPage");
             ((RadioButton)Field(form, "remoteCmdBootImageRadioButton")).Checked = true;
             ((RadioButton)Field(form, "Imageradio")).Checked = true;
             OnModal(Save(file));
@@ -449,7 +453,7 @@ namespace AMTInfoBrowser.Tests
         public void ThirdPartyStorageIsWrittenReadAndErased()
         {
             Connect();
-            ((TabControl)Field(form, "mainTabControl")).SelectedTab = (TabPage)Field(form, "assetTabPage");
+            ShowTab("assetTabPage");
             string file = Path.Combine(folder, "notes.txt");
             File.WriteAllText(file, "");
             OnModal(Save(file), Press("OK"));
@@ -532,6 +536,13 @@ namespace AMTInfoBrowser.Tests
             Click("loginMeshCentralcomToolStripMenuItem");
         }
 
+        // Logged in as the mesh's administrator, once the tree shows the mesh and its computer.
+        void LogInAsAdmin()
+        {
+            LogIn("admin", "P@ssw0rd");
+            Wait(() => Tree.Nodes.Contains(Online) && Online.Nodes.Count == 1 && Online.Nodes[0].Nodes.Count == 1);
+        }
+
         TreeNode Online { get { return (TreeNode)Field(form, "rootNode2"); } }
         TreeView Tree { get { return (TreeView)Field(form, "mainTreeView"); } }
 
@@ -554,8 +565,7 @@ namespace AMTInfoBrowser.Tests
         [Fact]
         public void TheMeshServicePanelMakesAMeshAndAnInstaller()
         {
-            LogIn("admin", "P@ssw0rd");
-            Wait(() => Tree.Nodes.Contains(Online) && Online.Nodes.Count == 1);
+            LogInAsAdmin();
             Tree.SelectedNode = Online;
             // A mesh without a name is refused; named, the server keeps it and the tree shows it.
             OnModal(wizard =>
@@ -597,8 +607,7 @@ namespace AMTInfoBrowser.Tests
         [Fact]
         public void TheMeshPanelEditsThePolicyAndMakesAnInstaller()
         {
-            LogIn("admin", "P@ssw0rd");
-            Wait(() => Tree.Nodes.Contains(Online) && Online.Nodes.Count == 1);
+            LogInAsAdmin();
             Tree.SelectedNode = Online.Nodes[0];
             ListView permissions = (ListView)Field(form, "meshDataListView");
             Assert.Equal(45, permissions.Items[8].ImageIndex);
@@ -633,16 +642,14 @@ namespace AMTInfoBrowser.Tests
         [Fact]
         public void AMeshComputerIsReachedThroughTheServersTunnels()
         {
-            LogIn("admin", "P@ssw0rd");
-            Wait(() => Tree.Nodes.Contains(Online) && Online.Nodes.Count == 1 && Online.Nodes[0].Nodes.Count == 1);
+            LogInAsAdmin();
             TreeNode pc1 = Online.Nodes[0].Nodes[0];
             Tree.SelectedNode = pc1;
             // The mesh's certificate is not loaded, so the admin password is asked for: none given, nothing is done.
-            Func<string, Action<Form>> admin = password => modal => { modal.Controls.OfType<TextBox>().ElementAt(1).Text = password; Answer(modal, "OK"); };
-            OnModal(admin(""));
+            OnModal(AdminPassword(""));
             Push("connectButton");
             Assert.Equal(AmtSystemObjState.Disconnected, ((AmtSystem)pc1.Tag).State);
-            OnModal(admin("P@ssw0rd"));
+            OnModal(AdminPassword("P@ssw0rd"));
             Push("connectButton");
             // Connecting puts a new computer object in the tree.
             AmtSystem computer = (AmtSystem)pc1.Tag;
@@ -665,8 +672,6 @@ namespace AMTInfoBrowser.Tests
             Application.OpenForms.OfType<MeshCommon.TunnelViewerForm>().Single().Close();
         }
 
-        [System.Runtime.InteropServices.DllImport("Heci")] static extern int HeciCall(string request, System.Text.StringBuilder response, int size);
-
         // Without a guest account, LAB-PC1's panel offers the secure password wizard. Then this
         // computer's engine (the driver stand-in): unprovisioned from its information dialog, and set up again.
         [Fact]
@@ -674,8 +679,7 @@ namespace AMTInfoBrowser.Tests
         {
             StartMeshServer();
             meshServer.Data.Nodes[0].Amt.GuestUser = null;
-            LogIn("admin", "P@ssw0rd");
-            Wait(() => Tree.Nodes.Contains(Online) && Online.Nodes.Count == 1 && Online.Nodes[0].Nodes.Count == 1);
+            LogInAsAdmin();
             TreeNode pc1 = Online.Nodes[0].Nodes[0];
             Tree.SelectedNode = pc1;
             AmtSystem computer = (AmtSystem)pc1.Tag;
@@ -685,17 +689,14 @@ namespace AMTInfoBrowser.Tests
                 boxes[0].Text = password; boxes[1].Text = again;
                 Answer(wizard, "Finish");
             };
-            OnModal(wizard => { passwords("N3w-P@ssw0rd", "N3w-P@ssword")(wizard); passwords("N3w-P@ssw0rd", "N3w-P@ssw0rd")(wizard); }, Press("OK"),
-                modal => { modal.Controls.OfType<TextBox>().ElementAt(1).Text = "P@ssw0rd"; Answer(modal, "OK"); });
+            OnModal(wizard => { passwords("N3w-P@ssw0rd", "N3w-P@ssword")(wizard); passwords("N3w-P@ssw0rd", "N3w-P@ssw0rd")(wizard); }, Press("OK"), AdminPassword("P@ssw0rd"));
             Push("secureAmtPasswordButton");
             Assert.Equal(new[] { "The two passwords differ." }, said);
             Assert.Equal("N3w-P@ssw0rd", device.Password);
             Wait(() => computer.State == AmtSystemObjState.Connected && computer.Password == "N3w-P@ssw0rd");
             Click("logoutMeshCentralcomToolStripMenuItem");
             Wait(() => Tree.Nodes.Contains(Computers));
-            System.Text.StringBuilder answer = new System.Text.StringBuilder(256);
-            HeciCall("set ProvisioningState 2", answer, 256);
-            HeciCall("set ControlMode 1", answer, 256);
+            MeInfoFormTests.Engine("AMT=8.1.20\tFlash=8.1.20", "2", "1");
             OnModal(info =>
             {
                 Button unprovision = info.Controls.OfType<Button>().Single(b => b.Text == "Unprovision");
@@ -706,7 +707,8 @@ namespace AMTInfoBrowser.Tests
             Click("intelMEInformationToolStripMenuItem");
             Assert.True(((Control)Field(form, "localSetupPanel")).Visible);
             Push("localSetupButton");
-            HeciCall("get AdminPassword", answer, 256);
+            System.Text.StringBuilder answer = new System.Text.StringBuilder(256);
+            MeInfoFormTests.HeciCall("get AdminPassword", answer, 256);
             Assert.Equal("0 P@ssw0rd", answer.ToString());
             Assert.Equal(new object[] { "127.0.0.1", "admin", "P@ssw0rd" }, Computers.Nodes.Cast<TreeNode>().Select(n => (AmtSystem)n.Tag).Select(c => new object[] { c.HostName, c.Username, c.Password }).Single());
         }

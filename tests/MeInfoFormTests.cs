@@ -16,9 +16,9 @@ namespace AMTInfoBrowser.Tests
     public class MeInfoFormTests
     {
         [DllImport("Heci")] static extern int HeciOpen();
-        [DllImport("Heci")] static extern int HeciCall(string request, StringBuilder response, int size);
+        [DllImport("Heci")] internal static extern int HeciCall(string request, StringBuilder response, int size);
 
-        static void Engine(string versions, string state, string controlMode)
+        internal static void Engine(string versions, string state, string controlMode)
         {
             HeciOpen();
             HeciCall("set Versions " + versions, new StringBuilder(8), 8);
