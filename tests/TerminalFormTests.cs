@@ -88,13 +88,22 @@ namespace AMTInfoBrowser.Tests
             Assert.Equal("the redirected CD, volume LAB_RESCUE", device.BootedFrom);
             Wait(() => Field<Label>(form, "redirectStatusLabel").Text == "IDE-R: 2056 bytes sent, 10 received");
 
-            // A script sends a command and waits for the computer's answer.
+            // A script stops on its first error, which names the line, and can be run again.
             string script = Path.Combine(folder, "script.txt");
-            File.WriteAllText(script, "# a reboot from the console\nsend restart\\r\nwait > \nsleep 10\n");
             Field<ToolStripMenuItem>(form, "scriptingToolStripMenuItem").PerformClick();
             ScriptingForm scripting = form.OwnedForms.OfType<ScriptingForm>().Single();
+            Label status = scripting.Controls.OfType<Label>().Single();
+            Button run = scripting.Controls.OfType<Panel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Run");
+            foreach (string[] bad in new[] { new[] { "# typo\nrestart\nsleep 10\n", "Line 2: unknown command." }, new[] { "sleep halfsec\n", "Line 1: \"halfsec\" is not a number." } })
+            {
+                File.WriteAllText(script, bad[0]);
+                scripting.RunScript(script);
+                Wait(() => status.Text == bad[1] && run.Enabled);
+            }
+            // A script sends a command and waits for the computer's answer.
+            File.WriteAllText(script, "# a reboot from the console\nsend restart\\r\nwait > \nsleep 10\n");
             scripting.RunScript(script);
-            Wait(() => scripting.Controls.OfType<Label>().Single().Text == "Done.");
+            Wait(() => status.Text == "Done.");
             Assert.Contains("> restart", text());
 
             // Closing the window ends the sessions.

@@ -61,11 +61,11 @@ namespace ManageabilityControls
                     if (stop) status = "Stopped.";
                     else if (line.StartsWith("send ")) terminal.SendData(Encoding.UTF8.GetBytes(argument.Replace("\\\\", "\u0000").Replace("\\r", "\r").Replace("\\e", "\u001b").Replace('\u0000', '\\')));
                     else if (line.StartsWith("wait ") && !Wait(argument)) status = string.Format("Line {0}: \"{1}\" did not come.", i + 1, argument);
-                    else if (line.StartsWith("sleep ")) Thread.Sleep(int.Parse(argument));
+                    else if (line.StartsWith("sleep ")) { int ms; if (int.TryParse(argument, out ms) && ms >= 0) Thread.Sleep(ms); else status = string.Format("Line {0}: \"{1}\" is not a number.", i + 1, argument); }
                     else if (line.Length > 0 && !line.StartsWith("#") && !line.StartsWith("wait ")) status = string.Format("Line {0}: unknown command.", i + 1);
-                    SetStatus((status == "Done.") ? string.Format("Line {0}", i + 1) : status);
+                    SetStatus((status == "Done.") ? string.Format("Line {0}", i + 1) : status, false);
                 }
-                SetStatus(status);
+                SetStatus(status, true);
             }) { IsBackground = true }.Start();
         }
 
@@ -82,9 +82,10 @@ namespace ManageabilityControls
             }
         }
 
-        private void SetStatus(string text)
+        // Run is enabled again once the script has ended, done, stopped or on an error.
+        private void SetStatus(string text, bool ended)
         {
-            try { BeginInvoke((MethodInvoker)delegate { statusLabel.Text = text; runButton.Enabled = !text.StartsWith("Line "); }); }
+            try { BeginInvoke((MethodInvoker)delegate { statusLabel.Text = text; runButton.Enabled = ended; }); }
             catch (InvalidOperationException) { }
         }
     }

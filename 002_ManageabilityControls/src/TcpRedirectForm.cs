@@ -30,6 +30,8 @@ namespace ManageabilityControls
             Controls.Add(new Label { Text = "Local port, host and port:", Location = new Point(12, 170), AutoSize = true });
             Controls.AddRange(new Control[] { mappingListView, localTextBox, hostTextBox, portTextBox, addButton, removeButton, closeButton });
             CancelButton = closeButton;
+            // Shown as a window, not a dialog: Close closes it, and the mappings stay.
+            closeButton.Click += delegate { Close(); };
             addButton.Click += delegate
             {
                 int local, port;

@@ -157,8 +157,11 @@ namespace ManageabilityControls
             Terminal.Changed += delegate { if (IsHandleCreated) BeginInvoke(new MethodInvoker(Invalidate)); };
         }
 
-        // Arrows and tab are typed to the terminal, not used to move between controls.
+        // Arrows and tab are typed to the terminal, not used to move between controls, and
+        // characters are typed to it, not taken by the menus as their keys.
         protected override bool IsInputKey(Keys keyData) { return true; }
+
+        protected override bool IsInputChar(char charCode) { return true; }
 
         protected override void OnMouseDown(MouseEventArgs e) { Focus(); base.OnMouseDown(e); }
 
