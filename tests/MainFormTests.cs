@@ -176,6 +176,11 @@ namespace AMTInfoBrowser.Tests
             form = new MainForm();
             form.Show();
             Assert.Equal("127.0.0.1", Computers.Nodes.Cast<TreeNode>().Single().Text);
+            // After a removal the root is selected, so that a computer can be added again.
+            ((TreeView)Field(form, "mainTreeView")).SelectedNode = Computers.Nodes[0];
+            Click("removeComputerToolStripMenuItem");
+            AddByHand("P@ssw0rd");
+            Assert.Equal("127.0.0.1", Computers.Nodes.Cast<TreeNode>().Single().Text);
         }
 
         [Fact]
@@ -400,14 +405,20 @@ namespace AMTInfoBrowser.Tests
             Assert.True(((RadioButton)Field(form, "Blockservicesradio")).Checked, string.Join("|", said));
             ((RadioButton)Field(form, "Allowservicesradio")).Checked = true;
             ((CheckBox)Field(form, "Antispoofingcheck")).Checked = true;
-            OnModal(Services("", "CheckSSL"));
+            OnModal(Services("9000-9010,9100-9110", "CheckSSL"));
             Push("Allowselectservicesbutton");
             CircuitBreakerPolicyType policy = device.CircuitBreaker.Policies.Values.Single();
             Assert.True(policy.DefaultTXFilter.ActionDrop && policy.AntiSpoofingFilter.ActionCount, string.Join("|", said));
             Assert.Contains("FltAlwTCP443", filters());
-            Assert.DoesNotContain("FltDrpTCP80", filters());
+            Assert.Contains("AlRan9100-9110", filters());
+            Assert.DoesNotContain(filters(), f => f.StartsWith("FltDrp") || f.StartsWith("DrTcp"));
             Push("Refreshbutton");
             Assert.True(((RadioButton)Field(form, "Allowservicesradio")).Checked && ((CheckBox)Field(form, "Antispoofingcheck")).Checked, string.Join("|", said));
+            // The dialog shows the allowed service and ranges again.
+            string shown = null;
+            OnModal(modal => { shown = ((TextBox)Field(modal, "BlockPorts")).Text + " " + ((CheckBox)Field(modal, "CheckSSL")).Checked; modal.Close(); });
+            Push("Allowselectservicesbutton");
+            Assert.Equal("9000-9010,9100-9110 True", shown);
         }
 
         [Fact]

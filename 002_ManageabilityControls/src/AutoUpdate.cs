@@ -54,8 +54,10 @@ namespace ManageabilityControls
                 owner.BeginInvoke((MethodInvoker)delegate
                 {
                     Form notice = new Form { Text = product, ClientSize = new Size(420, 48), FormBorderStyle = FormBorderStyle.FixedToolWindow, StartPosition = FormStartPosition.CenterParent };
-                    LinkLabel link = new LinkLabel { Text = string.Format("Version {0} is out: {1}", latest[0], latest[1]), Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter };
-                    link.LinkClicked += delegate { Process.Start(latest[1]); };
+                    // Placed, not centred: Mono draws a centred or padded link label's text off its place.
+                    LinkLabel link = new LinkLabel { Text = string.Format("Version {0} is out: {1}", latest[0], latest[1]), Location = new Point(12, 16), AutoSize = true };
+                    // Where no handler opens web addresses (under Mono none may), nothing opens.
+                    link.LinkClicked += delegate { try { Process.Start(latest[1]); } catch (System.ComponentModel.Win32Exception) { } };
                     notice.Controls.Add(link);
                     notice.Show(owner);
                 });

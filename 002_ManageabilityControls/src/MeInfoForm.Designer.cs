@@ -122,7 +122,7 @@ namespace ManageabilityControls
             this.MaximizeBox = false;
             this.Name = "MeInfoForm";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MeInfoForm_FormClosing);
-            this.Load += new System.EventHandler(this.MeInfoForm_Load);
+            this.Shown += new System.EventHandler(this.MeInfoForm_Load);
             this.contextMenuStrip.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.ResumeLayout(false);

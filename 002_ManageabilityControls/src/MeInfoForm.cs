@@ -22,6 +22,9 @@ namespace ManageabilityControls
             InitializeComponent();
         }
 
+        // Runs once the dialog is shown. Under Mono, Load comes while the dialog's window is still
+        // being made, before the form knows its thread, so the engine's answer would be taken on
+        // the engine's thread and the unprovision button's window made there, never drawn.
         private void MeInfoForm_Load(object sender, EventArgs e)
         {
             // The dialog takes the owner's icon when it has an owner.

@@ -53,9 +53,9 @@ namespace AMT_Info_Browser
             {
                 for (int i = 0; i < DropFilterRange; i++)
                 {
-                    // Each range is written as "min-max" using the first DropFilterRange entries
-                    // of the main form's ObjDropRange.
-                    portRange = portRange + ObjForm.ObjDropRange[i].min.ToString() + "-" + ObjForm.ObjDropRange[i].max.ToString();
+                    // Each range is written as "min-max", comma-separated, using the first
+                    // DropFilterRange entries of the main form's ObjDropRange.
+                    portRange = portRange + ((portRange == null) ? "" : ",") + ObjForm.ObjDropRange[i].min.ToString() + "-" + ObjForm.ObjDropRange[i].max.ToString();
                 }
                 CheckDHCP.Visible = false;
                 CheckDNS.Visible = false;
@@ -69,7 +69,7 @@ namespace AMT_Info_Browser
 
                 for (int i = 0; i < DropFilterRange; i++)
                 {
-                    portRange = portRange + ObjForm.ObjDropRange[i].min.ToString() + "-" + ObjForm.ObjDropRange[i].max.ToString();
+                    portRange = portRange + ((portRange == null) ? "" : ",") + ObjForm.ObjDropRange[i].min.ToString() + "-" + ObjForm.ObjDropRange[i].max.ToString();
                 }
             }            
             if (DropFilterCount != 0)
@@ -86,7 +86,7 @@ namespace AMT_Info_Browser
                 }
 
                 if (portRange != null)
-                    strAllowedPorts = strAllowedPorts + portRange;
+                    strAllowedPorts = strAllowedPorts + "," + portRange;
 
                 vUpdateCheckBoxes();
             }

@@ -548,7 +548,7 @@ namespace AMT_Info_Browser
 
             //Construct FilterToAllowTCPIPv4
             string strFilterName = "AlRan";
-            applyFilterAllowTcp.FilterName = strFilterName;
+            applyFilterAllowTcp.FilterName = strFilterName + minDropPort.ToString() + "-" + maxDropPort.ToString();
             applyFilterAllowTcp.FilterDirection = (ushort)AmtCircuitbreaker.FilterDirection.Inbound;
             applyFilterAllowTcp.FilterProfile = (ushort)AmtCircuitbreaker.FilterProfile.WarmSxAy;  //0<<0|1<<1 - inboundpolicy
 

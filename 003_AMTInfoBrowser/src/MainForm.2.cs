@@ -185,10 +185,10 @@ namespace AMT_Info_Browser {
                                 string[] strRange = strTemp.Split('-');
                                 try
                                 {
-                                    // Allowed ranges starting at 137 through 139 are left out of
-                                    // the restored list. The whole range is dropped, not just
-                                    // those ports.
-                                    if (Convert.ToInt32(strRange[0]) < 137 || Convert.ToInt32(strRange[0]) > 139)
+                                    // The ranges that every allow policy opens, 67-68 and 137-139,
+                                    // are left out of the restored list: allowed ranges starting
+                                    // at 67 or at 137 through 139 are dropped whole.
+                                    if ((Convert.ToInt32(strRange[0]) < 137 || Convert.ToInt32(strRange[0]) > 139) && Convert.ToInt32(strRange[0]) != 67)
                                     {
                                         // Allow ranges are stored in ObjDropRange but indexed by
                                         // iAllowRange, so restoring allowed ranges shares the same

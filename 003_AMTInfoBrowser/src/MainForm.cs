@@ -514,24 +514,24 @@ namespace AMT_Info_Browser
                     if (splitContainer1.Panel2.Controls.Contains(provisioningPanel) == false) {
                         splitContainer1.Panel2.Controls.Add(provisioningPanel);
                         splitContainer1.Panel2.Controls.RemoveAt(0);
-
-                        // Set AMT password button visible if AMT hasn't been fully provisioned. setAmtPasswordButton will setup AMT correctly.
-                        NodeTrak nt = (NodeTrak)(object)computer.MeshInfo;
-                        // Exactly one of the two setup buttons is visible: the secure password
-                        // button when provisioningstate is 2, the manual setup button otherwise.
-                        secureAmtPasswordButton.Visible = (nt.NodeInfo.MeInfo.provisioningstate == 2);
-                        manualAmtSetupButton.Visible = !(nt.NodeInfo.MeInfo.provisioningstate == 2);
                     }
+
+                    // Set AMT password button visible if AMT hasn't been fully provisioned. setAmtPasswordButton will setup AMT correctly.
+                    NodeTrak nt = (NodeTrak)(object)computer.MeshInfo;
+                    // Exactly one of the two setup buttons is visible: the secure password
+                    // button when provisioningstate is 2, the manual setup button otherwise.
+                    secureAmtPasswordButton.Visible = (nt.NodeInfo.MeInfo.provisioningstate == 2);
+                    manualAmtSetupButton.Visible = !(nt.NodeInfo.MeInfo.provisioningstate == 2);
                 } else if ((computer.MeshId != null) && ((object)computer.MeshInfo).GetType() == typeof(MeshSwarmServer.NodeSummaryInfo) && ((MeshSwarmServer.NodeSummaryInfo)(object)computer.MeshInfo).pushblock.MeInfo.GuestUser == null) {
                     if (splitContainer1.Panel2.Controls.Contains(provisioningPanel) == false) {
                         splitContainer1.Panel2.Controls.Add(provisioningPanel);
                         splitContainer1.Panel2.Controls.RemoveAt(0);
-
-                        // Set AMT password button visible if AMT hasn't been fully provisioned. setAmtPasswordButton will setup AMT correctly.
-                        MeshSwarmServer.NodeSummaryInfo ni = (MeshSwarmServer.NodeSummaryInfo)(object)computer.MeshInfo;
-                        secureAmtPasswordButton.Visible = (ni.pushblock.MeInfo.provisioningstate == 2);
-                        manualAmtSetupButton.Visible = !(ni.pushblock.MeInfo.provisioningstate == 2);
                     }
+
+                    // Set AMT password button visible if AMT hasn't been fully provisioned. setAmtPasswordButton will setup AMT correctly.
+                    MeshSwarmServer.NodeSummaryInfo ni = (MeshSwarmServer.NodeSummaryInfo)(object)computer.MeshInfo;
+                    secureAmtPasswordButton.Visible = (ni.pushblock.MeInfo.provisioningstate == 2);
+                    manualAmtSetupButton.Visible = !(ni.pushblock.MeInfo.provisioningstate == 2);
                 } else {
                     // Make sure the main intel AMT tab is shown.
                     if ((splitContainer1.Panel2.Controls.Contains(networkDiscoveryPanel) == true) || (splitContainer1.Panel2.Controls.Contains(meshCentralPanel) == true) || (splitContainer1.Panel2.Controls.Contains(meshPanel) == true) || (splitContainer1.Panel2.Controls.Contains(provisioningPanel) == true)) {

@@ -270,6 +270,8 @@ namespace AMT_Info_Browser
             computer.Disconnect();
             RemoveDetails();
             rootNode.Nodes.Remove(treeNode);
+            // The root is selected then, as on Windows, so that the discovery panel shows.
+            mainTreeView.SelectedNode = rootNode;
         }
         private void ChangeLanguage(string lang)
         {

@@ -279,7 +279,7 @@ namespace AMT_Info_Browser
                     }
                     for (int i = 0; i < iAllowRange; i++)
                     {
-                        pt.FilterCreationHandles[Filterindex] = computer.CircuitBreaker.CircuitBreakerCreateFilter(ISDUUtils.GetFilterToDropPortOnTCP(computer, ObjDropRange[i].min, ObjDropRange[i].max));
+                        pt.FilterCreationHandles[Filterindex] = computer.CircuitBreaker.CircuitBreakerCreateFilter(ISDUUtils.GetFilterToAllowPortOnTCP(computer, ObjDropRange[i].min, ObjDropRange[i].max));
                         Filterindex++;
                     }
                 }

@@ -44,14 +44,16 @@ namespace MeshCommon
             Fill();
         }
 
+        // Refilled every second; the selected tunnel stays selected.
         private void Fill()
         {
+            object selected = (list.SelectedItems.Count > 0) ? list.SelectedItems[0].Tag : null;
             list.BeginUpdate();
             list.Items.Clear();
             foreach (MeshTcpTunnel t in server.TcpFullTunnels.ToArray())
             {
                 MeshSwarmServer.NodeSummaryInfo node = server.GetMeshNodeSummaryInfo(t.targetnode);
-                list.Items.Add(new ListViewItem(new[] { (node != null) ? node.computername : MeshUtils.BytesToHex(t.targetnode).Substring(0, 8), t.localport.ToString(), t.targetport.ToString(), t.TunnelCount.ToString(), t.InBytes.ToString(), t.OutBytes.ToString() }) { Tag = t });
+                list.Items.Add(new ListViewItem(new[] { (node != null) ? node.computername : MeshUtils.BytesToHex(t.targetnode).Substring(0, 8), t.localport.ToString(), t.targetport.ToString(), t.TunnelCount.ToString(), t.InBytes.ToString(), t.OutBytes.ToString() }) { Tag = t }).Selected = (t == selected);
             }
             list.EndUpdate();
         }
