@@ -734,6 +734,10 @@ namespace AMTInfoBrowser.Tests
                 Click("germanToolStripMenuItem");
                 Assert.True(form.IsDisposed);
                 Assert.Equal("de", Thread.CurrentThread.CurrentUICulture.Name);
+                // The program opens the window again, now in German.
+                form = new MainForm();
+                form.Show();
+                Assert.Equal("&Datei", ((ToolStripItem)Field(form, "fileToolStripMenuItem")).Text);
             }
             finally { Thread.CurrentThread.CurrentUICulture = culture; }
         }
