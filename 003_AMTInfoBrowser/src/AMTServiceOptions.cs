@@ -47,16 +47,16 @@ namespace AMT_Info_Browser
             string[] strSplt;
             bool boFound;
             string newStr;
+            for (int i = 0; i < DropFilterRange; i++)
+            {
+                // Each range is written as "min-max", comma-separated, using the first
+                // DropFilterRange entries of the main form's ObjDropRange.
+                portRange = portRange + ((portRange == null) ? "" : ",") + ObjForm.ObjDropRange[i].min.ToString() + "-" + ObjForm.ObjDropRange[i].max.ToString();
+            }
             // In blocking mode the DHCP and DNS boxes are hidden. In allow mode they are shown
             // checked and cannot be changed, so those two services always stay allowed.
             if (boBlockPorts == true)
             {
-                for (int i = 0; i < DropFilterRange; i++)
-                {
-                    // Each range is written as "min-max", comma-separated, using the first
-                    // DropFilterRange entries of the main form's ObjDropRange.
-                    portRange = portRange + ((portRange == null) ? "" : ",") + ObjForm.ObjDropRange[i].min.ToString() + "-" + ObjForm.ObjDropRange[i].max.ToString();
-                }
                 CheckDHCP.Visible = false;
                 CheckDNS.Visible = false;
             }
@@ -66,11 +66,6 @@ namespace AMT_Info_Browser
                 CheckDNS.Enabled = false;
                 CheckDHCP.Checked = true;
                 CheckDNS.Checked = true;
-
-                for (int i = 0; i < DropFilterRange; i++)
-                {
-                    portRange = portRange + ((portRange == null) ? "" : ",") + ObjForm.ObjDropRange[i].min.ToString() + "-" + ObjForm.ObjDropRange[i].max.ToString();
-                }
             }            
             if (DropFilterCount != 0)
             {
