@@ -405,7 +405,7 @@ namespace AMTInfoBrowser.Tests
             Assert.True(((RadioButton)Field(form, "Blockservicesradio")).Checked, string.Join("|", said));
             ((RadioButton)Field(form, "Allowservicesradio")).Checked = true;
             ((CheckBox)Field(form, "Antispoofingcheck")).Checked = true;
-            OnModal(Services("9000-9010,9100-9110", "CheckSSL"));
+            OnModal(Services("67-90,9100-9110", "CheckSSL"));
             Push("Allowselectservicesbutton");
             CircuitBreakerPolicyType policy = device.CircuitBreaker.Policies.Values.Single();
             Assert.True(policy.DefaultTXFilter.ActionDrop && policy.AntiSpoofingFilter.ActionCount, string.Join("|", said));
@@ -418,25 +418,32 @@ namespace AMTInfoBrowser.Tests
             string shown = null;
             OnModal(modal => { shown = ((TextBox)Field(modal, "BlockPorts")).Text + " " + ((CheckBox)Field(modal, "CheckSSL")).Checked; modal.Close(); });
             Push("Allowselectservicesbutton");
-            Assert.Equal("9000-9010,9100-9110 True", shown);
+            Assert.Equal("67-90,9100-9110 True", shown);
         }
 
         [Fact]
         public void TheTerminalOpensFromTheRemoteControlTab()
         {
             device.Redirection.Start(16994);
-            OpenTheTerminal(Connect());
+            ManageabilityControls.TerminalForm terminal = OpenTheTerminal(Connect());
+            // User consent: a refused code ends the request, so that the next try asks for a new code.
+            Action<Form> code = modal => { modal.Controls.OfType<TextBox>().Single().Text = (uint.Parse(device.UserConsent.Code) + (said.Count == 0 ? 1u : 0u)).ToString(); Answer(modal, "OK"); };
+            OnModal(code, Press("OK"), code, Press("OK"));
+            ((ToolStripMenuItem)Field(terminal, "userConsentToolStripMenuItem")).PerformClick();
+            ((ToolStripMenuItem)Field(terminal, "userConsentToolStripMenuItem")).PerformClick();
+            Assert.Equal(new[] { "The code was refused.", "User consent given." }, said);
+            terminal.Close();
         }
 
         // The terminal, from the remote control tab, shows the computer's serial console.
-        void OpenTheTerminal(AmtSystem computer)
+        ManageabilityControls.TerminalForm OpenTheTerminal(AmtSystem computer)
         {
             ShowTab("remoteControlTabPage");
             Push("startTerminalButton");
             ManageabilityControls.TerminalForm terminal = (ManageabilityControls.TerminalForm)computer.ControlForm;
             ManageabilityControls.TerminalControl screen = ((ManageabilityControls.TerminalAutoSizeControl)Field(terminal, "terminalAutoSizeControl")).Terminal;
             Wait(() => screen.GetLine(1).Contains("Serial console"));
-            terminal.Close();
+            return terminal;
         }
 
         [Fact]
@@ -668,7 +675,7 @@ namespace AMTInfoBrowser.Tests
             Assert.Equal("127.0.0.1", computer.HostName);
             Assert.NotEqual(16992, computer.Port);
             device.Redirection.Start(16994);
-            OpenTheTerminal(computer);
+            OpenTheTerminal(computer).Close();
             // The remote desktop: the viewer reaches the computer's standard VNC port through its own tunnel.
             WriteViewer();
             ManageabilityControls.Properties.Settings.Default.VncViewer = Viewer;
@@ -678,9 +685,16 @@ namespace AMTInfoBrowser.Tests
             Assert.Equal("RFB 003.008\n", File.ReadAllText(Greeting));
             Tree.SelectedNode = Online;
             Push("showTunnelsButton");
-            ListView tunnels = Application.OpenForms.OfType<MeshCommon.TunnelViewerForm>().Single().Controls.OfType<ListView>().Single();
+            MeshCommon.TunnelViewerForm viewer = Application.OpenForms.OfType<MeshCommon.TunnelViewerForm>().Single();
+            ListView tunnels = viewer.Controls.OfType<ListView>().Single();
             Assert.Equal(new[] { "LAB-PC1 16992", "LAB-PC1 16994", "LAB-PC1 5900" }, tunnels.Items.Cast<ListViewItem>().Select(i => i.Text + " " + i.SubItems[2].Text).OrderBy(t => t));
-            Application.OpenForms.OfType<MeshCommon.TunnelViewerForm>().Single().Close();
+            // The terminal's tunnel closed here is set up again the next time.
+            tunnels.Items.Cast<ListViewItem>().Single(i => i.SubItems[2].Text == "16994").Selected = true;
+            viewer.Controls.OfType<Button>().Single().PerformClick();
+            Assert.Equal(2, tunnels.Items.Count);
+            Tree.SelectedNode = pc1;
+            OpenTheTerminal(computer).Close();
+            viewer.Close();
         }
 
         // Without a guest account, LAB-PC1's panel offers the secure password wizard. Then this

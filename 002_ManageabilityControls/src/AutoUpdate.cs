@@ -53,9 +53,10 @@ namespace ManageabilityControls
                 catch (Exception) { return; } // no answer, or not a version: nothing to tell
                 owner.BeginInvoke((MethodInvoker)delegate
                 {
-                    Form notice = new Form { Text = product, ClientSize = new Size(420, 48), FormBorderStyle = FormBorderStyle.FixedToolWindow, StartPosition = FormStartPosition.CenterParent };
                     // Placed, not centred: Mono draws a centred or padded link label's text off its place.
                     LinkLabel link = new LinkLabel { Text = string.Format("Version {0} is out: {1}", latest[0], latest[1]), Location = new Point(12, 16), AutoSize = true };
+                    // As wide as its text, with the link's margin on each side.
+                    Form notice = new Form { Text = product, ClientSize = new Size(link.PreferredWidth + 24, 48), FormBorderStyle = FormBorderStyle.FixedToolWindow, StartPosition = FormStartPosition.CenterParent };
                     // Where no handler opens web addresses (under Mono none may), nothing opens.
                     link.LinkClicked += delegate { try { Process.Start(latest[1]); } catch (System.ComponentModel.Win32Exception) { } };
                     notice.Controls.Add(link);

@@ -32,8 +32,8 @@ namespace ManageabilityControls
             buttons.Controls.AddRange(new Control[] { runButton, stopButton });
             Controls.AddRange(new Control[] { scriptTextBox, buttons, statusLabel });
             runButton.Click += delegate { Run(scriptTextBox.Lines); };
-            stopButton.Click += delegate { stop = true; };
-            FormClosing += delegate { stop = true; };
+            stopButton.Click += delegate { Stop(); };
+            FormClosing += delegate { Stop(); };
         }
 
         // Loads the script from a file and runs it.
@@ -43,6 +43,9 @@ namespace ManageabilityControls
             catch (Exception e) { statusLabel.Text = e.Message; return; }
             Run(scriptTextBox.Lines);
         }
+
+        // Stops the script, waking it from a wait.
+        private void Stop() { stop = true; lock (received) Monitor.PulseAll(received); }
 
         // What the managed computer shows, from the terminal.
         public void Received(string text) { lock (received) { received.Append(text); Monitor.PulseAll(received); } }
@@ -60,7 +63,7 @@ namespace ManageabilityControls
                     string line = lines[i].Trim(), argument = (line.IndexOf(' ') > 0) ? line.Substring(line.IndexOf(' ') + 1) : "";
                     if (stop) status = "Stopped.";
                     else if (line.StartsWith("send ")) terminal.SendData(Encoding.UTF8.GetBytes(argument.Replace("\\\\", "\u0000").Replace("\\r", "\r").Replace("\\e", "\u001b").Replace('\u0000', '\\')));
-                    else if (line.StartsWith("wait ") && !Wait(argument)) status = string.Format("Line {0}: \"{1}\" did not come.", i + 1, argument);
+                    else if (line.StartsWith("wait ") && !Wait(argument)) status = stop ? "Stopped." : string.Format("Line {0}: \"{1}\" did not come.", i + 1, argument);
                     else if (line.StartsWith("sleep ")) { int ms; if (int.TryParse(argument, out ms) && ms >= 0) Thread.Sleep(ms); else status = string.Format("Line {0}: \"{1}\" is not a number.", i + 1, argument); }
                     else if (line.Length > 0 && !line.StartsWith("#") && !line.StartsWith("wait ")) status = string.Format("Line {0}: unknown command.", i + 1);
                     SetStatus((status == "Done.") ? string.Format("Line {0}", i + 1) : status, false);

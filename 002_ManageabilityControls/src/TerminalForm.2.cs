@@ -329,6 +329,7 @@ namespace ManageabilityControls
             uint value;
             if (code == null) { computer.UserConsent.CancelOptIn(); return; }
             bool accepted = uint.TryParse(code, out value) && computer.UserConsent.SendUserCode(value);
+            if (!accepted) computer.UserConsent.CancelOptIn();
             MessageBox.Show(this, accepted ? "User consent given." : "The code was refused.", Text, MessageBoxButtons.OK, accepted ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
         }
 

@@ -186,9 +186,9 @@ namespace AMT_Info_Browser {
                                 try
                                 {
                                     // The ranges that every allow policy opens, 67-68 and 137-139,
-                                    // are left out of the restored list: allowed ranges starting
-                                    // at 67 or at 137 through 139 are dropped whole.
-                                    if ((Convert.ToInt32(strRange[0]) < 137 || Convert.ToInt32(strRange[0]) > 139) && Convert.ToInt32(strRange[0]) != 67)
+                                    // are left out of the restored list: 67-68 itself, and allowed
+                                    // ranges starting at 137 through 139, dropped whole.
+                                    if ((Convert.ToInt32(strRange[0]) < 137 || Convert.ToInt32(strRange[0]) > 139) && strTemp != "67-68")
                                     {
                                         // Allow ranges are stored in ObjDropRange but indexed by
                                         // iAllowRange, so restoring allowed ranges shares the same
@@ -434,6 +434,7 @@ namespace AMT_Info_Browser {
                 swarmserver.OnError += new MeshSwarmServer.OnErrorCodeHandler(server_OnError);
                 swarmserver.OnMeshInfoChanged += new MeshSwarmServer.OnMeshChangedHandler(server_OnMeshInfoChanged);
                 swarmserver.OnNodeInfoChanged += new MeshSwarmServer.OnNodeInfoChangedHandler(swarmserver_OnMeshNodeInfoChanged);
+                swarmserver.OnFullTunnelListChange += new MeshSwarmServer.OnFullTunnelListChangeHandler(swarmserver_OnFullTunnelListChange);
                 swarmserver.Connect();
             }
 

@@ -69,6 +69,25 @@ namespace AMT_Info_Browser
             }
         }
 
+        // A mesh computer whose serial-over-LAN or remote desktop tunnel was closed (from the
+        // tunnel viewer) forgets its port, so that the next use sets up a new tunnel.
+        private void swarmserver_OnFullTunnelListChange(MeshSwarmServer sender)
+        {
+            if (this.InvokeRequired) { this.BeginInvoke(new MeshSwarmServer.OnFullTunnelListChangeHandler(swarmserver_OnFullTunnelListChange), new object[] { sender }); return; }
+            ArrayList ports = new ArrayList();
+            foreach (MeshTcpTunnel t in sender.TcpFullTunnels.ToArray()) ports.Add(t.localport);
+            foreach (TreeNode mesh in rootNode2.Nodes)
+            {
+                foreach (TreeNode n in mesh.Nodes)
+                {
+                    AmtSystem computer = n.Tag as AmtSystem;
+                    if (computer == null || computer.MeshServer != sender) continue;
+                    if (!ports.Contains(computer.RedirectionOverridePort)) computer.RedirectionOverridePort = 0;
+                    if (!ports.Contains(computer.RemoteDesktopOverridePort)) computer.RemoteDesktopOverridePort = 0;
+                }
+            }
+        }
+
         /// <summary>
         /// Syncs the group nodes under rootNode2 with sender.Meshs. It adds missing groups, renames
         /// changed ones and removes groups that are no longer listed.

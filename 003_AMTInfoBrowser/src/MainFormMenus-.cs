@@ -721,6 +721,7 @@ namespace AMT_Info_Browser
                     swarmserver.OnError += new MeshSwarmServer.OnErrorCodeHandler(server_OnError);
                     swarmserver.OnMeshInfoChanged += new MeshSwarmServer.OnMeshChangedHandler(server_OnMeshInfoChanged);
                     swarmserver.OnNodeInfoChanged += new MeshSwarmServer.OnNodeInfoChangedHandler(swarmserver_OnMeshNodeInfoChanged);
+                    swarmserver.OnFullTunnelListChange += new MeshSwarmServer.OnFullTunnelListChangeHandler(swarmserver_OnFullTunnelListChange);
                     // Proxy use is turned off only for the MeshCentralIntel entry. Other servers
                     // keep the server object's default.
                     if (dialog.Server == MeshServiceInfo.MeshCentralIntel) swarmserver.AutoUseProxy = false;

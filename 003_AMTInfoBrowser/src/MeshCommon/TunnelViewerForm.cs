@@ -33,8 +33,7 @@ namespace MeshCommon
             {
                 if (list.SelectedItems.Count == 0) return;
                 MeshTcpTunnel tunnel = (MeshTcpTunnel)list.SelectedItems[0].Tag;
-                tunnel.Close();
-                server.TcpFullTunnels.Remove(tunnel);
+                server.CloseFullTunnel(tunnel);
                 Fill();
             };
             Controls.AddRange(new Control[] { list, close });
