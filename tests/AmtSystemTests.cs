@@ -104,8 +104,10 @@ namespace AMTInfoBrowser.Tests
         public void TheEventLogIsReadAndCleared(string version, string first)
         {
             AmtSystem computer = Connect(version);
+            // Eleven records: SOAP reads them ten at a time, so the last comes in a read of its own.
+            device.Events.Log.AddRange(Enumerable.Repeat(device.Events.Log[2], 8));
             AmtEvent[] log = computer.Events.GetEventLog();
-            Assert.Equal(3, log.Length);
+            Assert.Equal(11, log.Length);
             Assert.Equal(first, log[0].EntityTypeStr);
             Assert.Equal("System firmware progress, Sensor specific (Offset 2)", log.Single(e => e.EntityTypeStr == "BIOS" && e.EventSensorType == 0x0F).EventDetailStr);
             Assert.InRange(DateTime.Now.Subtract(log.Single(e => e.EntityTypeStr == "BIOS" && e.EventSensorType == 0x0F).TimeStamp).TotalSeconds, 7190, 7260);
@@ -194,6 +196,9 @@ namespace AMTInfoBrowser.Tests
             AmtSystem computer = Connect(version);
             InterfaceDescriptorGetType settings = computer.Network.Wired.GetInterfaceSettings();
             Assert.Equal(new object[] { false, 0xC0A80A14u, 0xFFFFFF00u }, new object[] { settings.DhcpEnabled, settings.IPv4Parameters.LocalAddress, settings.IPv4Parameters.SubnetMask });
+            // A descriptor without addresses turns DHCP on; the static address below is then set on a DHCP port.
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.Network.Wired.SetInterfaceSettings(new InterfaceDescriptorSetType()));
+            Assert.True(computer.Network.Wired.GetInterfaceSettings().DhcpEnabled);
 
             IPv4ParametersType address = new IPv4ParametersType { LocalAddress = 0xC0A80A2A, SubnetMask = 0xFFFFFF00, DefaultGatewayAddress = 0xC0A80A01, PrimaryDnsAddress = 0xC0A80A01 };
             Assert.Equal(AmtCallStatus.SUCCESS, computer.Network.Wired.SetInterfaceSettings(new InterfaceDescriptorSetType { IPv4Parameters = address }));
@@ -241,6 +246,13 @@ namespace AMTInfoBrowser.Tests
             Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.RemoveRemoteServer(servers[0]));
             Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.GetRemoteServers(out servers));
             Assert.Equal("mps2.lab.example", servers.Single().ServerCommonName);
+
+            // A server kept with a common name and a host name, not an address, is left out; the others are listed.
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.AddRemoteServer(new AmtRemoteAccessAdmin.AmtRemoteAccessServer(0, "mps3.lab.example", 4435, "mpsuser", "Mp$ecret1")));
+            device.WsMan.Instances("AMT_ManagementPresenceRemoteSAP").Single(i => i["AccessInfo", 0] == "mps3.lab.example").Set("CN", "mps3.lab.example");
+            Assert.Equal(AmtCallStatus.SUCCESS, computer.RemoteAccess.GetRemoteServers(out servers));
+            Assert.Contains(servers, s => s.ServerCommonName == "mps2.lab.example");
+            Assert.DoesNotContain(servers, s => s.ServerCommonName == "mps3.lab.example");
         }
 
         [Fact]
@@ -410,6 +422,26 @@ namespace AMTInfoBrowser.Tests
                     }
                     Assert.Equal(new[] { "true", "Vnc-P4ss" }, new[] { "Is5900PortEnabled", "RFBPassword" }.Select(n => device.WsMan.Instances("IPS_KVMRedirectionSettingData")[0][n, 0]));
                     Assert.Equal("", greeting("P@ssw0rd"));
+
+                    // A firmware whose list of methods comes after its header, in a later read: the proxy waits for it.
+                    TcpListener firmware = new TcpListener(IPAddress.Loopback, 0);
+                    firmware.Start();
+                    computer.RedirectionOverridePort = ((IPEndPoint)firmware.LocalEndpoint).Port;
+                    using (TcpClient viewer = new TcpClient("127.0.0.1", computer.RemoteDesktop.Proxy.Start()))
+                    using (TcpClient proxy = firmware.AcceptTcpClient())
+                    {
+                        NetworkStream s = proxy.GetStream();
+                        s.ReadTimeout = 10000;
+                        Func<int, byte[]> read = length => { byte[] b = new byte[length]; for (int n = 0, r; n < length && (r = s.Read(b, n, length - n)) > 0; n += r) { } return b; };
+                        read(8);
+                        s.Write(new byte[] { 0x11, 0, 0, 0, 0x4B, 0x56, 0x4D, 0x52, 0, 0, 0, 0, 0 }, 0, 13);
+                        read(9);
+                        s.Write(new byte[] { 0x14, 0, 0, 0, 0, 2, 0, 0, 0 }, 0, 9);
+                        System.Threading.Thread.Sleep(300);
+                        s.Write(new byte[] { 1, 4 }, 0, 2);
+                        Assert.Equal(4, read(9)[4]);    // digest, the better of the two
+                    }
+                    firmware.Stop();
                 }
                 finally { x11vnc.Kill(); }
             }

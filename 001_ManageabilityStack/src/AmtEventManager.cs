@@ -120,8 +120,8 @@ namespace ManageabilityStack
 
         public AmtAlert[] GetAlerts()
         {
-            // This copy is taken without locking AlertList.
-            return (AmtAlert[])AlertList.ToArray(typeof(AmtAlert));
+            // The copy is taken under the lock that the listener thread inserts under.
+            lock (AlertList) { return (AmtAlert[])AlertList.ToArray(typeof(AmtAlert)); }
         }
 
         public void ClearAlerts()
@@ -362,8 +362,8 @@ namespace ManageabilityStack
                 ArrayList logs = new ArrayList();
 
                 // Reading starts at index 1. Each pass advances by the count returned for that
-                // pass, and stops once the index reaches the total reported by the service. For
-                // example, with a total of 10 and 4 records per pass, reads start at 1, 5 and 9.
+                // pass, and stops once the index passes the total reported by the service. For
+                // example, with a total of 11 and 10 records per pass, reads start at 1 and 11.
                 do
                 {
                     // The service field is nulled by Dispose, so a read during or after disposal
@@ -387,7 +387,7 @@ namespace ManageabilityStack
                     foreach (EventLogRecordType record in records) logs.Add(new AmtEvent(record));
 
                     f = f + nRResultSoFar;
-                } while (f < numberOfRecordsFetched);
+                } while (f <= numberOfRecordsFetched);
 
                 EventLogCache = (AmtEvent[])logs.ToArray(typeof(AmtEvent));
             }
@@ -524,7 +524,8 @@ namespace ManageabilityStack
                     AmtCallStatus commandStatus = (AmtCallStatus)service.SubscribeForGeneralAlert(asn, out subscriptionHandle);
                     if (commandStatus != AmtCallStatus.SUCCESS) return null;
                     SubscriptionsCache = null;
-                    return new AmtAlertSubscription(subscriptionHandle, ip, policyId);
+                    if (ip != null) return new AmtAlertSubscription(subscriptionHandle, ip, policyId);
+                    return new AmtAlertSubscription(subscriptionHandle, hostname, policyId);
                 }
                 else    // Domain Type 0: AMT 2.2 only supports IPv4
                 {
@@ -622,10 +623,11 @@ namespace ManageabilityStack
                 {
                     retVal = (AmtCallStatus)service.EnumerateAlertSubscriptions(1, 0, false, out alertSubscriptionHandleCount, out remainingResultCount, out handles);
                 }
+                // A failed enumeration returns null, as a failed WS-Man one does before any cache
+                // exists; no handles at all is an empty list.
+                if (retVal != AmtCallStatus.SUCCESS) return null;
                 ArrayList subscriptions = new ArrayList();
-                // If the 3.0 enumeration leaves handles null, this foreach throws a
-                // NullReferenceException.
-                foreach (uint handle in handles)
+                foreach (uint handle in handles ?? new uint[0])
                 {
                     if (parent.CoreVersion >= 3.0)
                     {

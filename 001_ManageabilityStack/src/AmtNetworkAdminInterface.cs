@@ -176,11 +176,11 @@ namespace ManageabilityStack {
                 // Unlike the read path, an out-of-range handle throws here instead of returning
                 // null.
                 Intel.Manageability.Cim.Typed.AMT_EthernetPortSettings interfaceSettings = results[(int)this.handle];
-                // The branch follows the machine's current DHCP state, not the descriptor: a
-                // DHCP-enabled port has its static fields cleared, otherwise the descriptor's
-                // addresses are written.
-                if (interfaceSettings.DHCPEnabled) {
-                    //we are already dhcp enabled, Just remove IpAddress info, DefaultGateway info, Dhcp servers info and reset DHCPEnabled flag
+                // The branch follows the descriptor, as on the older firmware below: one without
+                // IPv4 parameters turns DHCP on and clears the static fields, otherwise the
+                // descriptor's addresses are written.
+                if (descriptor.IPv4Parameters == null) {
+                    //DHCP is asked for: remove IpAddress info, DefaultGateway info, Dhcp servers info and set the DHCPEnabled flag
                     interfaceSettings.RemoveIPAddress();
                     interfaceSettings.RemoveSubnetMask();
                     interfaceSettings.RemoveDefaultGateway();

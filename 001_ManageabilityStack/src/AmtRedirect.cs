@@ -107,7 +107,9 @@ namespace ManageabilityStack {
                 IderSessionLogEntryType[] log;
                 AmtCallStatus ret = (AmtCallStatus)service.GetIderSessionLog(out log);
 
-                // The call status is ignored; a null log is read as an empty one and cached.
+                // A failed call returns the previous cache, possibly null, unchanged, as a failed
+                // WS-Man read does; a null log is read as an empty one and cached.
+                if (ret != AmtCallStatus.SUCCESS) return IderSessionLogCache;
                 if (log == null) {
                     IderSessionLogCache = new AmtRedirectEvent[0];
                     return IderSessionLogCache;
@@ -154,14 +156,13 @@ namespace ManageabilityStack {
 
             try {
                 AmtCallStatus ret = (AmtCallStatus)service.GetRedirectionListenerState(out RedirectionListenerStateCacheValue);
+                // Only a successful read is cached; a failed one is asked for again next time.
+                RedirectionListenerStateCache = (ret == AmtCallStatus.SUCCESS);
             } catch (System.Net.WebException) {
                 // If we loose access to the AMT device,
                 // just disconnect from the device.
                 system.Disconnect();
             }
-            // Marked cached even after a lost connection, in which case the value stays whatever
-            // it held before.
-            RedirectionListenerStateCache = true;
             return RedirectionListenerStateCacheValue;
           }
         }

@@ -328,8 +328,10 @@ namespace ManageabilityStack
 						}
 						catch (System.Exception e) { if (system != null && system.WsMan != null) system.WsMan.WsmanException(e); continue; }
 
-						// With no CN, AccessInfo is kept as a name. With a CN, it is parsed as an
-						// IP address, and Parse throws if it is not one.
+						// With no CN, AccessInfo is kept as a name. With a CN, it is read as an
+						// IP address; an entry whose AccessInfo is not one is skipped.
+						System.Net.IPAddress accessAddress = null;
+						if (mpserver.CNExist && !System.Net.IPAddress.TryParse(mpserver.AccessInfo, out accessAddress)) continue;
 						if (mpserver.CNExist == false)
 						{
 							// A null user means the certificate branch was taken. The certificate
@@ -339,8 +341,8 @@ namespace ManageabilityStack
 						}
 						else
 						{
-							if (user == null) server = new AmtRemoteAccessServer(GetHandleFromString(mpserver.Name), System.Net.IPAddress.Parse(mpserver.AccessInfo), mpserver.CN, mpserver.Port, GetHandleFromString(cert.InstanceID));
-							else server = new AmtRemoteAccessServer(GetHandleFromString(mpserver.Name), System.Net.IPAddress.Parse(mpserver.AccessInfo), mpserver.CN, mpserver.Port, (user.RemoteIDExist ? user.RemoteID : null), (user.SecretExist) ? user.Secret : string.Empty);
+							if (user == null) server = new AmtRemoteAccessServer(GetHandleFromString(mpserver.Name), accessAddress, mpserver.CN, mpserver.Port, GetHandleFromString(cert.InstanceID));
+							else server = new AmtRemoteAccessServer(GetHandleFromString(mpserver.Name), accessAddress, mpserver.CN, mpserver.Port, (user.RemoteIDExist ? user.RemoteID : null), (user.SecretExist) ? user.Secret : string.Empty);
 						}
 						// The context is kept so later update, remove and policy calls can address
 						// this server.

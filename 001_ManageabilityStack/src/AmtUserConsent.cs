@@ -469,9 +469,8 @@ namespace ManageabilityStack
 
 		/// <summary>
 		/// This asks the target to leave client control mode. It returns false without a
-		/// connection, on a nonzero result, or on any exception. The cached control mode is not
-		/// cleared here, so CurrentControlMode can still show the old mode until ClearCache is
-		/// called.
+		/// connection, on a nonzero result, or on any exception. Success clears the cache, so
+		/// CurrentControlMode reads the new mode.
 		/// </summary>
 		public bool DisableClientControlMode()
 		{
@@ -486,6 +485,7 @@ namespace ManageabilityStack
 				bool success = (setup.DisableClientControlMode() == 0);
                 if (success)
                 {
+                    ClearCache();
                     AmtDebugForm.LogEvent(this, AmtDebugForm.EventType.Information, "Client control mode disabled.",
                         string.Empty);
                 }

@@ -49,11 +49,12 @@ namespace ManageabilityStack
         }
 
         //
-        // TLS certificates don't come in the order the Intel AMT system uses. So accept all TLS certificates.
+        // The device's certificate must chain to a trusted root and name the host; the chain is
+        // built from the store, whatever order the device sends its certificates in.
         //
         private bool RemoteCertificateValidation(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            return true;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
 
         private X509Certificate LocalCertificateSelection(object sender, string targetHost, X509CertificateCollection localCertificates, X509Certificate remoteCertificate, string[] acceptableIssuers)
@@ -71,15 +72,15 @@ namespace ManageabilityStack
             if (c1.Client.Connected)
             {
                 try { c1.Client.Disconnect(false); } catch (Exception) { }
-                try { c1.Client.Close(); } catch (Exception) { }
-                try { c1.Close(); } catch (Exception) { }
             }
+            try { c1.Client.Close(); } catch (Exception) { }
+            try { c1.Close(); } catch (Exception) { }
             if (c2.Client.Connected)
             {
                 try { c2.Client.Disconnect(false); } catch (Exception) { }
-                try { c2.Client.Close(); } catch (Exception) { }
-                try { c2.Close(); } catch (Exception) { }
             }
+            try { c2.Client.Close(); } catch (Exception) { }
+            try { c2.Close(); } catch (Exception) { }
         }
 
         //
@@ -124,7 +125,7 @@ namespace ManageabilityStack
             {
                 // Setup SslStream
                 SslStream stream = new SslStream(tclient.GetStream(), false, RemoteCertificateValidation, LocalCertificateSelection);
-                stream.BeginAuthenticateAsClient(system.HostName, null, SslProtocols.Tls, false, OnAuthenticated, new object[] { client, tclient, stream });
+                stream.BeginAuthenticateAsClient(system.HostName, null, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false, OnAuthenticated, new object[] { client, tclient, stream });
             }
             else
             {
@@ -208,7 +209,8 @@ namespace ManageabilityStack
             if (startrelay)
             {
                 // Forward any extra data out the enterprise port.
-                if (readlen > 0) { client.GetStream().Write(buffer, 0, readlen); }
+                try { if (readlen > 0) { client.GetStream().Write(buffer, 0, readlen); } }
+                catch (Exception) { ShutdownClients(stream, client, tclient); return; }
 
                 // Do a raw data relay
                 StartTrafficRelay(client, tclient, stream);
@@ -252,8 +254,10 @@ namespace ManageabilityStack
                         // Authentication header
                         if (len < 9) return 0;
 
-                        // Get the data length
+                        // Get the data length, and wait for all of the data
                         int datalen = BitConverter.ToInt32(data, 5);
+                        if (datalen < 0) return -1;
+                        if (len - 9 < datalen) return 0;
 
                         // Failed authentication
                         if ((data[1] == 1) && (data[4] != 4) && (datalen == 0)) { Debug.WriteLine("Intel AMT: Sending failed, close TCP connection"); return -1; }
