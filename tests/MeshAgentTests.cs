@@ -80,8 +80,12 @@ namespace AMTInfoBrowser.Tests
                 MeshAgentUdpTunnel tunnel = s.CreateUdpTunnel(s.Meshs[0].nodes.Single(n => n.computername == "LAB-PC2"));
                 MemoryStream received = new MemoryStream();
                 tunnel.OnData += (MeshAgentUdpTunnel t, byte[] d, out uint consumed) => { lock (received) received.Write(d, 0, d.Length); consumed = (uint)d.Length; };
+                bool mtuRaised = false;
+                tunnel.OnDebug += (t, message) => { if (message.StartsWith("We raised the MTU")) mtuRaised = true; };
                 tunnel.Connect();
                 WaitFor(() => tunnel.CurrentState == MeshAgentUdpTunnel.State.Connected);
+                // Once connected, larger packets are tried: over loopback they come back.
+                WaitFor(() => mtuRaised);
 
                 byte[] sent = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();     // more than one datagram
                 tunnel.Send(sent, 0, sent.Length);
@@ -114,6 +118,16 @@ namespace AMTInfoBrowser.Tests
                 X509Certificate2 other = new X509Certificate2("data/mesh-admin.pfx", "test", X509KeyStorageFlags.Exportable);
                 Assert.Empty(service.GetMeshUserRights(other) ?? new string[0]);
                 Assert.False(service.SetMeshUserRights(other, "viewer", 1));
+
+                // A signed message that carries another certificate besides the signer's names the signer.
+                System.Security.Cryptography.Pkcs.SignedCms cms = new System.Security.Cryptography.Pkcs.SignedCms(new System.Security.Cryptography.Pkcs.ContentInfo(new byte[] { 1, 2, 3 }));
+                System.Security.Cryptography.Pkcs.CmsSigner signer = new System.Security.Cryptography.Pkcs.CmsSigner(other) { IncludeOption = X509IncludeOption.EndCertOnly };
+                signer.Certificates.Add(meshAdmin);     // encoded before the signer's
+                cms.ComputeSignature(signer);
+                byte[] content;
+                X509Certificate2 sender;
+                Assert.True(MeshUtils.VerifyMsg(cms.Encode(), out content, out sender));
+                Assert.Equal(other.Thumbprint, sender.Thumbprint);
             }
             finally { web.Stop(); ServicePointManager.ServerCertificateValidationCallback = null; }
         }

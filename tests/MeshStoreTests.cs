@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -145,6 +146,43 @@ namespace AMTInfoBrowser.Tests
             store.RemoveOldNodes(DateTime.Now.AddSeconds(241));                          // unseen for 4 minutes: removed
             Assert.Null(store.GetNodeTrak(hex));
             Assert.Equal(new[] { "Updated 06", "target 127.0.0.2 gone", "Removed 06" }, events);
+
+            // A link-local address without a scope takes the scope of the address that it reached.
+            store.SetTargetContact(hex, IPAddress.Parse("fe80::1"), IPAddress.Parse("fe80::2%3"));
+            Assert.NotNull(store.GetTarget(IPAddress.Parse("fe80::1%3")));
+        }
+
+        [Fact]
+        public void IdentitiesAndFileHashes()
+        {
+            // An identity comes back; its random bytes change the rest of it too.
+            string one = MeshUtils.EncodeMeshId(1234, "AB-site"), two = MeshUtils.EncodeMeshId(1234, "AB-site");
+            Assert.Equal(new[] { 1234, 1234 }, new[] { MeshUtils.DecodeMeshId(one, "AB-site"), MeshUtils.DecodeMeshId(two, "AB-site") });
+            Assert.NotEqual(Convert.FromBase64String(one.Substring(3)).Skip(3), Convert.FromBase64String(two.Substring(3)).Skip(3));
+
+            // A file that another holds open for writing is hashed all the same.
+            string path = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(path, "hashed");
+            using (System.IO.FileStream writer = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.Read))
+                Assert.Equal(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("hashed")), MeshUtils.HashFile(new System.IO.FileInfo(path)));
+            System.IO.File.Delete(path);
+        }
+
+        // A node's metadata: [u16 count|u16 length|36 more header bytes] then [node id 32|u32 serial] for each node it links to.
+        [Fact]
+        public void MetadataLinksANodeToTheNodesItLists()
+        {
+            store.AddData(Concat(Record(1, Node(Id(7), 1, null, "PC7")), Record(1, Node(Id(8), 1, null, "PC8"))));
+            string seven = MeshUtils.BytesToHex(Id(7));
+            byte[] entry = Concat(Id(8), U32(1));
+            string[] ask;
+            // A block that declares more than the buffer holds is refused.
+            Assert.False(store.SetMetadata(seven, Concat(U16(1), U16(40 + 72), new byte[36], entry), 0, out ask));
+            Assert.Equal(0, store.TotalLinks);
+            // The buffer goes on after the block: what follows is not read as one of its nodes.
+            Assert.True(store.SetMetadata(seven, Concat(U16(1), U16(40 + 36), new byte[36], entry, Id(9), U32(1)), 0, out ask));
+            Assert.Empty(ask);
+            Assert.Equal(1, store.TotalLinks);
         }
 
         static MeshComm.TargetInformation Ti(byte target, LinkTrak.ConnectionState state, LinkTrak.PowerState power)

@@ -87,6 +87,11 @@ namespace AMTInfoBrowser.Tests
             s.Connect();
             WaitFor(() => Node(s, "LAB-PC1") != null);
 
+            // A local port in use is refused, at each start.
+            MeshTcpTunnel taken = new MeshTcpTunnel(s, Node(s, "LAB-PC1").nodeid, ((IPEndPoint)echo.LocalEndpoint).Port, 16992, false, false);
+            Assert.False(taken.Start());
+            Assert.False(taken.Start());
+
             MeshTcpTunnel tunnel = s.StartFullTunnel(Node(s, "LAB-PC1").nodeid, (ushort)((IPEndPoint)echo.LocalEndpoint).Port, false, false, 0);
             using (TcpClient c = new TcpClient("127.0.0.1", tunnel.localport))
             {
@@ -104,13 +109,21 @@ namespace AMTInfoBrowser.Tests
         public void APushedPolicyComesBackInThePolicyBlocks()
         {
             MeshSwarmServer admin = Login("admin", "P@ssw0rd"), viewer = Login("viewer", "viewer");
-            admin.Connect(); viewer.Connect();
-            WaitFor(() => admin.PolicyBlocks.Count == 1 && viewer.PolicyBlocks.Count == 1);
+            // A session that has not asked for the mesh list takes the blocks pushed to it as well.
+            MeshSwarmServer quiet = Login("viewer", "viewer");
+            quiet.AutoUpdateMeshs = false;
+            admin.Connect(); viewer.Connect(); quiet.Connect();
+            WaitFor(() => admin.PolicyBlocks.Count == 1 && viewer.PolicyBlocks.Count == 1 && quiet.CurrentState == MeshSwarmServer.State.Connected);
             PolicyInfoBlock policy = PolicyInfoBlock.Unserialize(((PolicyInfoBlock)admin.PolicyBlocks.Values.Cast<object>().Single()).Serialize());
             policy.Name = "Lab renamed"; policy.Serial++;
 
             admin.PushPolicy(policy);
             WaitFor(() => ((PolicyInfoBlock)viewer.PolicyBlocks[policy.PolicyIdHex]).Name == "Lab renamed" && viewer.Meshs[0].name == "Lab renamed");
+            WaitFor(() => quiet.PolicyBlocks.Count == 1);
+            MeshSwarmServer.NodeSummaryInfo pc2 = Node(viewer, "LAB-PC2");
+            admin.PowerCommand(pc2.nodeid, MeshSwarmServer.PowerCommandEnum.WAKEUP);
+            WaitFor(() => pc2.powerstate == 0);
+            Assert.Null(quiet.Meshs);
 
             // A viewer may not change the mesh.
             PolicyInfoBlock mine = PolicyInfoBlock.Unserialize(policy.Serialize());
@@ -120,7 +133,39 @@ namespace AMTInfoBrowser.Tests
             viewer.PushPolicy(mine);
             WaitFor(() => error == MeshErrorCodes.NOROUTE);
             Assert.Equal("Lab renamed", standin.Data.GetMesh("Lab").Policy.Name);
-            admin.Disconnect(); viewer.Disconnect();
+            // It goes on reading: the mesh list that it asks for now comes.
+            quiet.QueryMeshList();
+            WaitFor(() => quiet.Meshs != null);
+            admin.Disconnect(); viewer.Disconnect(); quiet.Disconnect();
+        }
+
+        // Sends the stand-in's address through a proxy, and any other as it is.
+        class ProxyFor : IWebProxy
+        {
+            public int Port; public Uri Proxy;
+            public Uri GetProxy(Uri destination) { return (destination.Port == Port) ? Proxy : destination; }
+            public bool IsBypassed(Uri host) { return false; }
+            public ICredentials Credentials { get; set; }
+        }
+
+        [Fact]
+        public void AServiceGivenByItsEndpointIsAskedForByItThroughAProxy()
+        {
+            TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            MeshSwarmServer.Proxy = new ProxyFor { Port = standin.Port, Proxy = new Uri("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port + "/") };
+            try
+            {
+                MeshSwarmServer s = new MeshSwarmServer(new MeshServiceInfo("Stand-in", new IPEndPoint(IPAddress.Loopback, standin.Port), standin.KeyHash, null, false, null), "admin", "P@ssw0rd");
+                s.Connect();
+                using (TcpClient c = proxy.AcceptTcpClient())
+                {
+                    c.ReceiveTimeout = 10000;
+                    string request = new System.IO.StreamReader(c.GetStream()).ReadLine();
+                    Assert.Equal("CONNECT 127.0.0.1:" + standin.Port + " HTTP/1.1", request);
+                }
+            }
+            finally { MeshSwarmServer.Proxy = null; proxy.Stop(); }
         }
     }
 }

@@ -77,8 +77,9 @@ namespace MeshInterface
         void meshlocal_OnMessage(MeshLocalEvents sender, byte[] buffer, byte[] clusterid)
         {
             ProtocolBlocks type = (ProtocolBlocks)IPAddress.NetworkToHostOrder((short)BitConverter.ToUInt16(buffer, 0));
-            int size = IPAddress.NetworkToHostOrder((short)BitConverter.ToUInt16(buffer, 2));
+            int size = (ushort)IPAddress.NetworkToHostOrder((short)BitConverter.ToUInt16(buffer, 2));
             if (size != buffer.Length) return; // Message trucated
+            if (size < 86) return; // No room for the headers and the message's type
 
             byte[] target = new byte[32]; Array.Copy(buffer, 4, target, 0, 32);	// Nodeid
             byte[] source = new byte[32]; Array.Copy(buffer, 36, source, 0, 32);	// Nodeid

@@ -175,8 +175,9 @@ namespace MeshInterface
         public void Dispose()
         {
             Disconnect();
-            // Also detaches this tunnel from the server's tunnel list.
+            // Also detaches this tunnel from the server's tunnel list and its messages.
             if (server.UdpTunnels.Contains(this)) server.UdpTunnels.Remove(this);
+            server.OnMessage -= new MeshSwarmServer.MessageHandler(server_OnMessage);
         }
 
         internal void GotPingPacket(byte[] packet, IPEndPoint ep)
@@ -260,11 +261,9 @@ namespace MeshInterface
                                 ReliableUdpTunnel.SetCryptoKey(TunnelCryptoKey);
                                 ReliableUdpTunnel.Connect();
 
-                                // Optimizations
+                                // Optimizations; the MTU is tested once the reliable session is up
                                 timer.Enabled = false;
                                 replaytimer.Enabled = false;
-
-                                TestMtu();
                             }
                         }
                     }
@@ -297,6 +296,7 @@ namespace MeshInterface
             else if (client.CurrentState == RUdpClient.State.Connected)
             {
                 UpdateState(State.Connected);
+                TestMtu();
             }
 
         }

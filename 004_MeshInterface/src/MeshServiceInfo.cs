@@ -148,14 +148,15 @@ namespace MeshInterface
             get
             {
                 MeshServiceInfo[] customservices = GetCustomServices();
+                // The debug service is in the third list only.
                 if (customservices == null)
                 {
-                    if ((MeshUtils.IsIntelIntranet()) || (ShowDebugService == true)) return MeshServiceInfo.KnownServicesEx2; else return MeshServiceInfo.KnownServicesEx1;
+                    if (ShowDebugService == true) return MeshServiceInfo.KnownServicesEx3; else if (MeshUtils.IsIntelIntranet()) return MeshServiceInfo.KnownServicesEx2; else return MeshServiceInfo.KnownServicesEx1;
                 }
                 else
                 {
                     List<MeshServiceInfo> svrs = new List<MeshServiceInfo>();
-                    if ((MeshUtils.IsIntelIntranet()) || (ShowDebugService == true)) svrs.AddRange(MeshServiceInfo.KnownServicesEx2); else svrs.AddRange(MeshServiceInfo.KnownServicesEx1);
+                    if (ShowDebugService == true) svrs.AddRange(MeshServiceInfo.KnownServicesEx3); else if (MeshUtils.IsIntelIntranet()) svrs.AddRange(MeshServiceInfo.KnownServicesEx2); else svrs.AddRange(MeshServiceInfo.KnownServicesEx1);
                     svrs.AddRange(customservices);
                     return svrs.ToArray();
                 }
@@ -254,11 +255,14 @@ namespace MeshInterface
         public static MeshServiceInfo[] GetCustomServices()
         {
             RegistryKey k = Registry.CurrentUser.OpenSubKey("Software", true);
-            k.CreateSubKey("Open Source");
+            k.CreateSubKey("Open Source").Close();
             RegistryKey k2 = k.OpenSubKey("Open Source", true);
-            k2.CreateSubKey("Meshcentral");
+            k2.CreateSubKey("Meshcentral").Close();
             RegistryKey k3 = k2.OpenSubKey("Meshcentral", true);
             string b = (string)k3.GetValue("CustomServers", null);
+            k.Close();
+            k2.Close();
+            k3.Close();
             if (string.IsNullOrEmpty(b)) return new MeshServiceInfo[0];
             return (MeshServiceInfo[])MeshUtils.UnserializeBinary(MeshUtils.HexToBytes(b));
         }
@@ -271,9 +275,9 @@ namespace MeshInterface
         {
             string hex = MeshUtils.BytesToHex(MeshUtils.SerializeBinary(services));
             RegistryKey k = Registry.CurrentUser.OpenSubKey("Software", true);
-            k.CreateSubKey("Open Source");
+            k.CreateSubKey("Open Source").Close();
             RegistryKey k2 = k.OpenSubKey("Open Source", true);
-            k2.CreateSubKey("Meshcentral");
+            k2.CreateSubKey("Meshcentral").Close();
             RegistryKey k3 = k2.OpenSubKey("Meshcentral", true);
             k3.SetValue("CustomServers", hex);
             k.Close();

@@ -69,13 +69,13 @@ namespace MeshInterface
             short metaCount = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(metadata, offset + 0));
             short metaLength = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(metadata, offset + 2));
             int metaPtr = 40 + offset;
-            if (offset + metaLength < metadata.Length) return false;
+            if (offset + metaLength > metadata.Length) return false;
             NodeTrak nt = (NodeTrak)Nodes[nodeid];
             if (nt == null) return false;
             Hashtable removing = new Hashtable();
-            lock (nt.OutTargets) { if (nt.OutTargets != null) { foreach (LinkTrak it in nt.OutTargets) { removing.Add(it.Target, it); } } }
+            if (nt.OutTargets != null) { lock (nt.OutTargets) { foreach (LinkTrak it in nt.OutTargets) { removing.Add(it.Target, it); } } }
             byte[] id = new byte[32];
-            while (metaPtr + 36 <= metadata.Length)
+            while (metaPtr + 36 <= offset + metaLength)
             {
                 Array.Copy(metadata, metaPtr, id, 0, 32);
                 string hex = MeshUtils.BytesToHex(id);
@@ -127,7 +127,7 @@ namespace MeshInterface
             return null;
         }
 
-        public string GetNodeName(string nodeid) { NodeTrak nt; lock (Nodes) { nt = (NodeTrak)Nodes[nodeid]; } if (nt.NodeInfo == null) return "Unknown"; return nt.NodeInfo.ComputerInfo.Name; }
+        public string GetNodeName(string nodeid) { NodeTrak nt; lock (Nodes) { nt = (NodeTrak)Nodes[nodeid]; } if ((nt == null) || (nt.NodeInfo == null)) return "Unknown"; return nt.NodeInfo.ComputerInfo.Name; }
 
         public bool IsTargetToNode(NodeTrak node) { lock (Addresses) { foreach (TargetTrak tt in Addresses.Values) { if (tt.Node == node) return true; } } return false; }
         public bool IsActiveTargetToNode(NodeTrak node) { lock (Addresses) { foreach (TargetTrak tt in Addresses.Values) { if ((tt.Node == node) && (tt.Active == true)) return true; } } return false; }
@@ -176,7 +176,7 @@ namespace MeshInterface
 
         public NodeTrak SetTargetContact(string nodeid, IPAddress addr, IPAddress local)
         {
-            if ((addr.AddressFamily == AddressFamily.InterNetworkV6) && (addr.ScopeId != 0) && (local != null)) addr.ScopeId = local.ScopeId;
+            if ((addr.AddressFamily == AddressFamily.InterNetworkV6) && (addr.ScopeId == 0) && (local != null)) addr.ScopeId = local.ScopeId;
 
             NodeTrak nodeTrak;
             string addrStr = addr.ToString();

@@ -207,8 +207,10 @@ namespace MeshInterface
             catch (Exception) { Shutdown(); return; }
             proxystream = client.GetStream();
 
-            // Send a CONNECT command to the SSL server
-            string command = "CONNECT " + ServiceInfo.Host + ":" + ServiceInfo.Port + " HTTP/1.1\r\nProxy-Connection: keep-alive\r\nHost: " + ServiceInfo.Host + "\r\n\r\n";
+            // Send a CONNECT command to the SSL server, named by its endpoint when it has no host name
+            string host = (ServiceInfo.Host != null) ? ServiceInfo.Host : ServiceInfo.EndPoint.Address.ToString();
+            int port = (ServiceInfo.Host != null) ? ServiceInfo.Port : ServiceInfo.EndPoint.Port;
+            string command = "CONNECT " + host + ":" + port + " HTTP/1.1\r\nProxy-Connection: keep-alive\r\nHost: " + host + "\r\n\r\n";
             byte[] commandbuf = System.Text.Encoding.UTF8.GetBytes(command);
             proxystream.Write(commandbuf, 0, commandbuf.Length);
 
@@ -244,7 +246,7 @@ namespace MeshInterface
                 proxystream = null;
 
                 stream = new SslStream(client.GetStream(), false, new RemoteCertificateValidationCallback(RemoteCertificateValidation), new LocalCertificateSelectionCallback(LocalCertificateSelection));
-                stream.BeginAuthenticateAsClient(ServiceInfo.Host, new AsyncCallback(OnAuthenticated), null);
+                stream.BeginAuthenticateAsClient((ServiceInfo.Host != null) ? ServiceInfo.Host : ServiceInfo.EndPoint.Address.ToString(), new AsyncCallback(OnAuthenticated), null);
             }
             else if (proxyResponse.StartsWith("HTTP/1.1 403 Forbidden") && ProxyInUse.Host.EndsWith(".corp.example", true, null) && ProxyInUse.ToString() != "http://proxy-b.corp.example:911/")
             {
@@ -535,7 +537,8 @@ namespace MeshInterface
 						Array.Copy(buffer, ptr, nodeid, 0, 32);
 						ptr += 32;
 						NodeSummaryInfo node = null;
-						foreach(MeshSummaryInfo mesh in Meshs)
+						// Before the mesh list comes, no node is known.
+						if (Meshs != null) foreach(MeshSummaryInfo mesh in Meshs)
 						{
 							if (mesh.nodes != null)
 							{
@@ -554,8 +557,8 @@ namespace MeshInterface
 						if (node != null)
 						{
 							node.powerdata = powerdata;
+							if (OnNodeInfoChanged != null) OnNodeInfoChanged(this, node);
 						}
-						if (OnNodeInfoChanged != null) OnNodeInfoChanged(this, node);
 					}
 					if (OnPowerBlocksChanged != null) OnPowerBlocksChanged(this);
 					break;
@@ -571,7 +574,8 @@ namespace MeshInterface
 					Array.Copy(buffer, offset + 4, nodeid, 0, 32);
 					Int16 powerstate = IPAddress.NetworkToHostOrder((Int16)BitConverter.ToInt16(buffer, offset + 4 + 32));
 					NodeSummaryInfo node = null;
-					foreach(MeshSummaryInfo mesh in Meshs)
+					// Before the mesh list comes, no node is known.
+					if (Meshs != null) foreach(MeshSummaryInfo mesh in Meshs)
 					{
 						if (mesh.nodes != null)
 						{
@@ -754,9 +758,11 @@ namespace MeshInterface
                     byte[] block = new byte[len - 4];
                     Array.Copy(buffer, offset + 4, block, 0, len - 4);
                     PolicyInfoBlock policy = PolicyInfoBlock.Unserialize(block);
+                    if (policy == null) return;
                     PolicyBlocks[policy.PolicyIdHex] = policy;
-                    ArrayList meshlist;
-                    lock (Meshs) { meshlist = new ArrayList(Meshs); }
+                    // Before the mesh list comes, no mesh takes the policy.
+                    ArrayList meshlist = new ArrayList();
+                    if (Meshs != null) lock (Meshs) { meshlist = new ArrayList(Meshs); }
                     MeshSummaryInfo changedmesh = null;
                     foreach (MeshSummaryInfo mesh in meshlist)
                     {
@@ -1235,12 +1241,14 @@ namespace MeshInterface
 
 		public void Write(byte[] data)
 		{
-			if (stream == null) return;
+			// Shutdown may clear the stream on another thread: this write keeps the one it found.
+			SslStream s = stream;
+			if (s == null) return;
             if (CommandViewer != null) { CommandViewer.ProcessCommand(false, data, 0, data.Length); }
-			lock(stream)
+			lock(s)
 			{
 				lockcount++;
-				try { stream.Write(data); BytesOut += data.Length; } catch (Exception) { }
+				try { s.Write(data); BytesOut += data.Length; } catch (Exception) { }
 				lockcount--;
 			}
 		}
@@ -1508,8 +1516,8 @@ namespace MeshInterface
             }
             ((MemoryStream)methodArgsWriter.BaseStream).SetLength(0);
 
-            int commsize = (4 + 4 + 4 + 4 + 2 + initString.Length + 1 + 2 + actionname.Length + 1);
-            if (methodname != null) commsize += (2 + methodname.Length + 1);
+            int commsize = (4 + 4 + 4 + 4 + 2 + UTF8Encoding.UTF8.GetByteCount(initString) + 1 + 2 + UTF8Encoding.UTF8.GetByteCount(actionname) + 1);
+            if (methodname != null) commsize += (2 + UTF8Encoding.UTF8.GetByteCount(methodname) + 1);
             if (methodArgs != null) commsize += methodArgs.Length;
 
             byte[] initStringBytes = UTF8Encoding.UTF8.GetBytes(initString);
@@ -1762,7 +1770,7 @@ namespace MeshInterface
 
             public bool GetNext()
             {
-                if ((data.Length < 4) || ((data.Length - 4) < ptr)) return false;
+                if ((data.Length < 3) || ((data.Length - 3) < ptr)) return false;
                 valtype = (DBTYPE)data[ptr];
                 int len = (ushort)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, ptr + 1));
                 if (ptr + 3 + len > data.Length) return false;

@@ -65,7 +65,7 @@ namespace MeshInterface
 				listener.Start();
 				listener.BeginAcceptTcpClient(AcceptTcpClientSink, null);
 			}
-			catch (SocketException) { return false; }
+			catch (SocketException) { listener = null; return false; }
 			localport = ((IPEndPoint)listener.LocalEndpoint).Port;
 			UpdateStatus();
 			return true;
@@ -188,7 +188,7 @@ namespace MeshInterface
 			{
 				Error = MeshErrorCodes.UNKNOWN;
 				try { readersock.GetStream().BeginRead(buffer, 0, buffer.Length, new AsyncCallback(ReadTcpClientSink), sender); keepclosing = true; }
-				catch (IOException) { }
+				catch (IOException) { sender.Close(); } // the mesh side is closed too
 			}
 			if (keepclosing == false)
 			{
@@ -232,8 +232,9 @@ namespace MeshInterface
 				OutBytes += len;
 				UpdateStatus();
 
-				// Only one read is outstanding per stream, which keeps the bytes in order.
-				try { readersock.GetStream().BeginRead(buffer, 0, buffer.Length, new AsyncCallback(ReadTcpClientSink), s); } catch (Exception) { }
+				// Only one read is outstanding per stream, which keeps the bytes in order. A read that
+				// can't start closes the stream, whose state handler closes the socket.
+				try { readersock.GetStream().BeginRead(buffer, 0, buffer.Length, new AsyncCallback(ReadTcpClientSink), s); } catch (Exception) { s.Close(); }
 			}
 		}
 	}

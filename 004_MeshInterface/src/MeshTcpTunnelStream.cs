@@ -67,8 +67,8 @@ namespace MeshInterface
 		{
 			this.server = server;
 			// Ids come from one counter shared by all streams, starting at 1, and are the key
-			// under which the stream sits in server.TcpTunnels.
-			relayid = NextRelayId++;
+			// under which the stream sits in server.TcpTunnels; one still in use there, or 0, is
+			// passed over.
 
 			this.targetnode = nodeid;
 			ep = null;
@@ -79,14 +79,16 @@ namespace MeshInterface
 			
 			// Since there is no routing table, do it here	
 			lock (server.TcpTunnels)
+			{
+				do { relayid = NextRelayId++; } while ((relayid == 0) || server.TcpTunnels.ContainsKey(relayid));
 				server.TcpTunnels.Add(relayid, this);
+			}
 		}
 		
 		// Build a new relay stream (called by a component)
 		public MeshTcpTunnelStream(MeshSwarmServer server, byte[] nodeid, IPEndPoint ep, bool tls, object user)
 		{
 			this.server = server;
-			relayid = NextRelayId++;
 
 			this.targetnode = nodeid;
 			this.ep = ep;
@@ -97,7 +99,10 @@ namespace MeshInterface
 			
 			// Since there is no routing table, do it here	
 			lock (server.TcpTunnels)
+			{
+				do { relayid = NextRelayId++; } while ((relayid == 0) || server.TcpTunnels.ContainsKey(relayid));
 				server.TcpTunnels.Add(relayid, this);
+			}
 		}
 
 		// Start the stream. This happens when a local TCP client connects.

@@ -130,8 +130,8 @@ namespace MeshInterface
             }
 
             origMsg = signedCms.ContentInfo.Content;
-            // signedCms is expected to have signer's endEntity cert(only) included
-            cert = signedCms.Certificates[0];
+            // The signer's certificate, whatever other certificates the message carries
+            cert = signedCms.SignerInfos[0].Certificate;
             return true;
         }
 
@@ -263,6 +263,7 @@ namespace MeshInterface
                             myCache.Add(new Uri(URL), "Digest", credentials);
                             webRequest.Credentials = myCache;
                         }
+                        if (certificates != null) webRequest.ClientCertificates = certificates;
                         webRequest.PreAuthenticate = true;
                         webRequest.ConnectionGroupName = "*";
 
@@ -324,6 +325,7 @@ namespace MeshInterface
                     byte[] webResponseBuffer = new byte[webResponse.ContentLength];
                     int toread = (int)webResponse.ContentLength, pos = 0, r = webResponseStream.Read(webResponseBuffer, pos, toread);
                     while (r != 0) { pos += r; toread -= r; r = webResponseStream.Read(webResponseBuffer, pos, toread); }
+                    webResponse.Close();
                     return webResponseBuffer;
                 }
                 else
@@ -336,6 +338,7 @@ namespace MeshInterface
                     byte[] webResponseBuffer = buffer.ToArray();
                     RecycleMemoryStream(buffer);
                     RecycleByteArray(tmp);
+                    webResponse.Close();
                     return webResponseBuffer;
                 }
             }
@@ -430,8 +433,8 @@ namespace MeshInterface
         public static byte[] HashFile(FileInfo file)
         {
             using (SHA256Managed sha512 = new SHA256Managed())
+            using (FileStream fs = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                FileStream fs = new FileStream(file.FullName, FileMode.Open);
                 byte[] buffer = GetByteArray();
                 int read = fs.Read(buffer, 0, buffer.Length);
                 while (read > 0)
@@ -873,7 +876,7 @@ namespace MeshInterface
             int size = System.Runtime.InteropServices.Marshal.SizeOf(typeof(T));
             byte[] buf = new byte[size];
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
-            System.Runtime.InteropServices.Marshal.StructureToPtr(msg, ptr, true);
+            System.Runtime.InteropServices.Marshal.StructureToPtr(msg, ptr, false);
             System.Runtime.InteropServices.Marshal.Copy(ptr, buf, 0, size);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
             return buf;
@@ -1052,8 +1055,11 @@ namespace MeshInterface
                 byte[] key = null;
                 using (SHA256Managed sha = new SHA256Managed())
                 {
-                    sha.ComputeHash(rand);
-                    key = sha.ComputeHash(Encoding.UTF8.GetBytes(siteIdentifierKey));
+                    // The key is the hash of the random bytes followed by the site key.
+                    byte[] site = Encoding.UTF8.GetBytes(siteIdentifierKey);
+                    sha.TransformBlock(rand, 0, rand.Length, null, 0);
+                    sha.TransformFinalBlock(site, 0, site.Length);
+                    key = sha.Hash;
 
                 }
                 byte[] xident = new byte[3 + 4]; // 3 random bytes + 4 bytes identifier. Version 1 only.
@@ -1091,8 +1097,10 @@ namespace MeshInterface
                 byte[] key = null;
                 using (SHA256Managed sha = new SHA256Managed())
                 {
-                    sha.ComputeHash(rand);
-                    key = sha.ComputeHash(Encoding.UTF8.GetBytes(siteIdentifierKey));
+                    byte[] site = Encoding.UTF8.GetBytes(siteIdentifierKey);
+                    sha.TransformBlock(rand, 0, rand.Length, null, 0);
+                    sha.TransformFinalBlock(site, 0, site.Length);
+                    key = sha.Hash;
                 }
 
                 byte[] ident = new byte[4];
