@@ -60,8 +60,9 @@ namespace AMTInfoBrowser.Tests
                     BinaryReader r = new BinaryReader(new MemoryStream(data));
                     ushort sequence = r.ReadUInt16();
                     string provider = r.ReadString(), method = r.ReadString();
-                    if (method == "GetNames") agent.WriteDataBlock("DIAG", Response(sequence, new[] { "Hardware" }, null));
-                    else if (method == "GetQueries") agent.WriteDataBlock("DIAG", Response(sequence, new[] { "GetBios", "SetClock" }, null));
+                    // A provider with no queries answers with no list at all.
+                    if (method == "GetNames") agent.WriteDataBlock("DIAG", Response(sequence, new[] { "Empty", "Hardware" }, null));
+                    else if (method == "GetQueries") agent.WriteDataBlock("DIAG", Response(sequence, (provider == "Empty") ? null : new[] { "GetBios", "SetClock" }, null));
                     else if (provider == "Hardware" && method == "GetBios") agent.WriteDataBlock("DIAG", Response(sequence, null, Bios));
                 };
                 agent.Start();

@@ -35,6 +35,13 @@ namespace AMTInfoBrowser.Tests
         [Fact]
         public void TheDialogListsTheEngineAndUnprovisionsIt()
         {
+            // Version 2.5 brought the remote configuration and what follows it.
+            Engine("AMT=2.5.0\tFlash=2.5.0", "2", "1");
+            using (MeInfoForm form = new MeInfoForm())
+            {
+                form.Show();
+                Assert.Equal("Enabled", Rows(form)["Remote configuration"]);
+            }
             Engine("AMT=8.1.20\tFlash=8.1.20", "2", "1");
             using (MeInfoForm form = new MeInfoForm())
             {

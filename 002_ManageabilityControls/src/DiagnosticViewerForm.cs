@@ -193,7 +193,8 @@ namespace ManageabilityControls
                             }
                             else if ((reply.Sequence > 10000) && (reply.Sequence < 11000) && (AF_Providers != null))
                             {
-                                AF_ProvidersQueries[AF_Providers[reply.Sequence - 10001]] = reply.StringData;
+                                // A provider that lists no queries offers none.
+                                AF_ProvidersQueries[AF_Providers[reply.Sequence - 10001]] = (reply.StringData != null) ? reply.StringData : new string[0];
                                 // The combo box is rebuilt only when the reply carrying the last
                                 // provider's index arrives.
                                 if ((reply.Sequence - 10001) == (AF_Providers.Length - 1)) UpdateComboBox();
@@ -372,6 +373,8 @@ namespace ManageabilityControls
             // Restores the query list captured from the designer items at construction time.
             customRequestComboBox.Items.AddRange((string[])possibleQueries.ToArray(typeof(string)));
             customRequestComboBox.Enabled = true;
+            // Counted as the offline display is, so the decrement in DisplayManagementDataEx balances.
+            PendingRequests++;
             UpdateStatusLabel();
             DisplayManagementDataEx(null);
         }
@@ -450,9 +453,9 @@ namespace ManageabilityControls
 
                     PendingRequests++;
                     UpdateStatusLabel();
-                    // The WMI query runs on a worker thread, which reads customQuery. Its result
-                    // comes back to the GUI thread through DisplayManagementData.
-                    new Thread(new ThreadStart(WmiLocalRead)).Start();
+                    // The WMI query runs on a worker thread, which is handed this customQuery. Its
+                    // result, or none, comes back to the GUI thread through DisplayManagementData.
+                    new Thread(new ParameterizedThreadStart(WmiLocalRead)).Start(customQuery);
                 }
                 else
                 {
@@ -507,10 +510,10 @@ namespace ManageabilityControls
             }
         }
 
-        private void WmiLocalRead()
+        private void WmiLocalRead(object query)
         {
-            ManagementData mdata = ManagementData.GetWmiQuery(customQuery);
-            if (mdata != null) DisplayManagementData(mdata);
+            ManagementData mdata = ManagementData.GetWmiQuery((string)query);
+            DisplayManagementData(mdata);
         }
 
         private void saveToolStripMenuItem_Click(object sender, EventArgs e)

@@ -98,10 +98,9 @@ namespace ManageabilityControls
             }
 
             // Information below is only available on 2.5.x and beyond.
-            if (ManagementEngine.GetVersion().CompareTo(2.5M) <= 0) return;
+            if (ManagementEngine.GetVersion().CompareTo(2.5M) < 0) return;
 
-            // Reached only when the version is above 2.5. A version of exactly 2.5 stops before
-            // this point.
+            // Reached only when the version is 2.5 or above.
             bool amtConfiguration = ManagementEngine.MeInfo.GetZeroTouchEnabled();
             AddValue(Properties.Resources.RemoteConfiguration, amtConfiguration ? Properties.Resources.Enabled : Properties.Resources.Disabled, provisioningGroup);
             

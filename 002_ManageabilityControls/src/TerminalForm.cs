@@ -272,7 +272,7 @@ namespace ManageabilityControls
                 int bytesRead = ns.EndRead(ar);
                 // A read of zero bytes means the peer has closed the connection, so the client's
                 // entry is removed and no further read is posted.
-                if (bytesRead == 0) { relayClientsBuffers.Remove(client); return; } // This client has closed the connection.
+                if (bytesRead == 0) { relayClientsBuffers.Remove(client); client.Close(); return; } // This client has closed the connection.
                 byte[] data = new byte[bytesRead];
                 // Only the bytes actually read are copied, because the shared buffer is reused by
                 // the next BeginRead. For example, if 10 bytes arrive, a 10-byte array goes to the
@@ -281,7 +281,7 @@ namespace ManageabilityControls
                 serial.Write(data);
                 ns.BeginRead(buffer, 0, 256, ReceiveAsyncCallback, client);
             }
-            catch (Exception) { relayClientsBuffers.Remove(client); }
+            catch (Exception) { relayClientsBuffers.Remove(client); client.Close(); }
         }
 
         /// <summary>
@@ -513,8 +513,8 @@ namespace ManageabilityControls
                 captureTerminalDataToolStripMenuItem.Checked = false;
             }
 
-            // Stop all relays.
-            foreach (TcpClient client in relayClientsBuffers.Keys) { client.Close(); }
+            // Stop all relays. The clients are listed first, as closing them makes their reads remove them.
+            foreach (TcpClient client in relayClientsBuffers.Keys.Cast<TcpClient>().ToArray()) { client.Close(); }
             relayClientsBuffers.Clear();
             if (relayListener != null) relayListener.Stop();
             relayListener = null;
