@@ -191,10 +191,13 @@ namespace AMTInfoBrowser.Tests
             Push("startScanButton");
             Wait(() => found.Items.Count == 1);
             found.Items[0].Selected = true;
+            // Found on the TLS port, it is added with that port.
+            ((AmtDiscovery2.AmtDiscoveredComputer)found.Items[0].Tag).UseTls = true;
             OnModal(modal => { modal.Controls.OfType<TextBox>().ToArray()[2].Text = "P@ssw0rd"; modal.AcceptButton.PerformClick(); });
             Push("addSelectedComputerButton");
             // The computer found is named as this machine names the address.
             Assert.Equal(System.Net.Dns.GetHostEntry("127.0.0.1").HostName, Computers.Nodes.Cast<TreeNode>().Single().Text);
+            Assert.Equal(16993, ((AmtSystem)Computers.Nodes[0].Tag).Port);
         }
 
         [Fact]
@@ -273,6 +276,9 @@ namespace AMTInfoBrowser.Tests
             Push("Remotectrlbutton");
             Assert.Equal(new uint[] { 0xC1, 8, 0 }, device.BootOptions);
             ((Form)((AmtSystem)Computers.Nodes[0].Tag).ControlForm).Close();
+            // With no computer selected, another tab shows nothing of one.
+            ((TreeView)Field(form, "mainTreeView")).SelectedNode = null;
+            ShowTab("eventLogTabPage");
         }
 
         [Fact]
@@ -521,6 +527,13 @@ namespace AMTInfoBrowser.Tests
             OnModal(Save(file));
             Click("motherBoardSerialCSVToolStripMenuItem");
             Assert.Equal(new[] { "BSN-0042, " }, File.ReadAllLines(file));
+            // A board that can't be read leaves the memory and disks unread too: the report still comes.
+            device.WsMan.Instances("CIM_Card").Clear();
+            ((AmtSystem)Computers.Nodes[0].Tag).Assets.ClearCache();
+            file = Path.Combine(folder, "Report2.txt");
+            OnModal(Save(file));
+            Click("assetsPoliciesToolStripMenuItem");
+            Assert.Contains("Host Name: 127.0.0.1\r\n", File.ReadAllText(file));
         }
 
         // The mesh server stand-in, registered as a custom service, as MeshServer.exe --register does.

@@ -1288,7 +1288,7 @@ namespace AMT_Info_Browser
 #if !SILVER_BULLET
             if ((system == null) || (system.State != AmtSystemObjState.Connected)) return false;
 #endif
-            StreamWriter sw;
+            StreamWriter sw = null;
             AmtHardwareBaseBoard Baseboard;
 
             try
@@ -1311,6 +1311,7 @@ namespace AMT_Info_Browser
             }
             catch
             {
+                if (sw != null) sw.Close();
                 System.Windows.Forms.MessageBox.Show(AMT_Info_Browser.Properties.Resources.Exportfailmsg,
                                 AMT_Info_Browser.Properties.Resources.Errorexportexcelmsgtle);
                 return false;
@@ -1332,7 +1333,7 @@ namespace AMT_Info_Browser
             }
 
             string[] strHeader = { "Host Name", "CPU Info", "MB Manu", "MB Prod", "MB Version", "MB Serial No", "RAM", "HDD" };
-            StreamWriter sw;
+            StreamWriter sw = null;
             try
             {
 
@@ -1389,7 +1390,7 @@ namespace AMT_Info_Browser
                 }
                 else
                 {
-                    sw.Write(", , , ");
+                    sw.Write(", , , , ");
                 }
                 AmtHardwareMemoryModule[] memory = system.Assets.GetMemoryModules();
                 string strMemory = null;
@@ -1432,6 +1433,7 @@ namespace AMT_Info_Browser
             }
             catch
             {
+                if (sw != null) sw.Close();
                 System.Windows.Forms.MessageBox.Show(AMT_Info_Browser.Properties.Resources.Exportfailmsg,
                                 AMT_Info_Browser.Properties.Resources.Errorexportexcelmsgtle);
                 return false;
@@ -1606,6 +1608,7 @@ namespace AMT_Info_Browser
                     {
                         MessageBox.Show(AMT_Info_Browser.Properties.Resources.Fileerrormsg,
                                 AMT_Info_Browser.Properties.Resources.Fileerroemsgtle);
+                        myFs.Close();
                     }
                     else
                     {
@@ -1631,6 +1634,7 @@ namespace AMT_Info_Browser
                         {
                             MessageBox.Show(AMT_Info_Browser.Properties.Resources.NVRAMfullmsg,
                                 AMT_Info_Browser.Properties.Resources.NVRAMfullmsgtle);
+                            myFs.Close();
                             return;
                         }
 
@@ -1640,6 +1644,7 @@ namespace AMT_Info_Browser
                             {
                                 MessageBox.Show(AMT_Info_Browser.Properties.Resources.NVRAMwriteerrormsg,
                                 AMT_Info_Browser.Properties.Resources.NVRAMwriteerrormsgtle);
+                                myFs.Close();
                                 return;
                             }
 
@@ -1870,7 +1875,7 @@ namespace AMT_Info_Browser
                     uint i = 1;
                     AmtHardwareMemoryModule[] memory = system.Assets.GetMemoryModules();
                     strAssets += RAM_INFO_HEADER;
-                    foreach (AmtHardwareMemoryModule mem in memory)
+                    if (memory != null) foreach (AmtHardwareMemoryModule mem in memory)
                     {
                         ulong LogestSize = mem.Size / 1024;
                         strAssets = strAssets + i + "-" + LogestSize + " MB ";
@@ -1881,7 +1886,7 @@ namespace AMT_Info_Browser
                     i = 1;
                     AmtHardwareMediaDevice[] drive = system.Assets.GetMediaDevices();
                     strAssets += HARD_DISK_INFO_HEADER + "\r\n";
-                    foreach (AmtHardwareMediaDevice HDrive in drive)
+                    if (drive != null) foreach (AmtHardwareMediaDevice HDrive in drive)
                     {
                         ulong j = HDrive.MaxMediaSize / 1048576;
                         strAssets = strAssets + i + "-" + j + " MB " + HDrive.ModelNumber + "\r\n";
@@ -1898,7 +1903,7 @@ namespace AMT_Info_Browser
                     strPolicy += POLICY_HEADER;
                     CircuitBreakerPolicyInfoType[] policies = system.CircuitBreaker.GetCircuitBreakerPolicies();
                     int iPolicyCount = 0;
-                    foreach (CircuitBreakerPolicyInfoType policy in policies)
+                    if (policies != null) foreach (CircuitBreakerPolicyInfoType policy in policies)
                     {
                         // Add the policy name
                         iPolicyCount++;
@@ -1975,6 +1980,8 @@ namespace AMT_Info_Browser
                 return;
             }
 
+            // Printing takes the pages off the text; the file gets the whole of it.
+            string report = strAssetsAndPoliciesToPrint;
             if ((printdialog != null) && (printdialog.ShowDialog() == DialogResult.OK))
             {
                 PrintDocument document = new PrintDocument();
@@ -1992,7 +1999,7 @@ namespace AMT_Info_Browser
                 savefiledialog.Filter = "Text Files (*.txt)|*.txt";
 
                 if (savefiledialog.ShowDialog() == DialogResult.OK)
-                    System.IO.File.WriteAllText(savefiledialog.FileName, strAssetsAndPoliciesToPrint);
+                    System.IO.File.WriteAllText(savefiledialog.FileName, report);
 
             }
         }

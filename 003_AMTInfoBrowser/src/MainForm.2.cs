@@ -503,13 +503,13 @@ namespace AMT_Info_Browser {
                 try
                 {
                     // The handler re-enters itself on the UI thread and returns. If the form is
-                    // disposed, the exception is swallowed and processing continues on the calling
-                    // thread.
+                    // disposed, the exception is swallowed and the update dropped.
                     this.Invoke(new MeshControl.NodeUpdateHandler(meshControl_OnNodeStateUpdated), sender, action, node);
                     return;
                 }
                 catch (ObjectDisposedException)
                 {
+                    return;
                 }
             }
 
@@ -559,8 +559,8 @@ namespace AMT_Info_Browser {
 				nib = _NodeTrak.NodeInfo;
 			} else {
 				MeshStore store = MeshStore.GetGlobalStore();
-				// With no global store this returns true, even though no credentials were set.
-				if(store==null) return true;
+				// With no global store no credentials are known.
+				if(store==null) return false;
 				NodeTrak node = (NodeTrak) store.Nodes[computer.MeshId];
 				if((node==null)||(node.NodeInfo==null)||(node.NodeInfo.MeInfo==null)) return false;
 				nib = node.NodeInfo;

@@ -125,7 +125,7 @@ namespace AMT_Info_Browser
             // This handler needs an AmtSystem node. Index 2 is the Remote Control tab, and an
             // automatic state query is run only for directly identified systems, not for
             // mesh-routed ones.
-            if ((treenode.Tag == null) || (treenode.Tag.GetType() != typeof(AmtSystem))) return;
+            if ((treenode == null) || (treenode.Tag == null) || (treenode.Tag.GetType() != typeof(AmtSystem))) return;
 
             AmtSystem obj = (AmtSystem)treenode.Tag;
 
@@ -245,9 +245,10 @@ namespace AMT_Info_Browser
                 }
 
                 string csvfilename = saveFileDialog.FileName;
+                StreamWriter outStream = null;
                 try
                 {
-                    StreamWriter outStream = new StreamWriter(csvfilename, false);
+                    outStream = new StreamWriter(csvfilename, false);
                     
                     for (int i = 0; i < eventLogListView.Columns.Count; i++)
                     {
@@ -286,6 +287,7 @@ namespace AMT_Info_Browser
                 }
                 catch
                 {
+                    if (outStream != null) outStream.Close();
                     MessageBox.Show(global::AMT_Info_Browser.Properties.Resources.Exportfailmsg, global::AMT_Info_Browser.Properties.Resources.Exportfailmsgtle);
                 }
 
@@ -662,7 +664,8 @@ namespace AMT_Info_Browser
             }
             catch
             {
-                UpdatePowerState2(computer, AmtRemoteControl.AmtPowerStates.Unknown);
+                // The window may be gone by now; then there is nothing to show the state in.
+                try { UpdatePowerState2(computer, AmtRemoteControl.AmtPowerStates.Unknown); } catch (Exception) { }
             }
         }
         internal delegate void UpdatePowerState2Handler(AmtSystem computer, AmtRemoteControl.AmtPowerStates sysPowerState);

@@ -485,9 +485,9 @@ namespace AMT_Info_Browser
                 f.Hostname = dc.Hostname;
                 if (f.ShowDialog(this) == DialogResult.OK)
                 {
-                    // Manually added machines always use port 16992 here, even when the discovered
-                    // computer reports TLS.
-                    AmtSystem ns = new AmtSystem(f.Hostname, 16992, f.Username, f.Password, f.RememberPassword, false);
+                    // The port follows the TLS that the discovered computer reports: 16993 with
+                    // TLS, 16992 without.
+                    AmtSystem ns = new AmtSystem(f.Hostname, dc.UseTls ? 16993 : 16992, f.Username, f.Password, f.RememberPassword, false);
                     ns.UseTls = dc.UseTls;
                     ns.Tag = new ISDUUtils.UserOptions();
                     AddComputer(ns);

@@ -293,7 +293,7 @@ namespace AMT_Info_Browser
                 // The list is emptied even when ClearLog fails; the failure is reported only by
                 // the message box.
                 eventLogListView.Items.Clear();
-                computer.SecurityAdmin.CommitChanges();
+                if (computer.SecurityAdmin != null) computer.SecurityAdmin.CommitChanges();
             }
             catch { ErrorDisconnection(); }
         }

@@ -141,7 +141,7 @@ namespace AMT_Info_Browser
 
             // This handler is called with null event args, so it must not read them.
             RemoteControl_CheckedChanged(this, null);
-            if (computer.State == AmtSystemObjState.Connected)
+            if (computer.State != AmtSystemObjState.Connected)
             {
                 this.SettargetimageGrp.Enabled = false;
                 this.remoteCmdBootImageRadioButton.Enabled = false;
@@ -567,7 +567,7 @@ namespace AMT_Info_Browser
 
             // Processors
             AmtHardwareProcessor[] processors = computer.Assets.GetProcessors();
-            if (baseBoard != null)
+            if (processors != null)
             {
                 group = new ListViewGroup(Properties.Resources.AssetProcessors);
                 assetListView.Groups.Add(group);
