@@ -139,8 +139,7 @@ namespace ManageabilityStack
                     // fails. The SOAP path drops it only on success.
                     EventLogCache = null;
                     AMT_MessageLog wsmanMessageLog = new AMT_MessageLog(parent.WsMan.Client);
-                    AmtCallStatus retVal = (AmtCallStatus)wsmanMessageLog.ClearLog();
-                    return retVal;
+                    return (AmtCallStatus)wsmanMessageLog.ClearLog();
                 }
                 catch (Exception)
                 {
@@ -529,20 +528,20 @@ namespace ManageabilityStack
                 }
                 else    // Domain Type 0: AMT 2.2 only supports IPv4
                 {
-                    AlertSubscriptionType as2 = new AlertSubscriptionType();
-                    as2.AlertSubscriptionPolicyID = policyId;
+                    AlertSubscriptionType alertSubscription = new AlertSubscriptionType();
+                    alertSubscription.AlertSubscriptionPolicyID = policyId;
                     if (ip == null) return null;
                     byte[] addrbytes = ip.GetAddressBytes();
                     if (addrbytes.Length != 4) return null;
                     // Only a 4-byte address is accepted here, because this path handles IPv4
                     // destinations only. An IPv6 address or a bare hostname returns null.
-                    as2.DestinationAddress = (UInt32)((uint)(addrbytes[0] << 24) + (uint)(addrbytes[1] << 16) + (uint)(addrbytes[2] << 8) + (uint)(addrbytes[3]));
+                    alertSubscription.DestinationAddress = (UInt32)((uint)(addrbytes[0] << 24) + (uint)(addrbytes[1] << 16) + (uint)(addrbytes[2] << 8) + (uint)(addrbytes[3]));
                     SubscriptionsCache = null;
-                    uint subscriptionHandle2;
-                    AmtCallStatus commandStatus = (AmtCallStatus)service.SubscribeForAlert(as2, out subscriptionHandle2);
+                    uint subscriptionHandle;
+                    AmtCallStatus commandStatus = (AmtCallStatus)service.SubscribeForAlert(alertSubscription, out subscriptionHandle);
                     if (commandStatus != AmtCallStatus.SUCCESS) return null;
                     SubscriptionsCache = null;
-                    return new AmtAlertSubscription(subscriptionHandle2, ip, policyId);
+                    return new AmtAlertSubscription(subscriptionHandle, ip, policyId);
                 }
             }
         }

@@ -101,16 +101,16 @@ namespace ManageabilityStack {
 
                 // Handle 0 is treated as the wired port and any other handle as wireless, which
                 // always reports a shared MAC address.
-                if ((uint)handle == 0) {
+                if (handle == 0) {
                     settings.HardwareAddressDescription = "Wired";
-                    bool noMacAddressSharing = false;
+                    bool sharedStaticIp = false;
                     // Either a shared static IP or a shared dynamic IP reported as true is enough
                     // to report shared MAC mode.
-                    if (interfaceSettings.SharedStaticIpExist && (interfaceSettings.SharedStaticIp == true)) noMacAddressSharing = true;
-                    bool noMacAddressSharing2 = false;
-                    if (interfaceSettings.SharedDynamicIPExist && (interfaceSettings.SharedDynamicIP == true)) noMacAddressSharing2 = true;
+                    if (interfaceSettings.SharedStaticIpExist && (interfaceSettings.SharedStaticIp == true)) sharedStaticIp = true;
+                    bool sharedDynamicIp = false;
+                    if (interfaceSettings.SharedDynamicIPExist && (interfaceSettings.SharedDynamicIP == true)) sharedDynamicIp = true;
 
-                    if (noMacAddressSharing || noMacAddressSharing2) {
+                    if (sharedStaticIp || sharedDynamicIp) {
                         settings.InterfaceMode = InterfaceModeType.SHARED_MAC_ADDRESS;
                     } else {
                         settings.InterfaceMode = InterfaceModeType.SEPARATE_MAC_ADDRESS;
@@ -279,8 +279,7 @@ namespace ManageabilityStack {
         public AmtCallStatus SetVlanParameters(bool VLanMode, ushort VLanTag) {
             // VLAN settings are only written for the wired interface, handle 0.
             if (this.handle != 0) return AmtCallStatus.NOT_PERMITTED;
-            AmtCallStatus ret = (AmtCallStatus)service.SetVlanParameters(handle, false, VLanMode, VLanTag);
-            return ret;
+            return (AmtCallStatus)service.SetVlanParameters(handle, false, VLanMode, VLanTag);
         }
         public AmtCallStatus Get8021XWiredProfile(out XProfileType xprofile) {
             if (system.WsManOnly) {

@@ -7,7 +7,7 @@ using Intel.Manageability.WSManagement;
 namespace ManageabilityStack
 {
     /// <summary>
-    /// Implements the M4oF class providing access to AMT's user consent functionality.
+    /// Implements the AmtUserConsent class providing access to AMT's user consent functionality.
     /// </summary>
 	public class AmtUserConsent
 	{

@@ -462,12 +462,12 @@ namespace ManageabilityStack
         }
 
         // Generate and increment the nounce string
-        int getnc_nc = 0;
+        int nonceCount = 0;
         private string getnc(int length, bool increment = false)
         {
             char[] ztring = new char[length];
-            if (increment) { getnc_nc++; }
-            return getnc_nc.ToString(String.Format("X0{0}", length));
+            if (increment) { nonceCount++; }
+            return nonceCount.ToString(String.Format("X0{0}", length));
         }
 
         private String computeDigest(string method, String amtUsername, String amtPassword, String realm, String nonce, String qop, String cnonce)
