@@ -2157,7 +2157,7 @@ namespace AMT_Info_Browser
                 // set Content-Length header to the size of data array
                 httpRequest.ContentLength = data.Length;
 
-                Stream postStream_Renamed = null;
+                Stream postStream = null;
                 try
                 {
                     Uri webProxy = System.Net.WebRequest.DefaultWebProxy.GetProxy(ReportUri);
@@ -2168,19 +2168,19 @@ namespace AMT_Info_Browser
                         httpRequest.Proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
                     }
                     // write the data byte array to the stream
-                    postStream_Renamed = httpRequest.GetRequestStream();
+                    postStream = httpRequest.GetRequestStream();
                 }
                 catch
                 {
 
                 }
 
-                if (postStream_Renamed != null)
+                if (postStream != null)
                 {
-                    postStream_Renamed.Write(data, 0, data.Length);
+                    postStream.Write(data, 0, data.Length);
 
                     // close the stream
-                    postStream_Renamed.Close();
+                    postStream.Close();
 
                     // reading the response back from the server
                     HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();

@@ -252,9 +252,9 @@ namespace AMT_Info_Browser {
             }
         }
 
-        public void SetAllowServices(AMTServiceOptions Obj1)
+        public void SetAllowServices(AMTServiceOptions serviceOptions)
         {
-            string strDropPorts = Obj1.strDropPorts;
+            string strDropPorts = serviceOptions.strDropPorts;
             string[] strDropPortsRanges;
             if (strDropPorts != null)
             {
@@ -373,13 +373,12 @@ namespace AMT_Info_Browser {
             CircuitBreakerPolicyType objPolicy = GetPolicy(computer);
             if (objPolicy != null)
             {
-                uint PolicyCeationHandle = 0;
-                PolicyCeationHandle = computer.CircuitBreaker.CircuitBreakerCreatePolicy(objPolicy);
-                // A handle of 0xFFFFFFFF marks a failed create. The policy is then not enabled,
+                uint PolicyCreationHandle = computer.CircuitBreaker.CircuitBreakerCreatePolicy(objPolicy);
+                // An invalid handle marks a failed create. The policy is then not enabled,
                 // and the user is shown a message instead.
-                if (PolicyCeationHandle != 0xFFFFFFFF)
+                if (PolicyCreationHandle != AmtCircuitbreaker.InvalidHandle)
                 {
-                    computer.CircuitBreaker.CircuitBreakerEnablePolicy(PolicyCeationHandle, 0);
+                    computer.CircuitBreaker.CircuitBreakerEnablePolicy(PolicyCreationHandle, 0);
                     if (true == boRefreshFlag)
                         RefreshNetworkpolicyTab();
                 }

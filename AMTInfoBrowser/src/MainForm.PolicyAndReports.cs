@@ -330,9 +330,9 @@ namespace AMT_Info_Browser
         /// Returns false without applying when boAllow is false and 53, 67 or 68 appears as a
         /// single port or range end. A null string clears both lists and still applies.
         /// </summary>
-        public bool boSetBlockLimitedServices(AMTServiceOptions Obj1, bool boAllow)
+        public bool boSetBlockLimitedServices(AMTServiceOptions serviceOptions, bool boAllow)
         {
-            string s1 = Obj1.strDropPorts;
+            string s1 = serviceOptions.strDropPorts;
             if (s1 != null)
             {
                 string[] s2 = s1.Split(',');

@@ -652,29 +652,29 @@ namespace AMT_Info_Browser
             AmtSystem obj = (AmtSystem)node.Tag;
             // The power state is read on a worker thread so a slow or unreachable machine does not
             // freeze the UI; any failure there is reported as Unknown.
-            new Thread(new ParameterizedThreadStart(UpdatePowerState1)).Start(obj);
+            new Thread(new ParameterizedThreadStart(ReadPowerState)).Start(obj);
         }
 
-        private void UpdatePowerState1(object obj)
+        private void ReadPowerState(object obj)
         {
             AmtSystem computer = (AmtSystem)obj;
             try
             {
-                UpdatePowerState2(computer, computer.Remote.GetSystemPowerState());
+                ShowPowerState(computer, computer.Remote.GetSystemPowerState());
             }
             catch
             {
                 // The window may be gone by now; then there is nothing to show the state in.
-                try { UpdatePowerState2(computer, AmtRemoteControl.AmtPowerStates.Unknown); } catch (Exception) { }
+                try { ShowPowerState(computer, AmtRemoteControl.AmtPowerStates.Unknown); } catch (Exception) { }
             }
         }
-        internal delegate void UpdatePowerState2Handler(AmtSystem computer, AmtRemoteControl.AmtPowerStates sysPowerState);
+        internal delegate void ShowPowerStateHandler(AmtSystem computer, AmtRemoteControl.AmtPowerStates sysPowerState);
 
-        private void UpdatePowerState2(AmtSystem computer, AmtRemoteControl.AmtPowerStates sysPowerState)
+        private void ShowPowerState(AmtSystem computer, AmtRemoteControl.AmtPowerStates sysPowerState)
         {
             // Results from the worker thread are marshalled back to the UI thread before any
             // control is touched.
-            if (this.InvokeRequired) { this.Invoke(new UpdatePowerState2Handler(UpdatePowerState2), new object[] { computer, sysPowerState }); }
+            if (this.InvokeRequired) { this.Invoke(new ShowPowerStateHandler(ShowPowerState), new object[] { computer, sysPowerState }); }
             else
             {
                 TreeNode treenode;

@@ -509,7 +509,7 @@ namespace AMT_Info_Browser
                 AmtSystem computer = (AmtSystem)tnDevType.Tag;
 
                 // If this is an onboard node still in provisioning mode, show the provisioning panel
-                if ((computer.MeshId != null) && ((object)computer.MeshInfo).GetType() == typeof(NodeTrak) && ((NodeTrak)(object)computer.MeshInfo).NodeInfo.MeInfo.GuestUser == null)
+                if ((computer.MeshId != null) && computer.MeshInfo.GetType() == typeof(NodeTrak) && ((NodeTrak)computer.MeshInfo).NodeInfo.MeInfo.GuestUser == null)
                 {
                     if (splitContainer1.Panel2.Controls.Contains(provisioningPanel) == false) {
                         splitContainer1.Panel2.Controls.Add(provisioningPanel);
@@ -517,19 +517,19 @@ namespace AMT_Info_Browser
                     }
 
                     // Set AMT password button visible if AMT hasn't been fully provisioned. setAmtPasswordButton will setup AMT correctly.
-                    NodeTrak nt = (NodeTrak)(object)computer.MeshInfo;
+                    NodeTrak nt = (NodeTrak)computer.MeshInfo;
                     // Exactly one of the two setup buttons is visible: the secure password
                     // button when provisioningstate is 2, the manual setup button otherwise.
                     secureAmtPasswordButton.Visible = (nt.NodeInfo.MeInfo.provisioningstate == 2);
                     manualAmtSetupButton.Visible = !(nt.NodeInfo.MeInfo.provisioningstate == 2);
-                } else if ((computer.MeshId != null) && ((object)computer.MeshInfo).GetType() == typeof(MeshSwarmServer.NodeSummaryInfo) && ((MeshSwarmServer.NodeSummaryInfo)(object)computer.MeshInfo).pushblock.MeInfo.GuestUser == null) {
+                } else if ((computer.MeshId != null) && computer.MeshInfo.GetType() == typeof(MeshSwarmServer.NodeSummaryInfo) && ((MeshSwarmServer.NodeSummaryInfo)computer.MeshInfo).pushblock.MeInfo.GuestUser == null) {
                     if (splitContainer1.Panel2.Controls.Contains(provisioningPanel) == false) {
                         splitContainer1.Panel2.Controls.Add(provisioningPanel);
                         splitContainer1.Panel2.Controls.RemoveAt(0);
                     }
 
                     // Set AMT password button visible if AMT hasn't been fully provisioned. setAmtPasswordButton will setup AMT correctly.
-                    MeshSwarmServer.NodeSummaryInfo ni = (MeshSwarmServer.NodeSummaryInfo)(object)computer.MeshInfo;
+                    MeshSwarmServer.NodeSummaryInfo ni = (MeshSwarmServer.NodeSummaryInfo)computer.MeshInfo;
                     secureAmtPasswordButton.Visible = (ni.pushblock.MeInfo.provisioningstate == 2);
                     manualAmtSetupButton.Visible = !(ni.pushblock.MeInfo.provisioningstate == 2);
                 } else {
