@@ -461,8 +461,8 @@ namespace ManageabilityControls
 
         private void sendKeyCodeToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            sendKeyCodeForm sendKeyCode1 = new sendKeyCodeForm(this);
-            sendKeyCode1.Show(this);
+            sendKeyCodeForm keyCodeForm = new sendKeyCodeForm(this);
+            keyCodeForm.Show(this);
         }
 
         private void packetCodesActiveToolStripMenuItem_Click(object sender, EventArgs e)
@@ -806,7 +806,7 @@ namespace ManageabilityControls
         /// Same as StartSerial, but for a serial driver that was created elsewhere. It only wires
         /// the events and starts the driver.
         /// </summary>
-        private void StartSerial2()
+        private void StartExistingSerial()
         {
             if (serial != null)
             {
@@ -831,8 +831,7 @@ namespace ManageabilityControls
                     terminalControl.ResetScreen();
                 }
 
-                AmtRedirectorWrapper.IMRResult ret;
-                ret = serial.Start();
+                AmtRedirectorWrapper.IMRResult ret = serial.Start();
                 if (ret != AmtRedirectorWrapper.IMRResult.Success)
                 {
                     MessageBox.Show(this, "Serial-over-LAN error: " + ret.ToString(), "Serial-over-LAN", MessageBoxButtons.OK, MessageBoxIcon.Error);
