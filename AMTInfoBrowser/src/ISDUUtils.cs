@@ -138,22 +138,22 @@ namespace AMT_Info_Browser
         {
 
             Byte[] abIPAddr = System.BitConverter.GetBytes(iData);
-            string strConvertIpAddr7 = "";
+            string strConvertIpAddr = "";
             try
             {
-                strConvertIpAddr7 = abIPAddr[3].ToString();
-                strConvertIpAddr7 += ".";
-                strConvertIpAddr7 += abIPAddr[2].ToString();
-                strConvertIpAddr7 += ".";
-                strConvertIpAddr7 += abIPAddr[1].ToString();
-                strConvertIpAddr7 += ".";
-                strConvertIpAddr7 += abIPAddr[0].ToString();
+                strConvertIpAddr = abIPAddr[3].ToString();
+                strConvertIpAddr += ".";
+                strConvertIpAddr += abIPAddr[2].ToString();
+                strConvertIpAddr += ".";
+                strConvertIpAddr += abIPAddr[1].ToString();
+                strConvertIpAddr += ".";
+                strConvertIpAddr += abIPAddr[0].ToString();
             }
             catch
             {
                 throw;
             }
-            return strConvertIpAddr7;
+            return strConvertIpAddr;
         }
 
         // Circuitbreaker filters are used to pass ping packets.This groups all the constants

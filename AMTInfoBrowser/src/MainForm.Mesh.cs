@@ -220,7 +220,7 @@ namespace AMT_Info_Browser
         }
 
         /// <summary>
-        /// Only a LoginFailed error is shown to the user. The check comes before marshaling, so
+        /// Only a BADCREDENTIALS error is shown to the user. The check comes before marshaling, so
         /// other codes never cost an Invoke.
         /// </summary>
         private void server_OnError(MeshSwarmServer sender, MeshErrorCodes code, int extra)

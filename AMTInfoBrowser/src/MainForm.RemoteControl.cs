@@ -460,7 +460,7 @@ namespace AMT_Info_Browser
                             messagetitle = global::AMT_Info_Browser.Properties.Resources.Resetconfirmationmsgtle;
                             message = global::AMT_Info_Browser.Properties.Resources.Resetconfirmationmsg;
                             messagefail = global::AMT_Info_Browser.Properties.Resources.Resetfailmsg;
-                            // A reset cannot wake a sleeping machine, so for Sleep_2 or Sleep_3
+                            // A reset cannot wake a sleeping machine, so for PowerSleep or PowerSleepSuspend
                             // the reset turns into a power up.
                             if ((CurrentPowerState == AmtRemoteControl.AmtPowerStates.PowerSleep) || (CurrentPowerState == AmtRemoteControl.AmtPowerStates.PowerSleepSuspend))
                             {
@@ -481,8 +481,8 @@ namespace AMT_Info_Browser
                             messagetitle = global::AMT_Info_Browser.Properties.Resources.Powercycleconfirmationtle;
                             message = global::AMT_Info_Browser.Properties.Resources.Powercycleconfirmation;
                             messagefail = global::AMT_Info_Browser.Properties.Resources.Powercyclefail;
-                            // A power cycle of a machine in Sleep_3 is sent as a power up instead;
-                            // Sleep_2 is not remapped here, unlike the reset case.
+                            // A power cycle of a machine in PowerSleepSuspend is sent as a power up instead;
+                            // PowerSleep is not remapped here, unlike the reset case.
                             if (CurrentPowerState == AmtRemoteControl.AmtPowerStates.PowerSleepSuspend)
                             {
                                 op = AmtRemoteControl.AG_POWER_UP;
@@ -502,7 +502,7 @@ namespace AMT_Info_Browser
                                 }
                             }
                             AmtCallStatus result = Computer.Remote.SendRemoteControl(op, 343, 0, 0, 0, 0);
-                            // BufferTooSmall is treated as success along with Success; any other
+                            // BUFFER_TOO_SMALL is treated as success along with SUCCESS; any other
                             // status is shown to the user with the failure text.
                             if ((result != AmtCallStatus.SUCCESS) && (result != AmtCallStatus.BUFFER_TOO_SMALL))
                             {
@@ -555,7 +555,7 @@ namespace AMT_Info_Browser
             {
                 ((ISDUUtils.UserOptions)(Computer.Tag)).ImageOptions = ISDUUtils.AmtImageReboot.NoImageReboot;
                 byte op = AmtRemoteControl.AG_POWER_UP;
-                // Boot to BIOS must reset a machine that is running (On or Sleep_1), but must
+                // Boot to BIOS must reset a machine that is running (PowerOn or PowerSleepLight), but must
                 // power up a machine in any other state; a reset sent to a machine that is off
                 // would not boot it into setup.
                 if (((CurrentPowerState == AmtRemoteControl.AmtPowerStates.PowerOn) || (CurrentPowerState == AmtRemoteControl.AmtPowerStates.PowerSleepLight)))

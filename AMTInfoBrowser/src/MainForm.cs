@@ -283,7 +283,7 @@ namespace AMT_Info_Browser
             {
                 TreeNode tnDevType = mainTreeView.SelectedNode;
                 AmtSystem computer = (AmtSystem)tnDevType.Tag;
-                // Clearing is refused while the system is Disconnected or HalfConnected.
+                // Clearing is refused while the system is Disconnected or Connecting.
                 if ((computer == null) || (computer.State == AmtSystemObjState.Disconnected) || (computer.State == AmtSystemObjState.Connecting)) { return; }
                 if (ISDUUtils.GetNetworkStatus(computer) == false) { return; }// We are in an error state, fetch is disabled.
                 AmtCallStatus event_ret = computer.Events.FreezeEventLog(false); // 22 feb for tr#mli000174
@@ -516,7 +516,7 @@ namespace AMT_Info_Browser
                         splitContainer1.Panel2.Controls.RemoveAt(0);
                     }
 
-                    // Set AMT password button visible if AMT hasn't been fully provisioned. setAmtPasswordButton will setup AMT correctly.
+                    // Set AMT password button visible if AMT hasn't been fully provisioned. secureAmtPasswordButton will setup AMT correctly.
                     NodeTrak nt = (NodeTrak)computer.MeshInfo;
                     // Exactly one of the two setup buttons is visible: the secure password
                     // button when provisioningstate is 2, the manual setup button otherwise.
@@ -528,7 +528,7 @@ namespace AMT_Info_Browser
                         splitContainer1.Panel2.Controls.RemoveAt(0);
                     }
 
-                    // Set AMT password button visible if AMT hasn't been fully provisioned. setAmtPasswordButton will setup AMT correctly.
+                    // Set AMT password button visible if AMT hasn't been fully provisioned. secureAmtPasswordButton will setup AMT correctly.
                     MeshSwarmServer.NodeSummaryInfo ni = (MeshSwarmServer.NodeSummaryInfo)computer.MeshInfo;
                     secureAmtPasswordButton.Visible = (ni.pushblock.MeInfo.provisioningstate == 2);
                     manualAmtSetupButton.Visible = !(ni.pushblock.MeInfo.provisioningstate == 2);
