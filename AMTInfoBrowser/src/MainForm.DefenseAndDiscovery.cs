@@ -408,7 +408,7 @@ namespace AMT_Info_Browser {
 		}
 		#endregion
 
-        private void AMTForm_Load(object sender, EventArgs e)
+        private void MainForm_Load(object sender, EventArgs e)
         {
 
 
@@ -526,7 +526,7 @@ namespace AMT_Info_Browser {
                     if (computer.MeshId == node.NodeIdHex)
                     {
                         computer.MeshInfo = node;
-                        if (mainTreeView.SelectedNode == n) treeView1_AfterSelect(this, null);
+                        if (mainTreeView.SelectedNode == n) mainTreeView_AfterSelect(this, null);
                         return;
                     }
                 }

@@ -330,10 +330,10 @@ namespace AMT_Info_Browser
             mainTreeView.ImageList = treeImageList2;
             mainTreeView.Name = "mainTreeView";
             ApplyControlHelp(resources, mainTreeView, "mainTreeView");
-            mainTreeView.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(treeView1_AfterSelect);
+            mainTreeView.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(mainTreeView_AfterSelect);
             mainTreeView.DoubleClick += new System.EventHandler(mainTreeView_DoubleClick);
-            mainTreeView.KeyDown += new System.Windows.Forms.KeyEventHandler(treeView1_KeyDown);
-            mainTreeView.MouseDown += new System.Windows.Forms.MouseEventHandler(treeView1_MouseDown);
+            mainTreeView.KeyDown += new System.Windows.Forms.KeyEventHandler(mainTreeView_KeyDown);
+            mainTreeView.MouseDown += new System.Windows.Forms.MouseEventHandler(mainTreeView_MouseDown);
 
             // treeviewContextMenuStrip
             resources.ApplyResources(treeviewContextMenuStrip, "treeviewContextMenuStrip");
@@ -1706,8 +1706,8 @@ namespace AMT_Info_Browser
             MainMenuStrip = mainMenuStrip;
             Name = "MainForm";
             ApplyControlHelp(resources, this, "$this");
-            FormClosing += new System.Windows.Forms.FormClosingEventHandler(AMTForm_FormClosing);
-            Load += new System.EventHandler(AMTForm_Load);
+            FormClosing += new System.Windows.Forms.FormClosingEventHandler(MainForm_FormClosing);
+            Load += new System.EventHandler(MainForm_Load);
             KeyDown += new System.Windows.Forms.KeyEventHandler(MainForm_KeyDown);
             Resize += new System.EventHandler(eventLogListView_SizeChanged);
 

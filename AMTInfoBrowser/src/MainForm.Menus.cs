@@ -435,7 +435,7 @@ namespace AMT_Info_Browser
                     {
                         // After the remote desktop settings are saved, the selection handler runs
                         // again to refresh the displayed details.
-                        treeView1_AfterSelect(this, null);
+                        mainTreeView_AfterSelect(this, null);
                     }
                 }
             }

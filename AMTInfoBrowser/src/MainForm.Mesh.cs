@@ -39,7 +39,7 @@ namespace AMT_Info_Browser
                     mainTreeView.SelectedNode = rootNode2;
                     // The details panel is refreshed by hand for the new selection, passing null
                     // event args.
-                    treeView1_AfterSelect(this, null);
+                    mainTreeView_AfterSelect(this, null);
                 }
             }
             if (swarmserver.CurrentState == MeshSwarmServer.State.Disconnected)
@@ -207,7 +207,7 @@ namespace AMT_Info_Browser
 
                         // The selected machine's details are refreshed so the panel shows the new
                         // values.
-                        if (mainTreeView.SelectedNode == tn) treeView1_AfterSelect(this, null);
+                        if (mainTreeView.SelectedNode == tn) mainTreeView_AfterSelect(this, null);
 
                         // Disconnect any poll connection if they are not synchronized
                         if ((ns.State != AmtSystemObjState.Disconnected) && ((info.pushblock.MeInfo == null) || (info.pushblock.MeInfo.GuestUser == null))) ns.Disconnect();
@@ -368,7 +368,7 @@ namespace AMT_Info_Browser
                 {
                     mpib = f.Policy;
                     // The form is redrawn so the panel reflects the edited policy.
-                    treeView1_AfterSelect(this, null);
+                    mainTreeView_AfterSelect(this, null);
                 }
             }
         }

@@ -534,7 +534,7 @@ namespace AMT_Info_Browser
             // Reruns the selection handler with null args to refresh the view after the settings
             // are accepted.
             if (remoteDesktopViewerForm.ShowDialog(this) == DialogResult.OK)
-                this.treeView1_AfterSelect(this, null);
+                this.mainTreeView_AfterSelect(this, null);
         }
 
         private void aboutToolStripMenuItem_Click(object sender, System.EventArgs e)
@@ -745,7 +745,7 @@ namespace AMT_Info_Browser
         /// Selects the node under the pointer, so menu actions that read SelectedNode act on the
         /// clicked node, then shows only the entries that fit that node type.
         /// </summary>
-        private void treeView1_MouseDown(object sender, MouseEventArgs e)
+        private void mainTreeView_MouseDown(object sender, MouseEventArgs e)
         {
             TreeNode node = mainTreeView.GetNodeAt(e.X, e.Y);
             if (null == node)

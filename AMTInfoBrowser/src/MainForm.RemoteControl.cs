@@ -66,7 +66,7 @@ namespace AMT_Info_Browser
 
         #region TreeCode
 
-        private void treeView1_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+        private void mainTreeView_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             bool found = false;
             if (e.KeyCode == System.Windows.Forms.Keys.Delete)

@@ -68,7 +68,7 @@ namespace AMT_Info_Browser
             iAllowFilters = new int[MaxFilters];
             ObjDropRange = new DropRange[MaxFilters];
             // The discovery, mesh server, mesh and provisioning pages' panels take the tabs' place
-            // (treeView1_AfterSelect); the computer's tabs stay: connection, system defense,
+            // (mainTreeView_AfterSelect); the computer's tabs stay: connection, system defense,
             // remote control, assets, event log.
             foreach (TabPage page in new[] { discoveryTabPage, meshCentralTabPage, meshTabPage, provisioningTabPage }) mainTabControl.TabPages.Remove(page);
             rootNode = new TreeNode(Properties.Resources.IntelAMTComputers, 0, 0);
@@ -100,7 +100,7 @@ namespace AMT_Info_Browser
             if (InvokeRequired) { BeginInvoke(new AmtSystem.ObjectStateHandler(SystemStateChangedHandler), computer); return; }
             vUpdateTreeDiscoverListView(computer);
             if (mainTreeView.SelectedNode == null || mainTreeView.SelectedNode.Tag != computer) return;
-            if (computer.State == AmtSystemObjState.Error) ErrorDisconnection(); else treeView1_AfterSelect(this, null);
+            if (computer.State == AmtSystemObjState.Error) ErrorDisconnection(); else mainTreeView_AfterSelect(this, null);
         }
 
         // The computer's caches are filled: the details shown are read again.

@@ -432,7 +432,7 @@ namespace AMT_Info_Browser
         }
 
         //Cleanup before the UI close
-        private void AMTForm_FormClosing(object sender, FormClosingEventArgs e) {
+        private void MainForm_FormClosing(object sender, FormClosingEventArgs e) {
             // The disposing flag and the serial exit flag are set before cleanup, so code that
             // checks them sees the form as closing.
             disposing = true;
@@ -480,7 +480,7 @@ namespace AMT_Info_Browser
             rootNode2.Remove();
         }
 
-        private void treeView1_AfterSelect(object sender, TreeViewEventArgs e)
+        private void mainTreeView_AfterSelect(object sender, TreeViewEventArgs e)
         {
             // Layout stays suspended while panels are swapped and filled and is resumed once at
             // the end.
