@@ -68,9 +68,9 @@ namespace MeshInterface
         /// <summary>
         /// Default well known services
         /// </summary>
-        internal static MeshServiceInfo[] KnownServicesEx1;
-        internal static MeshServiceInfo[] KnownServicesEx2;
-        internal static MeshServiceInfo[] KnownServicesEx3;
+        internal static MeshServiceInfo[] KnownServicesPublic;
+        internal static MeshServiceInfo[] KnownServicesIntranet;
+        internal static MeshServiceInfo[] KnownServicesDebug;
 
         /// <summary>
         /// Holds the certificate chain of each mesh swarm server
@@ -85,9 +85,9 @@ namespace MeshInterface
             MeshCentral = new MeshServiceInfo("Swarm-public.example", "swarm-public.example", 8080, "4A7B79B4819C42D976DFE81A7889D11CE666E3D8882F53A7271A1BAE39E0D8E4", new Uri("https://swarm-public.example"), false, MeshCentralCira);
             MeshCentralIntel = new MeshServiceInfo("Swarm-corp.example", "swarm-corp.example", 8080, "4A7B79B4819C42D976DFE81A7889D11CE666E3D8882F53A7271A1BAE39E0D8E4", new Uri("https://swarm-corp.example"), true, MeshCentralIntelCira);
             MeshCentralDev = new MeshServiceInfo("Meshcentral (Dev)", "devbox", 8080, "EAE73BA54A745670DE651A6312A4D62AECD7299A9D7A5A3F829B23FE65F62958", new Uri("http://devbox"), false, MeshCentralDevCira);
-            KnownServicesEx1 = new MeshServiceInfo[] { MeshCentral };
-            KnownServicesEx2 = new MeshServiceInfo[] { MeshCentral, MeshCentralIntel };
-            KnownServicesEx3 = new MeshServiceInfo[] { MeshCentral, MeshCentralIntel, MeshCentralDev };
+            KnownServicesPublic = new MeshServiceInfo[] { MeshCentral };
+            KnownServicesIntranet = new MeshServiceInfo[] { MeshCentral, MeshCentralIntel };
+            KnownServicesDebug = new MeshServiceInfo[] { MeshCentral, MeshCentralIntel, MeshCentralDev };
         }
 		
         /// <summary>
@@ -151,12 +151,12 @@ namespace MeshInterface
                 // The debug service is in the third list only.
                 if (customservices == null)
                 {
-                    if (ShowDebugService == true) return MeshServiceInfo.KnownServicesEx3; else if (MeshUtils.IsIntelIntranet()) return MeshServiceInfo.KnownServicesEx2; else return MeshServiceInfo.KnownServicesEx1;
+                    if (ShowDebugService == true) return MeshServiceInfo.KnownServicesDebug; else if (MeshUtils.IsIntelIntranet()) return MeshServiceInfo.KnownServicesIntranet; else return MeshServiceInfo.KnownServicesPublic;
                 }
                 else
                 {
                     List<MeshServiceInfo> svrs = new List<MeshServiceInfo>();
-                    if (ShowDebugService == true) svrs.AddRange(MeshServiceInfo.KnownServicesEx3); else if (MeshUtils.IsIntelIntranet()) svrs.AddRange(MeshServiceInfo.KnownServicesEx2); else svrs.AddRange(MeshServiceInfo.KnownServicesEx1);
+                    if (ShowDebugService == true) svrs.AddRange(MeshServiceInfo.KnownServicesDebug); else if (MeshUtils.IsIntelIntranet()) svrs.AddRange(MeshServiceInfo.KnownServicesIntranet); else svrs.AddRange(MeshServiceInfo.KnownServicesPublic);
                     svrs.AddRange(customservices);
                     return svrs.ToArray();
                 }
@@ -177,11 +177,11 @@ namespace MeshInterface
         /// </summary>
         public static MeshServiceInfo GetServiceInfoFromHash(string hash, string dns)
         {
-            foreach (MeshServiceInfo i in MeshServiceInfo.KnownServicesEx2)
+            foreach (MeshServiceInfo i in MeshServiceInfo.KnownServicesIntranet)
             {
                 if ((i.Hash == hash) && (string.Compare(dns, i.Host, true) == 0)) return i;
             }
-            foreach (MeshServiceInfo i in MeshServiceInfo.KnownServicesEx2)
+            foreach (MeshServiceInfo i in MeshServiceInfo.KnownServicesIntranet)
             {
                 if (i.Hash == hash) return i;
             }
@@ -206,10 +206,10 @@ namespace MeshInterface
             DomainAuth = domainauth;
             this.CiraInfo = CiraInfo;
 
-            if ((this.CiraInfo == null) && (MeshServiceInfo.KnownServicesEx2 != null))
+            if ((this.CiraInfo == null) && (MeshServiceInfo.KnownServicesIntranet != null))
             {
                 // Find the CIRA information by looking at known services
-                foreach (MeshServiceInfo si in MeshServiceInfo.KnownServicesEx2)
+                foreach (MeshServiceInfo si in MeshServiceInfo.KnownServicesIntranet)
                 {
                     if ((si.Hash == hash) && (si.Host == host))
                     {
@@ -235,10 +235,10 @@ namespace MeshInterface
             DomainAuth = domainauth;
             this.CiraInfo = CiraInfo;
 
-            if ((this.CiraInfo == null) && (MeshServiceInfo.KnownServicesEx2 != null))
+            if ((this.CiraInfo == null) && (MeshServiceInfo.KnownServicesIntranet != null))
             {
                 // Find the CIRA information by looking at known services
-                foreach (MeshServiceInfo si in MeshServiceInfo.KnownServicesEx2)
+                foreach (MeshServiceInfo si in MeshServiceInfo.KnownServicesIntranet)
                 {
                     if ((si.Hash == hash) && (si.Url.ToString() == url.ToString()))
                     {
