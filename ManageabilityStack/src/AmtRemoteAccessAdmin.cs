@@ -757,15 +757,15 @@ namespace ManageabilityStack
 
 				// 32768 means both off, 32769 only source 0, 32770 only source 1, and 32771 both,
 				// matching the decoding in GetUserInitiatedInterfaceConfiguration.
-				ushort distance = 32768;
-				if (d0 == true && d1 == false)	distance = 32769;
-				if (d0 == false && d1 == true)	distance = 32770;
-				if (d0 == true && d1 == true)	distance = 32771;
+				ushort requestedState = 32768;
+				if (d0 == true && d1 == false)	requestedState = 32769;
+				if (d0 == false && d1 == true)	requestedState = 32770;
+				if (d0 == true && d1 == true)	requestedState = 32771;
 				try 
 				{ 
 					Intel.Manageability.Cim.CimReference output = null; 
 					Intel.Manageability.Cim.Typed.AMT_UserInitiatedConnectionService obj = new Intel.Manageability.Cim.Typed.AMT_UserInitiatedConnectionService(system.WsMan.Client); 
-					AmtCallStatus status = (AmtCallStatus)obj.RequestStateChange(distance, null, out output);
+					AmtCallStatus status = (AmtCallStatus)obj.RequestStateChange(requestedState, null, out output);
 					if (status != AmtCallStatus.SUCCESS) return status;
 					// Both switches are read again on the next Get.
 					UserInitiatedInterfaceConfigurationCacheSet = new bool[] { false, false }; 
