@@ -294,13 +294,13 @@ namespace AMT_Info_Browser
             const char VKW_MINUS = '-';
             // Ctrl+V reaches KeyPress as character 22. It is refused so that pasted text cannot
             // skip the per-key checks below.
-            const char VKW_COPY = (char)22;
+            const char VKW_PASTE = (char)22;
             const int BACK_SPACE = 8;
 
             //
-            // don't allow 'CTRL V' copy
+            // don't allow 'CTRL V' paste
 
-            if (VKW_COPY == c)
+            if (VKW_PASTE == c)
             {
                 e.Handled = true;
                 return;

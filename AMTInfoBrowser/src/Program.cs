@@ -75,11 +75,11 @@ namespace AMT_Info_Browser
                 // The path is relative, so the log goes in the current working directory. Append
                 // creates the file if it is missing.
                 System.IO.FileStream exceptions = new System.IO.FileStream("Exceptions-" + "SystemDefense" + ".txt", System.IO.FileMode.Append);
-                String hello = "";
+                String entry = "";
                 // The header is written only into a new, empty log file.
-                if (exceptions.Length == 0) hello += AMT_Info_Browser.Properties.Resources.Exception_Sink + "\r\n\r\n";
-                hello += string.Format("{0}\r\n{1}\r\n\r\n", System.DateTime.Now.ToString(), args.Exception.ToString());
-                byte[] b = System.Text.Encoding.Default.GetBytes(hello);
+                if (exceptions.Length == 0) entry += AMT_Info_Browser.Properties.Resources.Exception_Sink + "\r\n\r\n";
+                entry += string.Format("{0}\r\n{1}\r\n\r\n", System.DateTime.Now.ToString(), args.Exception.ToString());
+                byte[] b = System.Text.Encoding.Default.GetBytes(entry);
                 exceptions.Write(b, 0, b.Length);
                 exceptions.Close();
 
@@ -100,10 +100,10 @@ namespace AMT_Info_Browser
                 // and nothing is reported or logged.
                 ManageabilityControls.AutoUpdate.ReportCrash(Application.ProductName, ((System.Exception)args.ExceptionObject).ToString());
                 System.IO.FileStream exceptions = new System.IO.FileStream("Exceptions-" + "SystemDefense" + ".txt", System.IO.FileMode.Append);
-                String hello = "";
-                if (exceptions.Length == 0) hello += AMT_Info_Browser.Properties.Resources.Exception_Sink + "\r\n\r\n";
-                hello += string.Format("{0}\r\n{1}\r\n\r\n", System.DateTime.Now.ToString(), ((System.Exception)args.ExceptionObject).ToString());
-                byte[] b = System.Text.Encoding.Default.GetBytes(hello);
+                String entry = "";
+                if (exceptions.Length == 0) entry += AMT_Info_Browser.Properties.Resources.Exception_Sink + "\r\n\r\n";
+                entry += string.Format("{0}\r\n{1}\r\n\r\n", System.DateTime.Now.ToString(), ((System.Exception)args.ExceptionObject).ToString());
+                byte[] b = System.Text.Encoding.Default.GetBytes(entry);
                 exceptions.Write(b, 0, b.Length);
                 exceptions.Close();
 
