@@ -271,15 +271,15 @@ namespace ManageabilityControls
                     foreach (Hashtable row in mdata.Data)
                     {
                         ListViewItem item = new ListViewItem();
-                        int noFirstColumn = 0;
+                        int column = 0;
                         // The first column goes into the item's own Text and the rest into
                         // SubItems, so cell order follows the column order taken from row 0.
                         foreach (object key in customListView.Columns)
                         {
                             ColumnHeader h = (ColumnHeader)key;
-                            if (noFirstColumn == 0) item.Text = (string)row[h.Text];
+                            if (column == 0) item.Text = (string)row[h.Text];
                             else item.SubItems.Add((string)row[h.Text]);
-                            noFirstColumn++;
+                            column++;
                         }
                         rowset.Add(item);
                     }
