@@ -432,7 +432,7 @@ namespace ManageabilityStack
                 if (alertSNMP.Address.ItemElementName != EventItemChoiceType.IPv4Address) { return AmtCallStatus.CALL_SKIPPED; } // Invalid address format for AMT 2.2
                 IPAddress ip = IPAddress.Parse(alertSNMP.Address.Item);
                 byte[] addrbytes = ip.GetAddressBytes();
-                alertSubscription.DestinationAddress = (UInt32)((uint)(addrbytes[0] << 24) + (uint)(addrbytes[1] << 16) + (uint)(addrbytes[2] << 8) + (uint)(addrbytes[3]));
+                alertSubscription.DestinationAddress = (uint)(addrbytes[0] << 24) + (uint)(addrbytes[1] << 16) + (uint)(addrbytes[2] << 8) + (uint)(addrbytes[3]);
                 SubscriptionsCache = null;
                 return (AmtCallStatus)service.SubscribeForAlert(alertSubscription, out subscriptionHandle);
             }
@@ -535,7 +535,7 @@ namespace ManageabilityStack
                     if (addrbytes.Length != 4) return null;
                     // Only a 4-byte address is accepted here, because this path handles IPv4
                     // destinations only. An IPv6 address or a bare hostname returns null.
-                    alertSubscription.DestinationAddress = (UInt32)((uint)(addrbytes[0] << 24) + (uint)(addrbytes[1] << 16) + (uint)(addrbytes[2] << 8) + (uint)(addrbytes[3]));
+                    alertSubscription.DestinationAddress = (uint)(addrbytes[0] << 24) + (uint)(addrbytes[1] << 16) + (uint)(addrbytes[2] << 8) + (uint)(addrbytes[3]);
                     SubscriptionsCache = null;
                     uint subscriptionHandle;
                     AmtCallStatus commandStatus = (AmtCallStatus)service.SubscribeForAlert(alertSubscription, out subscriptionHandle);
