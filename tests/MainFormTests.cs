@@ -181,6 +181,18 @@ namespace AMTInfoBrowser.Tests
             Click("removeComputerToolStripMenuItem");
             AddByHand("P@ssw0rd");
             Assert.Equal("127.0.0.1", Computers.Nodes.Cast<TreeNode>().Single().Text);
+            // Delete, answered Yes, removes it too while discovery has found a computer; the row
+            // found, named as this machine names the address, stays.
+            ManageabilityStack.Properties.Settings.Default.DiscoveryRange = "127.0.0.1/32";
+            ListView found = (ListView)Field(form, "discoveryListView");
+            Push("startScanButton");
+            Wait(() => found.Items.Count == 1);
+            TreeView tree = (TreeView)Field(form, "mainTreeView");
+            tree.SelectedNode = Computers.Nodes[0];
+            OnModal(Press("Yes"));
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { new KeyEventArgs(Keys.Delete) });
+            Assert.Empty(Computers.Nodes);
+            Assert.Single(found.Items);
         }
 
         [Fact]

@@ -85,8 +85,8 @@ namespace AMT_Info_Browser
                         for (int i = 0; i < discoveryListView.Items.Count; i++)
                         {
                             itemtoremove = discoveryListView.Items[i];
-                            AmtSystem CurrentDevice = (AmtSystem)itemtoremove.Tag;
-                            if (corpdevice.HostName == CurrentDevice.HostName)
+                            AmtDiscovery2.AmtDiscoveredComputer CurrentDevice = (AmtDiscovery2.AmtDiscoveredComputer)itemtoremove.Tag;
+                            if (corpdevice.HostName == CurrentDevice.Hostname)
                             {
                                 found = true; ;
                                 break;
