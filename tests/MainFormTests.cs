@@ -127,7 +127,9 @@ namespace AMTInfoBrowser.Tests
             ((TreeView)Field(form, "mainTreeView")).SelectedNode = Computers.Nodes[0];
             Push("connectButton");
             AmtSystem computer = (AmtSystem)Computers.Nodes[0].Tag;
-            Wait(() => computer.State == AmtSystemObjState.Connected && ((Control)Field(form, "connectButton")).Text == "Disconnect");
+            // Once the caches are fetched the window is filled again, the System Defense tab from
+            // the device's policies; the BIOS version shows it is done, before a test sets a tab.
+            Wait(() => computer.State == AmtSystemObjState.Connected && ((Control)Field(form, "connectButton")).Text == "Disconnect" && ((Control)Field(form, "BIOSversionunknownlabel")).Text == "LS.86A.0042.2026.0105");
             return computer;
         }
 
